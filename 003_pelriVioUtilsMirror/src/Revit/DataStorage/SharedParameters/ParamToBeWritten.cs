@@ -1,0 +1,121 @@
+using System;
+using Autodesk.Revit.DB;
+using pelriVio.UtilsMirror.General.Enums;
+
+namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
+{
+	/// <summary>
+	/// Wraps a field to write in one of two forms: a predefined ParamEntity or a parameter taken
+	/// from the model. Exactly one of paramEntity and plainRevitParam is set by the constructors,
+	/// and every accessor checks paramEntity first.
+	/// </summary>
+	internal class ParamToBeWritten
+	{
+		public bool					ParamWasMapped;
+		public ParamEntity			paramEntity;
+		public Parameter			plainRevitParam;
+		public ExternalDefinition	extDef;
+		public string				sValue;
+		public EUnit?				eUnit;
+
+		/// <summary>
+		/// Builds the predefined form; the model-parameter fields stay null.
+		/// </summary>
+		public ParamToBeWritten(string			sGroupName,
+							 string				sName,
+							 string				sValue,
+							 Guid				guid,
+							 ParameterType		paramType,
+							 BuiltInParameterGroup	builtInParameterGroup,
+							 string				sDescription,
+							 EUnit				eUnit = EUnit.eUnitText,
+							 bool				bIsTypeParam = false)
+		{
+			this.paramEntity = new ParamEntity(sGroupName, sName, guid, paramType, builtInParameterGroup, sDescription, bIsTypeParam);
+			this.sValue		 = sValue;
+			this.eUnit		 = eUnit;
+		}
+
+		/// <summary>
+		/// Builds the model form; sValue and eUnit stay null, so getCopy on such an instance takes
+		/// the second branch.
+		/// </summary>
+		public ParamToBeWritten(Parameter p)
+		{
+			this.plainRevitParam = p;
+		}
+
+		/// <summary>
+		/// eUnit.Value is only reached when paramEntity is set, which the first constructor always
+		/// pairs with a non-null eUnit. An instance with neither form copies to null.
+		/// </summary>
+		public ParamToBeWritten getCopy()
+		{
+			// The copy builds a new ParamEntity, but any external definition set on the original
+			// is not carried over.
+			if (paramEntity != null)
+				return new ParamToBeWritten(paramEntity.sGroupName, paramEntity.sParamName, sValue, paramEntity.guid, paramEntity.dataType, paramEntity.builtInParameterGroup, paramEntity.sDescription, eUnit.Value, paramEntity.bIsTypeParam);
+			if (plainRevitParam != null)
+				return new ParamToBeWritten(plainRevitParam);
+			return null;
+		}
+
+		#region dual access
+		/// <summary>
+		/// Model parameters always report the third-party group, since the model gives no group
+		/// name of our own.
+		/// </summary>
+		public string	groupName	{ get { if (paramEntity != null) return paramEntity.sGroupName; return SharedParamDefs.ParamGroups.THIRD_PARTY; } }
+		public string	paramName	{ get { if (paramEntity != null) return paramEntity.sParamName; if (plainRevitParam != null) return plainRevitParam.Definition.Name; return ""; } }
+		/// <summary>
+		/// Without a shared definition the GUID may be unavailable from the model parameter; the
+		/// wrapper itself returns Guid.Empty only when neither form is set.
+		/// </summary>
+		public Guid		guid		{ get { if (paramEntity != null) return paramEntity.guid;		if (plainRevitParam != null) return plainRevitParam.GUID;       return Guid.Empty; } }
+		public ParameterType dataType { get { if (paramEntity != null) return paramEntity.dataType; if (plainRevitParam != null) return plainRevitParam.Definition.ParameterType; return ParameterType.Invalid; } }
+		public BuiltInParameterGroup builtInParameterGroup { get { if (paramEntity != null) return paramEntity.builtInParameterGroup; if (plainRevitParam != null) return plainRevitParam.Definition.ParameterGroup; return BuiltInParameterGroup.INVALID; } }
+		public string	description { get { if (paramEntity != null) return paramEntity.sDescription; return ""; } }
+		public ParameterType paramType { get { if (paramEntity != null) return paramEntity.dataType; if (plainRevitParam != null) return plainRevitParam.Definition.ParameterType; return ParameterType.Invalid; } }
+		/// <summary>
+		/// For the model form this only reflects what was assigned through externalDefinition.
+		/// </summary>
+		public bool hasExternalDefinition { get { if (paramEntity != null) return paramEntity.hasExternalDefinition(); if (plainRevitParam != null) return (extDef != null); return false; } }
+		public ExternalDefinition externalDefinition { get {
+				 if (paramEntity			!= null) return				paramEntity.getExternalDefinition();
+				 if (plainRevitParam		!= null) return				extDef;
+			     return	null;
+			} set {
+				 // Both branches are checked separately, but only one form is ever set, so the
+				 // value lands in exactly one place.
+				 if (paramEntity			!= null)					paramEntity.setExternalDefinition(value);
+				 if (plainRevitParam		!= null)					extDef = value;
+			} }
+		
+		public string getAsSharedParameterFileLine()
+		{
+			if (paramEntity != null)
+				return paramEntity.getAsSharedParameterFileLine();
+			if (plainRevitParam != null)
+			{
+				//Build dummy param entity for accessing GetAsSharedParameterFileLine()
+				ParamEntity shim = new ParamEntity(groupName, paramName, guid, paramType, builtInParameterGroup, description, false);
+				return shim.getAsSharedParameterFileLine();
+			}			
+			return "";
+		}
+
+		public string toString()
+		{
+			if (paramEntity != null)
+				return paramEntity.toString();
+			if (plainRevitParam != null)
+			{
+				//Build dummy param entity for accessing ToString()
+				ParamEntity shim = new ParamEntity(groupName, paramName, guid, paramType, builtInParameterGroup, description, false);
+				return shim.toString();
+			}
+			return "";
+		}
+		#endregion	//#region dual access
+	}
+}

@@ -1,0 +1,49 @@
+using System;
+
+using Autodesk.Revit.DB;
+
+namespace pelriVio.UtilsMirror.Revit.TransactionHandling {
+	/// <summary>
+	/// Commits and closes the current transaction for the document so code can run outside it, then
+	/// opens a new one with the same name on Dispose.
+	/// </summary>
+	public class LinTransactionInterruptor : IDisposable {
+		private LinTransaction transaction;
+		private Document document;
+		private string transactionName = ""; // needed for restart
+		private bool interrupting = true;
+
+		public LinTransactionInterruptor(Document document) {
+			this.document = document;
+
+			TransactionManager.transactions.TryGetValue (document, out transaction);
+			if (transaction == null) {
+				interrupting = false;
+				return;
+			}
+
+			transactionName = transaction.name;
+			// When nested this commit only regenerates, yet the Revit transaction is still
+			// disposed next.
+			transaction.commit ();
+
+			bool bDebug = TransactionManager.bDebugTransactionmanager;
+
+			transaction.revitTransaction.Dispose ();
+			transaction.isInsideInterruption = true;
+		}
+
+		public void Dispose() {
+			if (interrupting == true) {
+				// A fresh Revit transaction is needed because the old one was disposed; failure
+				// handling options set earlier are not carried over.
+				transaction.revitTransaction = new Transaction (document, transactionName);
+				transaction.revitTransaction.Start ();
+
+				bool bDebug = TransactionManager.bDebugTransactionmanager;
+
+				transaction.isInsideInterruption = false;
+			}
+		}
+	}
+}
