@@ -1,8 +1,8 @@
 namespace pelriVio.UtilsMirror.General.PrimitiveUtils
 {
-    public class StringUtils
+    public static class StringUtils
     {
-        public static bool equalsNoCase(string thisString, string otherString)
+        public static bool equalsNoCase(this string thisString, string otherString)
         {
             // Throws if thisString is null; a null otherString gives false.
             return thisString.Equals(otherString, System.StringComparison.InvariantCultureIgnoreCase);

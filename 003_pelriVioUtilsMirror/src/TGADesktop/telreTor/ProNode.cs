@@ -24,7 +24,7 @@ namespace TGADesktop.telreTor
         }
         public List<ProNode> m_children = new List<ProNode>();
 
-        public ArrayList m_attrs = new ArrayList();
+        public List<ProNodeAttr> m_attrs = new List<ProNodeAttr>();
 
         /// <summary>
         /// Cursor shared by getFirstAttr and getNextAttr, so only one walk over the attributes can
