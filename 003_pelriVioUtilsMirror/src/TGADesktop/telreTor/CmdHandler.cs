@@ -9,13 +9,11 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Text.RegularExpressions;
-using pelriVio.UtilsMirror.General.ExtensionMethods;
 using pelriVio.UtilsMirror.Revit;
 using pelriVio.UtilsMirror.Revit.DataStorage;
+using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters;
 using pelriVio.UtilsMirror.Revit.TransactionHandling;
-using pelriVio.UtilsMirror.Revit.ExtensionMethods;
 using pelriVio.UtilsMirror.General.Logging;
-using pelriVio.UtilsMirror.Revit.UnitsHelper;
 
 #endregion
 

@@ -1,7 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using System.Windows;
-using pelriVio.UtilsMirror.General.Exceptions;
 
 namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 {
