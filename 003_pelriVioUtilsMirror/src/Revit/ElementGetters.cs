@@ -8,7 +8,7 @@ namespace pelriVio.UtilsMirror.Revit
     /// <summary>
     /// Utility methods for getting Revit elements
     /// </summary>
-    public class ElementGetters
+    public static class ElementGetters
     {
         #region Public methods
         /// <summary>
@@ -60,7 +60,7 @@ namespace pelriVio.UtilsMirror.Revit
         /// Get element by id from model and linked models
         /// </summary>
         public static Element getElementAlsoFromLinkedDocs(
-            Document document,
+            this Document document,
             ElementId elementId)
         {
             Autodesk.Revit.DB.Transform transform = null;

@@ -23,8 +23,6 @@ using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters;
 using pelriVio.UtilsMirror.Revit.Piping;
 using pelriVio.UtilsMirror.Revit.TransactionHandling;
 using TGADesktop.telreTor;
-using TGADesktop.ModelCreator.CreateSimilar;
-using TGADesktop.ModelCreator.VentanaManager;
 
 namespace TGADesktop.ModelCreator {
     using RevitUtils = pelriVio.UtilsMirror.Revit;
@@ -32,7 +30,7 @@ namespace TGADesktop.ModelCreator {
     class DTDrawModelRevit {
         private static List<ElementId> addedInstances = new List<ElementId>();
 
-        private static Logger LOGGER = Logger.getByEnum(Logger.ELogFile.MODEL_CREATOR);
+        private static Logger LOGGER = Logger.getByEnum(Logger.ELogFile.eCsModelCreator);
         public static ProNode drawModel(UIApplication uiApp, ProNode proNode) {
             if (uiApp.ActiveUIDocument.Document.IsFamilyDocument)
             {
@@ -327,23 +325,23 @@ namespace TGADesktop.ModelCreator {
                     }
 
                     RevitUtils.RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document,
-                                                              RevitUtils.RohrnetzUtils.BlocknameMap.Zuluft, familySymbol.FamilyName,
+                                                              RevitUtils.RohrnetzUtils.BlocknameMap.LINEAR_BLOCKNAMEMAP_HZ, familySymbol.FamilyName,
                                                               model.tecInsNameHz);
 
                     RevitUtils.RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document,
-                                              RevitUtils.RohrnetzUtils.BlocknameMap.Abluft, familySymbol.FamilyName,
+                                              RevitUtils.RohrnetzUtils.BlocknameMap.LINEAR_BLOCKNAMEMAP_TW, familySymbol.FamilyName,
                                               model.tecInsNameTw);
 
                     RevitUtils.RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document,
-                                              RevitUtils.RohrnetzUtils.BlocknameMap.Aussenluft, familySymbol.FamilyName,
+                                              RevitUtils.RohrnetzUtils.BlocknameMap.LINEAR_BLOCKNAMEMAP_AW, familySymbol.FamilyName,
                                               model.tecInsNameAw);
 
                     RevitUtils.RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document,
-                                              RevitUtils.RohrnetzUtils.BlocknameMap.Fortluft, familySymbol.FamilyName,
+                                              RevitUtils.RohrnetzUtils.BlocknameMap.LINEAR_BLOCKNAMEMAP_LU, familySymbol.FamilyName,
                                               model.tecInsNameLu);
 
                     RevitUtils.RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document,
-                                              RevitUtils.RohrnetzUtils.BlocknameMap.GradedSechseck, familySymbol.FamilyName,
+                                              RevitUtils.RohrnetzUtils.BlocknameMap.LINEAR_BLOCKNAMEMAP_GS, familySymbol.FamilyName,
                                               model.tecInsNameGs);
 
                     if (model.replace == false) {
@@ -756,7 +754,7 @@ namespace TGADesktop.ModelCreator {
                         string sBytes = Encoding.Default.GetString(jsonBytes);
                         sBytes = sBytes.Replace("\\n", "&r&n");
                         jsonBytes = Encoding.Default.GetBytes(sBytes);
-                        Logger.getByEnum(Logger.ELogFile.WEB_CMD_COMM).log(Encoding.Default.GetString(jsonBytes));
+                        Logger.getByEnum(Logger.ELogFile.eCsModelCreatorWeb).log(Encoding.Default.GetString(jsonBytes));
                     }
                 }
                 catch
@@ -825,10 +823,10 @@ namespace TGADesktop.ModelCreator {
                 
 
             transactionBuilder
-                                    .addParamByEnum(ELinParams.HST_NAME, model.hstName, EUnit.U_GENERIC)//
-                                    .addParamByEnum(ELinParams.ITEM_NUMBER, model.artikelnummer, EUnit.U_GENERIC)//
-                                    .addParamByEnum(ELinParams.SHORT_TEXT, model.kurztextOneLineDashSeparated, EUnit.U_GENERIC)//
-                                    .addParamByEnum(ELinParams.LONG_TEXT, model.langtext, EUnit.U_GENERIC)//
+                                    .addParamByEnum(SharedParamDefs.EParams.LIN_MANUFACTURER, model.hstName, EUnit.eUnitText)//
+                                    .addParamByEnum(SharedParamDefs.EParams.LIN_ARTICLE_NUMBER, model.artikelnummer, EUnit.eUnitText)//
+                                    .addParamByEnum(SharedParamDefs.EParams.LIN_SHORT_DESCRIPTION, model.kurztextOneLineDashSeparated, EUnit.eUnitText)//
+                                    .addParamByEnum(SharedParamDefs.EParams.LIN_LONG_DESCRIPTION, model.langtext, EUnit.eUnitText)//
                                     .submit();
         }
 

@@ -206,7 +206,7 @@ namespace TGADesktop.ModelCreator
 				// geometry queries then run with a null view.
 				if (curView == null)
 				{
-					Logger.getByEnum(Logger.ELogFile.eRevit).log(
+					Logger.getByEnum(Logger.ELogFile.eCsRevitConn).log(
 						"ERROR: getView() failed getting the reference plane. No plane with name \"Referenzebene\", \"Ref.-Ebene\" or \"Ref. Level\" found");
 				}
 
@@ -1270,32 +1270,32 @@ namespace TGADesktop.ModelCreator
 		{
 			//figure out which mech geometry template we need
 			if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.AIR_TERMINAL)
-				return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.eDuctTerminal);
+				return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.AIR_TERMINAL);
 			
 			else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.DUCT_ACCESSORY)
-				return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.eDuctAccessory);
+				return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.DUCT_ACCESSORY);
 			
 			else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.DUCT_ACCESSORY_KLAPPE)
-				return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.eDuctAccessoryKLAPPE);
+				return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.DUCT_ACCESSORY_KLAPPE);
 			
 			else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.PIPE_ACCESSORY)
-				return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.ePipeAccessory);
+				return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.PIPE_ACCESSORY);
 			
 			else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.PLUMBING_FIXTURE)
-				return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.ePlumbingFixture);
+				return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.PLUMBING_FIXTURE);
 			
 			else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT)
-				return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.eMechanicalEquipment);
+				return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.MECHANICAL_EQUIPMENT);
 			
 			else if (revitFamilyCategory ==
 					 ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT_FACE_BASED_FACESIDE_BACK)
 				return FamilyTemplateLoader.getFileNamePrefix(
-					FamilyTemplateLoader.FamilyTemplate.eMechanicalEquipmentFaceBased);
+					FamilyTemplateLoader.FamilyTemplate.MECHANICAL_EQUIPMENT_FACE_BASED);
 			
 			else if (revitFamilyCategory ==
 					 ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT_FACE_BASED_FACESIDE_BOTTOM)
 				return FamilyTemplateLoader.getFileNamePrefix(
-					FamilyTemplateLoader.FamilyTemplate.eMechanicalEquipmentFaceBased);
+					FamilyTemplateLoader.FamilyTemplate.MECHANICAL_EQUIPMENT_FACE_BASED);
 			
 			else return ""; //Standard Template
 		}
