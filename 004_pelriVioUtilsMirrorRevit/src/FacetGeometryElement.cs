@@ -13,7 +13,7 @@ namespace pelriVio.UtilsMirror.Revit
     /// Flattens an element's geometry into transformed triangle meshes and tessellated curve point
     /// lists, which are then streamed for DirectContext3D display.
     /// </summary>
-    public class FacetGeometryElement : IMeshProvider
+    public class FacetGeometryElement : Views.IMeshProvider
     {
         private readonly List<TriangulatedFace> faces_;
 
@@ -202,7 +202,7 @@ namespace pelriVio.UtilsMirror.Revit
 
         public bool RequiresCameraChangePass { get { return false; } }
 
-        void IMeshProvider.StreamLines(out int vertexCount, out VertexBuffer vertexBuffer, out int lineCount, out IndexBuffer indexBuffer)
+        void Views.IMeshProvider.StreamLines(out int vertexCount, out VertexBuffer vertexBuffer, out int lineCount, out IndexBuffer indexBuffer)
         {
             vertexCount = 0;
             lineCount = 0;
@@ -210,7 +210,7 @@ namespace pelriVio.UtilsMirror.Revit
             indexBuffer = null;
         }
 
-        void IMeshProvider.StreamTriangles(out int vertexCount, out VertexBuffer vertexBuffer, out int triangleCount, out IndexBuffer indexBuffer)
+        void Views.IMeshProvider.StreamTriangles(out int vertexCount, out VertexBuffer vertexBuffer, out int triangleCount, out IndexBuffer indexBuffer)
         {
             vertexCount = 0;
             triangleCount = 0;

@@ -1,5 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.ExternalService;
 using Autodesk.Revit.UI;
+using pelriVio.UtilsMirror.Revit;
+using pelriVio.UtilsMirror.Revit.Views;
 using TGADesktop.ModelCreator;
 using TGADesktop.telreTor;
 
@@ -42,7 +48,26 @@ namespace TGADesktop
 		/// </summary>
 		public static bool HighlightElement(UIDocument uiDoc, Element element, Transform transform)
 		{
-			return false;
+			MultiServerService service = ExternalServiceRegistry.GetService(ExternalServices.BuiltInExternalServices.DirectContext3DService) as MultiServerService;
+			// The element shown before is no longer highlighted.
+			foreach (Guid serverId in service.GetRegisteredServerIds().Where(id => service.GetServer(id) is DrawingServer).ToList())
+				service.RemoveServer(serverId);
+
+			// Elements of the active document are shown by selecting them (CmdHandler.GTechShowElements),
+			// those of a linked document are drawn in the view, placed by the link's transform.
+			if (element.Document.Equals(uiDoc.Document))
+				return false;
+			FacetGeometryElement geometry = new FacetGeometryElement(element, transform);
+			if (geometry.Faces.Count == 0)
+				return false;
+
+			DrawingServer server = new DrawingServer(uiDoc, geometry);
+			service.AddServer(server);
+			IList<Guid> activeServerIds = service.GetActiveServerIds();
+			activeServerIds.Add(server.GetServerId());
+			service.SetActiveServers(activeServerIds);
+			uiDoc.RefreshActiveView();
+			return true;
 		}
 	}
 }

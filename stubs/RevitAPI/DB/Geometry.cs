@@ -163,7 +163,7 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB
 {
-	public abstract class Curve : GeometryObject
+	public abstract partial class Curve : GeometryObject
 	{
 		protected XYZ start, end;
 

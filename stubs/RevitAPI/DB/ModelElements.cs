@@ -24,7 +24,7 @@ namespace Autodesk.Revit.DB
 		}
 	}
 
-	public class Material : Element
+	public partial class Material : Element
 	{
 		public Material(string name) { Name = name; Category = Category.Of(BuiltInCategory.OST_Materials); }
 	}
@@ -33,7 +33,7 @@ namespace Autodesk.Revit.DB
 	{
 	}
 
-	public class Wall : HostObject
+	public partial class Wall : HostObject
 	{
 		public Wall(Curve location) { Location = new LocationCurve(location); Category = Category.Of(BuiltInCategory.OST_Walls); }
 	}
