@@ -5,7 +5,7 @@ using System;
 
 namespace pelriVio.UtilsMirror.Revit
 {
-	public class Transformations
+	public static class Transformations
 	{
 		/**
 		 * Eulerwinkel
@@ -64,9 +64,9 @@ namespace pelriVio.UtilsMirror.Revit
 			return getAbsoluteRotation(instance.GetTotalTransform());
 		}
 
-		public static void setAbsoluteRotation(Instance instance, Rotation rotationNew, Document document)
+		public static void setAbsoluteRotation(this Instance instance, Rotation rotationNew, Document document)
 		{
-			// Undoes the current rotation about the origin in reverse order X, Y, Z, then applies
+			// Undoes the current rotation about the origin in reverse order Z, Y, X, then applies
 			// the new one in X, Y, Z; the position is moved out and back so rotations act about
 			// the instance itself.
 			using (var tx = TransactionManager.getTransaction(document, i18n.__TR("Rotieren"), true))
@@ -78,14 +78,14 @@ namespace pelriVio.UtilsMirror.Revit
 				instance.Location.Move(-posOldAbs);
 
 				// Zero angles are skipped so no rotation is applied to the location.
-				if (-rotationOldAbs.rotationOverXAxis != 0)
-					instance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisX), -rotationOldAbs.rotationOverXAxis);
+				if (-rotationOldAbs.rotationOverZAxis != 0)
+					instance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisZ), -rotationOldAbs.rotationOverZAxis);
 
 				if (-rotationOldAbs.rotationOverYAxis != 0)
 					instance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisY), -rotationOldAbs.rotationOverYAxis);
 
-				if (-rotationOldAbs.rotationOverZAxis != 0)
-					instance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisZ), -rotationOldAbs.rotationOverZAxis);
+				if (-rotationOldAbs.rotationOverXAxis != 0)
+					instance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisX), -rotationOldAbs.rotationOverXAxis);
 
 				if (rotationNew.rotationOverXAxis != 0)
 					instance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisX), rotationNew.rotationOverXAxis);
@@ -167,7 +167,7 @@ namespace pelriVio.UtilsMirror.Revit
 		/*
 		* Overloads for Translation
 		*/
-		public static XYZ getAbsolutePosition(Transform transform)
+		public static XYZ getAbsolutePosition(this Transform transform)
 		{
 			return transform.Origin;
 		}
@@ -177,7 +177,7 @@ namespace pelriVio.UtilsMirror.Revit
 			return getAbsolutePosition(instance.GetTotalTransform());
 		}
 
-		public static void setAbsolutePosition(Instance instance, XYZ positionNew, Document document)
+		public static void setAbsolutePosition(this Instance instance, XYZ positionNew, Document document)
 		{
 			using (var tx = TransactionManager.getTransaction(document, i18n.__TR("Positionieren"), true))
 			{
@@ -269,7 +269,7 @@ namespace pelriVio.UtilsMirror.Revit
 		}
 
 		/** -pi <= x <= pi */
-		public static Rotation getAbsoluteRotation(Transform transform)
+		public static Rotation getAbsoluteRotation(this Transform transform)
 		{
 			var retVal = new Rotation();
 			// Works on a copy so the caller's transform is not changed.

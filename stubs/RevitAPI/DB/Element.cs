@@ -12,6 +12,7 @@ namespace Autodesk.Revit.DB
 		internal readonly List<Parameter> parameters = new List<Parameter>();
 		internal readonly Dictionary<Guid, Entity> entities = new Dictionary<Guid, Entity>();
 		internal ElementId typeId = ElementId.InvalidElementId;
+		private Location location;
 
 		public Document Document { get; internal set; }
 
@@ -21,7 +22,7 @@ namespace Autodesk.Revit.DB
 
 		public Category Category { get; set; }
 
-		public Location Location { get; set; }
+		public Location Location { get { return location; } set { location = value; if (value != null) value.owner = this; } }
 
 		public bool IsValidObject => Document != null && Document.GetElement(Id) == this;
 
@@ -102,7 +103,7 @@ namespace Autodesk.Revit.DB
 		public virtual Transform GetTotalTransform() => GetTransform();
 	}
 
-	public class Location
+	public partial class Location
 	{
 	}
 
