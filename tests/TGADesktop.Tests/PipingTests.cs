@@ -148,5 +148,18 @@ namespace TGADesktop.Tests
 			Assert.Equal(new[] { C(net.PipeA, 0), C(net.PipeB, 1) }, found(inner));
 			Assert.Equal(new[] { C(net.Elbow, 0) }, found(outer));
 		}
+
+		[Fact]
+		public void RohrnetzUtils_RegistersFamiliesUnderTheirBlocknameMap()
+		{
+			var doc = new Document(new Application("2021"), "R");
+			RohrnetzUtils.registerFamilyWithTecInsName(doc, RohrnetzUtils.BlocknameMap.LINEAR_BLOCKNAMEMAP_HZ, "Ventil A", "ABSPERRVENTIL");
+			RohrnetzUtils.registerFamilyWithTecInsName(doc, RohrnetzUtils.BlocknameMap.LINEAR_BLOCKNAMEMAP_HZ, "Ventil|||B", "SCHIEBER");
+			RohrnetzUtils.registerFamilyWithTecInsName(doc, RohrnetzUtils.BlocknameMap.LINEAR_BLOCKNAMEMAP_HZ, "Ventil A", "KUGELHAHN");
+			RohrnetzUtils.registerFamilyWithTecInsName(doc, RohrnetzUtils.BlocknameMap.Invalid, "Ventil C", "X");
+			RohrnetzUtils.registerFamilyWithTecInsName(doc, RohrnetzUtils.BlocknameMap.LINEAR_BLOCKNAMEMAP_TW, "|||", "X");
+			Assert.Equal("Ventil A;KUGELHAHN|||VentilB;SCHIEBER|||", ExtensibleStorageManager.getStringFromDocument(doc, "LINEAR_BLOCKNAMEMAP_HZ"));
+			Assert.Null(ExtensibleStorageManager.getStringFromDocument(doc, "LINEAR_BLOCKNAMEMAP_TW"));
+		}
 	}
 }
