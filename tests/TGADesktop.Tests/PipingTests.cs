@@ -115,7 +115,8 @@ namespace TGADesktop.Tests
 			Assert.Equal(3, ConnectorUtils.getConnectors(net.Valve).Size);
 			Assert.Equal(2, ConnectorUtils.getConnectors(net.Valve, true).Size);
 		}
-			[Fact]
+
+		[Fact]
 		public void RevitTraversion_WalksTheNetworkAndStopsWhereEachRuleSays()
 		{
 			var net = new Net();
