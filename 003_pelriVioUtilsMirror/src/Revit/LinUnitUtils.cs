@@ -353,7 +353,7 @@ namespace pelriVio.UtilsMirror.Revit
                     break;
                 case EUnitLin.eUnitGALUSpS:
                     eRevitUnit = EUnitRvt.DUT_GALLONS_US_PER_MINUTE;
-                    dValue /= 60;
+                    dValue *= 60;
                     break;
                 case EUnitLin.eUnitGALUKpH:
                     break;
@@ -468,18 +468,17 @@ namespace pelriVio.UtilsMirror.Revit
                     eRevitUnit = EUnitRvt.DUT_PER_MILLE;
                     break;
                 case EUnitLin.eUnitAltGrad:
-                    eRevitUnit = EUnitRvt.DUT_GRADS;
+                    eRevitUnit = EUnitRvt.DUT_DECIMAL_DEGREES;
                     break;
                 case EUnitLin.eUnitNeuGrad:
                     eRevitUnit = EUnitRvt.DUT_GRADS;
                     break;
                 case EUnitLin.eUnitMMpM:
                     eRevitUnit = EUnitRvt.DUT_PERCENTAGE;
-                    dValue *= 100000;
+                    dValue /= 10;
                     break;
                 case EUnitLin.eUnitCMpM:
                     eRevitUnit = EUnitRvt.DUT_PERCENTAGE;
-                    dValue *= 10000;
                     break;
                 case EUnitLin.eUnitMpM:
                     // A metre-per-metre slope is shown as a percentage: 0.02 m/m becomes 2 %.
