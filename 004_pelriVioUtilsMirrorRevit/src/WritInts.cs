@@ -1,8 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
-using pelriVio.UtilsMirror.Extensions;
-using pelriVio.UtilsMirror.General.Extensions;
 using pelriVio.UtilsMirror.Revit;
 using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters;
 using pelriVio.UtilsMirror.Revit.Exceptions;
@@ -12,11 +10,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using TGADesktop.telreTor;
-using BaseEx = pelriVio.UtilsMirror.General.Exceptions;
-using Dbg = pelriVio.UtilsMirror.Diagnostics.Debug;
-using Dlg = pelriVio.UtilsMirror.UI.Dialogs.Dialogs;
-using PW = pelriVio.UtilsMirror.UI.WPF.ProgressWindow;
-using W = pelriVio.UtilsMirror.Revit.Exports.Writers;
 
 namespace pelriVio.UtilsMirror.Revit
 {
@@ -44,7 +37,7 @@ namespace pelriVio.UtilsMirror.Revit
 				return this;
 			return addParam(sName, Guid.Empty, ParameterType.Invalid, BuiltInParameterGroup.INVALID, eUnit, eTypeOrInstance);
 		}
-		public WritingTransaction_InternalDefs addParam(ELinParams param, pelriVio.UtilsMirror.General.Enums.EUnit eUnit = pelriVio.UtilsMirror.General.Enums.EUnit.eUnitText, ETypeOrInstance eTypeOrInstance = ETypeOrInstance.eDefault) {
+		public WritingTransaction_InternalDefs addParam(SharedParamDefs.EParams param, pelriVio.UtilsMirror.General.Enums.EUnit eUnit = pelriVio.UtilsMirror.General.Enums.EUnit.eUnitText, ETypeOrInstance eTypeOrInstance = ETypeOrInstance.eDefault) {
 			if (bInvalidTarget || bInvalidState)
 				return this;
 			return addParam(param.ToString(), Guid.Empty, ParameterType.Invalid, BuiltInParameterGroup.INVALID, eUnit, eTypeOrInstance);
@@ -185,7 +178,7 @@ namespace pelriVio.UtilsMirror.Revit
 			return this.addParam(sName, sValue, Guid.Empty, ParameterType.Invalid, BuiltInParameterGroup.INVALID, eUnit, eCreationMode, eTypeOrInstance);
 		}
 
-		public WritingTransaction_ToElement addParam(ELinParams param, string sValue, pelriVio.UtilsMirror.General.Enums.EUnit eUnit = pelriVio.UtilsMirror.General.Enums.EUnit.eUnitText, ECreationMode eCreationMode = ECreationMode.eCreate, ETypeOrInstance eTypeOrInstance = ETypeOrInstance.eDefault) {
+		public WritingTransaction_ToElement addParam(SharedParamDefs.EParams param, string sValue, pelriVio.UtilsMirror.General.Enums.EUnit eUnit = pelriVio.UtilsMirror.General.Enums.EUnit.eUnitText, ECreationMode eCreationMode = ECreationMode.eCreate, ETypeOrInstance eTypeOrInstance = ETypeOrInstance.eDefault) {
 			if (bInvalidTarget || bInvalidState)
 				return this;
 			return addParam(param.ToString(), sValue, Guid.Empty, ParameterType.Invalid, BuiltInParameterGroup.INVALID, eUnit, eCreationMode, eTypeOrInstance);

@@ -23,6 +23,12 @@ namespace System.Windows
 
 		public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button) => Show(messageBoxText, caption, button, MessageBoxImage.None);
 
+		public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon, MessageBoxResult defaultResult)
+		{
+			Show(messageBoxText, caption, MessageBoxButton.OK, icon);
+			return defaultResult;
+		}
+
 		public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon)
 		{
 			lock (Shown)

@@ -22,7 +22,8 @@ namespace TGADesktop
 			foreach (CmdHandler.WrapperCallback callback in new CmdHandler.WrapperCallback[] {
 				CmdHandler.GatherMaterial, CmdHandler.GTechGetDesktopSettings, CmdHandler.GTechGetEprops, CmdHandler.GTechRadiatorCoordSys,
 				CmdHandler.GTechRoomLabel, CmdHandler.GTechUpdateRoomLabel, CmdHandler.UpdateHandleMap, CmdHandler.ProcessCommandBatch,
-				CmdHandler.GTechGetDistance, CmdHandler.GTechSelectElement, CmdHandler.GTechShowElements, CmdHandler.GTechZoomElements })
+				CmdHandler.GTechGetDistance, CmdHandler.GTechSelectElement, CmdHandler.GTechShowElements, CmdHandler.GTechZoomElements,
+				pelriVio.UtilsMirror.Revit.CommandWrappers.WriteMetaDataToElem.execute })
 			{
 				CmdHandler.defWrapperCallback(callback.Method.Name, callback);
 			}

@@ -88,8 +88,11 @@ namespace Autodesk.Revit.DB
 			return deleted;
 		}
 
+		partial void Removing(Element element);
+
 		private void Remove(Element e, List<ElementId> deleted)
 		{
+			Removing(e);
 			foreach (Element dependent in elements.Values.Where(d => d != e && d.DependsOn(e.Id)).ToList())
 				Remove(dependent, deleted);
 			Changed(null, () => elements[e.Id.IntegerValue] = e);

@@ -122,7 +122,7 @@ namespace Autodesk.Revit.DB
 		public Curve Curve { get; set; }
 	}
 
-	public class Category
+	public partial class Category
 	{
 		private static readonly Dictionary<BuiltInCategory, Category> s_categories = new Dictionary<BuiltInCategory, Category>();
 

@@ -4,7 +4,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using System.Windows;
 using pelriVio.UtilsMirror.Revit.DataStorage;
-using pelriVio.UtilsMirror.Revit.Elements;
+using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters;
 using pelriVio.UtilsMirror.Revit.TransactionHandling;
 
 namespace pelriVio.UtilsMirror.Revit.CommandWrappers {

@@ -17,9 +17,7 @@ using pelriVio.UtilsMirror.Revit.TransactionHandling;
 using TGADesktop.telreTor;
 
 using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMapper;
-using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.Utils;
 
-using pelriVio.UtilsMirror.Revit.RevitDB.ElementFilters;
 
 using pelriVio.UtilsMirror.General.PrimitiveUtils;
 using pelriVio.UtilsMirror.General;
@@ -1003,7 +1001,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                         if (m.copy)
                             curParamToBeWritten = param.getCopy();
                         else
+                        {
+                            // The entity is ParamNameMapper's own; renamed in place it would stay renamed for the session.
+                            param.paramEntity = param.getCopy().paramEntity;
                             curParamToBeWritten = param;
+                        }
 
 
                         curParamToBeWritten.paramEntity.sGroupName = m.mappedGroup;
@@ -1203,7 +1205,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
         private ExternalDefinition getExternalDefinition(Guid guid)
         {
             ExternalDefinition extDef = null;
-            if (extDefsCache.Count == 0)
+            if (!extDefsCache.ContainsKey(guid))
             {
                 DefinitionFile defFile = SharedParametersManager.getInstance().uiApp.Application.OpenSharedParameterFile();
                 if (defFile == null)

@@ -17,6 +17,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 		public ExternalDefinition	extDef;
 		public string				sValue;
 		public EUnit?				eUnit;
+		public WritingTransaction_v2.ECreationMode		creationMode;
+		public WritingTransaction_v2.ETypeOrInstance	typeOrInstanceParameter;
+		public Parameter			targetRevitParam;
 
 		/// <summary>
 		/// Builds the predefined form; the model-parameter fields stay null.
@@ -37,6 +40,18 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 		}
 
 		/// <summary>
+		/// The predefined form with the type-or-instance choice and the creation mode of
+		/// WritingTransaction_v2; a type parameter is one that eType names.
+		/// </summary>
+		public ParamToBeWritten(string sGroupName, string sName, string sValue, Guid guid, ParameterType paramType, BuiltInParameterGroup builtInParameterGroup, string sDescription, EUnit eUnit,
+							 WritingTransaction_v2.ETypeOrInstance eTypeOrInstance, WritingTransaction_v2.ECreationMode eCreationMode)
+			: this(sGroupName, sName, sValue, guid, paramType, builtInParameterGroup, sDescription, eUnit, eTypeOrInstance == WritingTransaction_v2.ETypeOrInstance.eType)
+		{
+			this.typeOrInstanceParameter = eTypeOrInstance;
+			this.creationMode = eCreationMode;
+		}
+
+		/// <summary>
 		/// Builds the model form; sValue and eUnit stay null, so getCopy on such an instance takes
 		/// the second branch.
 		/// </summary>
@@ -54,9 +69,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 			// The copy builds a new ParamEntity, but any external definition set on the original
 			// is not carried over.
 			if (paramEntity != null)
-				return new ParamToBeWritten(paramEntity.sGroupName, paramEntity.sParamName, sValue, paramEntity.guid, paramEntity.dataType, paramEntity.builtInParameterGroup, paramEntity.sDescription, eUnit.Value, paramEntity.bIsTypeParam);
+				return new ParamToBeWritten(paramEntity.sGroupName, paramEntity.sParamName, sValue, paramEntity.guid, paramEntity.dataType, paramEntity.builtInParameterGroup, paramEntity.sDescription, eUnit.Value, paramEntity.bIsTypeParam) { creationMode = creationMode, typeOrInstanceParameter = typeOrInstanceParameter };
 			if (plainRevitParam != null)
-				return new ParamToBeWritten(plainRevitParam);
+				return new ParamToBeWritten(plainRevitParam) { creationMode = creationMode, typeOrInstanceParameter = typeOrInstanceParameter };
 			return null;
 		}
 

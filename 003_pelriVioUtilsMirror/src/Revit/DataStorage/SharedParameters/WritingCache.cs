@@ -45,6 +45,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 			// value: true/false
 			// 
 			internal Dictionary<Guid, bool> mpParamNamesAlreadyWrittenToSharedParamsFile = new Dictionary<Guid, bool>();
+
+			// key: id and unique id of a tagged element
+			// value: ids of the families of the tags on it
+			// 
+			internal Dictionary<String, List<ElementId>> mpTaggedElement2TagFamilyIds;
 		}
 
 		private WritingCacheData cacheData = null;
@@ -84,7 +89,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 
 		// should the shared param file contents be in sync with the Internaldefinitions AND should this thus be checked / performed?
 		//
-		internal bool isSharedParametersFileToBeSynced( List<ParamToBeWritten> paramsToBeWritten )
+		internal bool isSharedParametersFileToBeSynced( IEnumerable<ParamToBeWritten> paramsToBeWritten )
 		{
 			// Without a cache nothing records a previous sync, so a sync is always requested.
 			if( cacheData == null )
@@ -122,7 +127,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 		/// Marks every guid in the list as written, so a later isSharedParametersFileToBeSynced
 		/// with the same guids returns false.
 		/// </summary>
-		internal void setSharedParametersFileSyncedInitially( List<ParamToBeWritten> paramsToBeWritten )
+		internal void setSharedParametersFileSyncedInitially( IEnumerable<ParamToBeWritten> paramsToBeWritten )
 		{
 			if( cacheData == null )
 				return;
@@ -274,6 +279,38 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 			}
 			
 			return mpGuid2ExternalDefinitions;
+		}
+
+		/// <summary>
+		/// The families of the tags on the element of the active document; null when no tag is on
+		/// it.
+		/// </summary>
+		internal IEnumerable<ElementId> getTagsFamilyIds( String idOrUniqueId )
+		{
+			Dictionary<String, List<ElementId>> mpTaggedElement2TagFamilyIds = isCacheEnabled() ? cacheData.mpTaggedElement2TagFamilyIds : null;
+			if( mpTaggedElement2TagFamilyIds == null )
+			{
+				mpTaggedElement2TagFamilyIds = new Dictionary<String, List<ElementId>>();
+				Document doc = SharedParametersManager.getInstance().uiApp.ActiveUIDocument.Document;
+				foreach( IndependentTag tag in new FilteredElementCollector( doc ).OfClass( typeof( IndependentTag ) ) )
+				{
+					Element tagged = doc.GetElement( tag.TaggedLocalElementId );
+					FamilySymbol tagType = doc.GetElement( tag.GetTypeId() ) as FamilySymbol;
+					if( tagged == null || tagType == null )
+						continue;
+					List<ElementId> ids;
+					if( !mpTaggedElement2TagFamilyIds.TryGetValue( tagged.UniqueId, out ids ) )
+						mpTaggedElement2TagFamilyIds[ tagged.UniqueId ] = mpTaggedElement2TagFamilyIds[ tagged.Id.ToString() ] = ids = new List<ElementId>();
+					if( !ids.Contains( tagType.Family.Id ) )
+						ids.Add( tagType.Family.Id );
+				}
+				if( isCacheEnabled() )
+					cacheData.mpTaggedElement2TagFamilyIds = mpTaggedElement2TagFamilyIds;
+			}
+
+			List<ElementId> tagFamilyIds;
+			mpTaggedElement2TagFamilyIds.TryGetValue( idOrUniqueId, out tagFamilyIds );
+			return tagFamilyIds;
 		}
 
 		/// <summary>

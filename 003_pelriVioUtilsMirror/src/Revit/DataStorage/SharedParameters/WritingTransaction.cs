@@ -18,9 +18,7 @@ using pelriVio.UtilsMirror.General;
 using static pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamDefs;
 using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsPurger;
 using static pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParametersManager;
-using pelriVio.UtilsMirror.Revit.ApplicationComponents;
 using pelriVio.UtilsMirror.General.PrimitiveUtils;
-using pelriVio.UtilsMirror.Revit.ExportSetup;
 #endregion
 
 namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {

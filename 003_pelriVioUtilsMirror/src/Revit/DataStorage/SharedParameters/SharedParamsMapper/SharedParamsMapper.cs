@@ -72,8 +72,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
             if (instance == null)
             {
                 // Before getInstance has run, callers get a throwaway instance whose
-                // projectMapping is null, so IsActive is false and paths start from an empty
-                // PathRevitMain.
+                // projectMapping is null, so IsActive is false.
                 return new SharedParamsMapper();
             }
             return instance;
@@ -86,10 +85,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
 
         private SharedParamsMapper()
         {
-            PathRevitMain = "";
+            PathRevitMain = SharedParametersManager.getRevitMainPath();
 
-            // PathRevitMain is taken from the first loaded module whose name contains "RevitMain";
-            // the support and user-standard folders are resolved next to its parent directory.
+            // PathRevitMain is the manager's Revit main path (the add-in's module), or the first
+            // loaded module whose name contains "RevitMain"; the support and user-standard folders
+            // are resolved next to it.
             Assembly[] loadedAssemblies = AppDomain.CurrentDomain.GetAssemblies();
             foreach (Assembly curAssemb in loadedAssemblies)
             {

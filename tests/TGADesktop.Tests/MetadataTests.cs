@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+using pelriVio.UtilsMirror.Revit.DataStorage;
+using RevitHost;
+using TGADesktop.telreTor;
+using Xunit;
+
+namespace TGADesktop.Tests
+{
+	public class MetadataTests
+	{
+		internal static string Param(string name, string value, string unit = "1000001") =>
+			"[" + name + "]\r\nvalue:" + value + "\r\nunit:" + unit + "\r\n[ENDE_" + name + "]\r\n";
+
+		private static string Element(string id, string attributes) =>
+			"[Element]\r\nelementId:" + id + "\r\n[Attributes]\r\n" + attributes + "[ENDE_Attributes]\r\n[ENDE_Element]\r\n";
+
+		[Fact]
+		public void WriteMetaDataToElem_WritesAttributesAndEedAndRefusesMissingOrUnknownIds()
+		{
+			using (Host host = HostRun.Start())
+			{
+				Element room = SharedParameterTests.Room(host);
+				string node = "[Element]\r\nelementId:" + room.UniqueId + "\r\n[Attributes]\r\n" + Param("LIN_MANUFACTURER", "ACME") +
+					"[Attribute]\r\nname:LIN_VP_WIDTH\r\nvalue:250\r\nunit:1004\r\n[ENDE_Attribute]\r\n[ENDE_Attributes]\r\n" +
+					"[EED]\r\n1001:liNear\r\n1000:product 4711\r\n[ENDE_EED]\r\n[ENDE_Element]";
+				Assert.Equal("Success", host.Call("execute", node).m_strName);
+
+				Assert.Equal("ACME", room.get_Parameter(SharedParameterTests.GuidOf("LIN_MANUFACTURER")).AsString());
+				Assert.Equal(250 / 304.8, room.get_Parameter(SharedParameterTests.GuidOf("LIN_VP_WIDTH")).AsDouble(), 9);
+				IList<short> codes;
+				IList<string> values;
+				EedManager.readEed(host.Document, "liNear", room, out codes, out values);
+				Assert.Equal(new short[] { 1001, 1000 }, codes);
+				Assert.Equal(new[] { "liNear", "product 4711" }, values);
+
+				Assert.Equal("Failure", host.Call("execute", "[Element]\r\n[ENDE_Element]").m_strName);
+				Assert.Equal("Failure", host.Call("execute", Element("999", Param("LIN_STLB", "x"))).m_strName);
+			}
+		}
+
+		[Fact]
+		public void MetadataBatch_WritesNewParametersToEachElementIntoAFileThatHoldsOthers()
+		{
+			using (Host host = HostRun.Start())
+			{
+				Element a = SharedParameterTests.Room(host), b = SharedParameterTests.Room(host);
+				Assert.Equal("Success", host.Call("execute", Element(a.Id.ToString(), Param("LIN_MANUFACTURER", "ACME"))).m_strName);
+
+				string batch = "[MetadataBatch]\r\n" + Element(a.Id.ToString(), Param("LIN_ARTICLE_NUMBER", "A-1")) +
+					Element(b.Id.ToString(), Param("LIN_STLB", "B-2") + Param("LIN_ARTICLE_NUMBER", "B-1")) + "[ENDE_MetadataBatch]";
+				Assert.Equal("Success", host.Call("execute", batch).m_strName);
+				Assert.Empty(System.Windows.MessageBox.Shown);
+				Assert.Equal("A-1", a.get_Parameter(SharedParameterTests.GuidOf("LIN_ARTICLE_NUMBER")).AsString());
+				Assert.Equal("B-2", b.get_Parameter(SharedParameterTests.GuidOf("LIN_STLB")).AsString());
+				Assert.Equal("B-1", b.get_Parameter(SharedParameterTests.GuidOf("LIN_ARTICLE_NUMBER")).AsString());
+			}
+		}
+
+		[Fact]
+		public void ExtensibleStorageAndEed_WriteAndReadBackAndEedKeepsValuesMarkedWithQuestionMark()
+		{
+			using (Host host = HostRun.Start())
+			{
+				Element room = SharedParameterTests.Room(host);
+				Assert.True(ExtensibleStorageManager.appendToElement(host.Document, room.Id, "ProductData", "4711"));
+				Assert.Equal("4711", ExtensibleStorageManager.getStringFromElement(host.Document, room.Id, "ProductData"));
+
+				Assert.True(EedManager.writeToElementViaProNode(host.Document, room, SharedParameterTests.Node("[EED]\r\n1001:liNear\r\n1000:first\r\n1070:7\r\n[ENDE_EED]")));
+				Assert.True(EedManager.writeToElementViaProNode(host.Document, room, SharedParameterTests.Node("[EED]\r\n1001:liNear\r\n1000:?\r\n1070:8\r\n[ENDE_EED]")));
+				IList<short> codes;
+				IList<string> values;
+				EedManager.readEed(host.Document, "liNear", room, out codes, out values);
+				Assert.Equal(new short[] { 1001, 1000, 1070 }, codes);
+				Assert.Equal(new[] { "liNear", "first", "8" }, values);
+
+				Assert.False(EedManager.writeToElementViaProNode(host.Document, room, SharedParameterTests.Node("[EED]\r\n1000:no application\r\n[ENDE_EED]")));
+			}
+		}
+	}
+}

@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
+using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters;
+using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMapper;
+using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsPurger;
+using pelriVio.UtilsMirror.Revit.TransactionHandling;
+using RevitHost;
+using TGADesktop.telreTor;
+using Xunit;
+
+namespace TGADesktop.Tests
+{
+	public class SharedParameterTests
+	{
+		internal static Element Room(Host host)
+		{
+			host.Lines("ROOM Office 101");
+			return new FilteredElementCollector(host.Document).OfClass(typeof(Autodesk.Revit.DB.Architecture.Room)).Last();
+		}
+
+		internal static Guid GuidOf(string name) => ParamNameMapper.getInstance().getParamEntityByName(name).guid;
+
+		internal static ProNode Node(string text)
+		{
+			var node = new ProNode("");
+			Assert.True(node.readFromString(text));
+			return node;
+		}
+
+		/// <summary>A generic model family with one type, its document still open for editing.</summary>
+		private static Document FamilyDocument(Host host)
+		{
+			string template = Path.GetTempFileName();
+			Document familyDoc = host.Application.NewFamilyDocument(template);
+			File.Delete(template);
+			using (var t = new Transaction(familyDoc, "Type"))
+			{
+				t.Start();
+				familyDoc.FamilyManager.NewType("Standard");
+				t.Commit();
+			}
+			return familyDoc;
+		}
+
+		private static FamilyInstance Instance(Host host)
+		{
+			Family family = FamilyDocument(host).LoadFamily(host.Document, null);
+			var symbol = (FamilySymbol)host.Document.GetElement(family.GetFamilySymbolIds().First());
+			using (var t = new Transaction(host.Document, "Place"))
+			{
+				t.Start();
+				symbol.Activate();
+				FamilyInstance instance = host.Document.Create.NewFamilyInstance(XYZ.Zero, symbol, StructuralType.NonStructural);
+				t.Commit();
+				return instance;
+			}
+		}
+
+		private static string SharedParameterFile(Host host) => File.ReadAllText(host.Application.SharedParametersFilename);
+
+		[Fact]
+		public void WriteParameters_ToAFamilyInstanceAndIntoAFamilyDocument()
+		{
+			using (Host host = HostRun.Start())
+			{
+				FamilyInstance instance = Instance(host);
+				SharedParametersManager manager = SharedParametersManager.getInstance(host.UiApp);
+				Assert.True(manager.writeParameters(instance)
+					.addParamByEnum(SharedParamDefs.EParams.LIN_MANUFACTURER, "ACME")
+					.addParamByName("Custom_Note", "hello")
+					.submit());
+				Assert.Equal("ACME", instance.get_Parameter(GuidOf("LIN_MANUFACTURER")).AsString());
+				Assert.Equal("hello", instance.LookupParameter("Custom_Note").AsString());
+				Assert.Contains("PARAM\t" + GuidOf("LIN_MANUFACTURER") + "\tLIN_MANUFACTURER\tTEXT\t\t", SharedParameterFile(host));
+				Assert.Contains("\tCustom_Note\tTEXT\t\t", SharedParameterFile(host));
+
+				Document familyDoc = FamilyDocument(host);
+				Assert.True(manager.writeParameters(familyDoc).addParamByEnum(SharedParamDefs.EParams.LIN_LONG_DESCRIPTION, "long").submit());
+				Assert.True(familyDoc.FamilyManager.get_Parameter(GuidOf("LIN_LONG_DESCRIPTION")).IsInstance);
+			}
+		}
+
+		[Fact]
+		public void WriteParamsViaProNode_SkipsLinParamsOrWritesOnlyTheNamedOnes_AndInternalDefinitions()
+		{
+			using (Host host = HostRun.Start())
+			{
+				FamilyInstance instance = Instance(host);
+				ProNode node = Node("[Params]\r\n" + MetadataTests.Param("LIN_MANUFACTURER", "ACME") + MetadataTests.Param("Custom_Flow", "12") + MetadataTests.Param("Custom_Note", "n") + "[ENDE_Params]");
+				SharedParametersManager manager = SharedParametersManager.getInstance(host.UiApp);
+
+				Assert.True(manager.writeParamsViaProNode(node, instance, true, null));
+				Assert.Null(instance.get_Parameter(GuidOf("LIN_MANUFACTURER")));
+				Assert.Equal("12", instance.LookupParameter("Custom_Flow").AsString());
+				Assert.Equal("n", instance.LookupParameter("Custom_Note").AsString());
+
+				Assert.True(manager.writeParamsViaProNode(node, instance, false, new List<string> { "LIN_MANUFACTURER" }));
+				Assert.Equal("ACME", instance.get_Parameter(GuidOf("LIN_MANUFACTURER")).AsString());
+
+				Document familyDoc = FamilyDocument(host);
+				using (LinTransaction t = TransactionManager.getTransaction(familyDoc, "Family"))
+				{
+					Assert.True(manager.writeInternalDefinitionsViaProNode(node, familyDoc));
+					t.commit();
+				}
+				Assert.Equal(new[] { "Custom_Flow", "Custom_Note", "LIN_MANUFACTURER" },
+					familyDoc.FamilyManager.GetParameters().Where(p => p.IsShared).Select(p => p.Definition.Name).OrderBy(n => n, StringComparer.Ordinal));
+			}
+		}
+
+		[Fact]
+		public void SharedParamsMapper_WritesAMappingFileAndReadsItBack_AndTheProjectMappingRenamesWrittenParameters()
+		{
+			using (Host host = HostRun.Start())
+			{
+				Element room = Room(host);
+				SharedParamsMapper mapper = SharedParamsMapper.getInstance(host.UiApp, host.Document);
+				var mapping = new MappingFile("", 1, MappingFile.EMappingSource.eUserStandardsFolder);
+				mapping.setMappings(new List<SingleMapping> { new SingleMapping { originalGroup = SharedParamDefs.ParamGroups.LINEAR_COMMON, originalName = "LIN_MANUFACTURER", mappedGroup = "Custom", mappedName = "Hersteller" } });
+				mapper.createCopy(mapping, "Office");
+				string file = Path.Combine(Path.GetDirectoryName(typeof(SharedParamsMapper).Assembly.Location), "User-Standards", "Shared Param Mappings", mapping.ID + ".map");
+				try
+				{
+					MappingFile read = mapper.AllMappingsForGui.Single(m => m.ID == mapping.ID);
+					Assert.Equal("Office-1", read.Name);
+					Assert.Equal("Hersteller", read.getSingleMapping(SharedParamDefs.ParamGroups.LINEAR_COMMON, "LIN_MANUFACTURER").mappedName);
+					Assert.True(read.getSingleMapping(SharedParamDefs.ParamGroups.LINEAR_COMMON, "LIN_ARTICLE_NUMBER").IsDefault);
+
+					mapper.setProjectMapping(File.ReadAllText(file));
+					Assert.True(mapper.AllMappingsForGui.Single(m => m.ID == mapping.ID).IsActive);
+					Assert.True(SharedParametersManager.getInstance(host.UiApp).writeParamsViaProNode(Node("[A]\r\n" + MetadataTests.Param("LIN_MANUFACTURER", "ACME") + "[ENDE_A]"), room.Id));
+					Assert.Equal("ACME", room.LookupParameter("Hersteller").AsString());
+					Assert.Null(room.LookupParameter("LIN_MANUFACTURER"));
+					Assert.Equal("LIN_MANUFACTURER", ParamNameMapper.getInstance().getParamEntityByName("LIN_MANUFACTURER").sParamName);
+				}
+				finally
+				{
+					File.Delete(file);
+				}
+			}
+		}
+
+		[Fact]
+		public void SharedParamsPurger_DeletesByNameAndByGuidAndKeepsTheOthers()
+		{
+			using (Host host = HostRun.Start())
+			{
+				Element room = Room(host);
+				SharedParametersManager.getInstance(host.UiApp).writeParamsViaProNode(Node("[A]\r\n" + MetadataTests.Param("LIN_MANUFACTURER", "ACME") +
+					MetadataTests.Param("LIN_STLB", "s") + MetadataTests.Param("LIN_ARTICLE_NUMBER", "A-1") + "[ENDE_A]"), room.Id);
+				SharedParamsPurger purger = SharedParamsPurger.getInstance();
+				purger.uiApp = host.UiApp;
+
+				purger.delete().byName("LIN_MANUFACTURER").byGuid(GuidOf("LIN_STLB")).submit();
+				Assert.Equal(new[] { "LIN_ARTICLE_NUMBER" }, purger.getAllInternalDefinitions().Select(d => d.Name));
+				Assert.Null(room.get_Parameter(GuidOf("LIN_MANUFACTURER")));
+				Assert.Null(room.get_Parameter(GuidOf("LIN_STLB")));
+				Assert.Equal("A-1", room.get_Parameter(GuidOf("LIN_ARTICLE_NUMBER")).AsString());
+
+				List<InternalDefinitionModel> definitions = purger.getAllInternalDefinitions();
+				definitions[0].IsToBePurged = true;
+				purger.deleteInternalDefinitionsByIsToBeDeletedProperty(definitions);
+				Assert.Empty(purger.getAllInternalDefinitions());
+			}
+		}
+	}
+}
