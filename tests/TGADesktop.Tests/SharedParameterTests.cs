@@ -75,6 +75,8 @@ namespace TGADesktop.Tests
 					.submit());
 				Assert.Equal("ACME", instance.get_Parameter(GuidOf("LIN_MANUFACTURER")).AsString());
 				Assert.Equal("hello", instance.LookupParameter("Custom_Note").AsString());
+				// Revit had no shared parameter file: it is made where the shipped settings say.
+				Assert.Equal(Path.Combine(Path.GetDirectoryName(SharedParametersManager.getRevitMainPath()), "Support", "liNear_SharedParameters.txt"), host.Application.SharedParametersFilename);
 				Assert.Contains("PARAM\t" + GuidOf("LIN_MANUFACTURER") + "\tLIN_MANUFACTURER\tTEXT\t\t", SharedParameterFile(host));
 				Assert.Contains("\tCustom_Note\tTEXT\t\t", SharedParameterFile(host));
 
@@ -98,7 +100,12 @@ namespace TGADesktop.Tests
 				Assert.Equal("12", instance.LookupParameter("Custom_Flow").AsString());
 				Assert.Equal("n", instance.LookupParameter("Custom_Note").AsString());
 
-				Assert.True(manager.writeParamsViaProNode(node, instance, false, new List<string> { "LIN_MANUFACTURER" }));
+				// Inside a transaction of the project, as the model creator writes them.
+				using (LinTransaction t = TransactionManager.getTransaction(host.Document, "Create Model Postprocessing"))
+				{
+					Assert.True(manager.writeParamsViaProNode(node, instance, false, new List<string> { "LIN_MANUFACTURER" }));
+					t.commit();
+				}
 				Assert.Equal("ACME", instance.get_Parameter(GuidOf("LIN_MANUFACTURER")).AsString());
 
 				Document familyDoc = FamilyDocument(host);
@@ -122,7 +129,7 @@ namespace TGADesktop.Tests
 				var mapping = new MappingFile("", 1, MappingFile.EMappingSource.eUserStandardsFolder);
 				mapping.setMappings(new List<SingleMapping> { new SingleMapping { originalGroup = SharedParamDefs.ParamGroups.LINEAR_COMMON, originalName = "LIN_MANUFACTURER", mappedGroup = "Custom", mappedName = "Hersteller" } });
 				mapper.createCopy(mapping, "Office");
-				string file = Path.Combine(Path.GetDirectoryName(typeof(SharedParamsMapper).Assembly.Location), "User-Standards", "Shared Param Mappings", mapping.ID + ".map");
+				string file = Path.Combine(SharedParametersManager.getRevitMainPath(), "..", "User-Standards", "Shared Param Mappings", mapping.ID + ".map");
 				try
 				{
 					MappingFile read = mapper.AllMappingsForGui.Single(m => m.ID == mapping.ID);

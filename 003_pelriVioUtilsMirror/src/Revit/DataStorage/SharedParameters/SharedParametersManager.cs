@@ -87,11 +87,12 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 		#region settings
 
 		/// <summary>
-		/// The add-in's module; its Support folder is beside it ("..\Support").
+		/// The add-in's module where it is installed (also when the host runs a shadow copy of
+		/// it); its Support folder is beside it ("..\Support").
 		/// </summary>
 		public static string getRevitMainPath()
 		{
-			return typeof( SharedParametersManager ).Assembly.Location;
+			return new Uri( typeof( SharedParametersManager ).Assembly.CodeBase ).LocalPath;
 		}
 
 		private static string getSetting( string sKey )
