@@ -68,8 +68,45 @@ namespace Autodesk.Revit.DB
 		public static double Convert(double value, DisplayUnitType currentDisplayUnit, DisplayUnitType desiredDisplayUnit)
 		{
 			if (Of(currentDisplayUnit).Item1 != Of(desiredDisplayUnit).Item1)
-				throw new Autodesk.Revit.Exceptions.ArgumentException("The display units do not measure the same.");
+				throw new Autodesk.Revit.Exceptions.ArgumentsInconsistentException("The display units do not measure the same.");
 			return ConvertFromInternalUnits(ConvertToInternalUnits(value, currentDisplayUnit), desiredDisplayUnit);
 		}
+	}
+
+	public partial class Parameter
+	{
+		/// <summary>The display unit of the parameter's kind in a metric project; a plain number for the other kinds.</summary>
+		public DisplayUnitType DisplayUnitType
+		{
+			get
+			{
+				switch (Definition.ParameterType)
+				{
+					case ParameterType.Length: return DisplayUnitType.DUT_MILLIMETERS;
+					case ParameterType.Area: return DisplayUnitType.DUT_SQUARE_METERS;
+					case ParameterType.Volume: return DisplayUnitType.DUT_CUBIC_METERS;
+					case ParameterType.Angle: return DisplayUnitType.DUT_DECIMAL_DEGREES;
+					case ParameterType.HVACTemperature: case ParameterType.PipingTemperature: return DisplayUnitType.DUT_CELSIUS;
+					case ParameterType.HVACTemperatureDifference: case ParameterType.PipingTemperatureDifference: return DisplayUnitType.DUT_CELSIUS_DIFFERENCE;
+					case ParameterType.Mass: return DisplayUnitType.DUT_KILOGRAMS_MASS;
+					case ParameterType.Period: case ParameterType.TimeInterval: return DisplayUnitType.DUT_SECONDS;
+					case ParameterType.HVACAirflow: return DisplayUnitType.DUT_CUBIC_METERS_PER_HOUR;
+					case ParameterType.PipingFlow: return DisplayUnitType.DUT_LITERS_PER_SECOND;
+					case ParameterType.HVACPressure: case ParameterType.PipingPressure: return DisplayUnitType.DUT_PASCALS;
+					case ParameterType.HVACVelocity: case ParameterType.PipingVelocity: return DisplayUnitType.DUT_METERS_PER_SECOND;
+					case ParameterType.HVACPower: return DisplayUnitType.DUT_WATTS;
+					case ParameterType.HVACFactor: return DisplayUnitType.DUT_PERCENTAGE;
+					default: return DisplayUnitType.DUT_GENERAL;
+				}
+			}
+		}
+	}
+}
+
+namespace Autodesk.Revit.Exceptions
+{
+	public class ArgumentsInconsistentException : ArgumentException
+	{
+		public ArgumentsInconsistentException(string message) : base(message) { }
 	}
 }
