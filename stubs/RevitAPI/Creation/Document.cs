@@ -11,7 +11,7 @@ namespace Autodesk.Revit.Creation
 
 		internal ItemFactoryBase(Autodesk.Revit.DB.Document document) { this.document = document; }
 
-		public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, StructuralType structuralType) => NewFamilyInstance(location, symbol, null, structuralType);
+		public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, StructuralType structuralType) => NewFamilyInstance(location, symbol, (Element)null, structuralType);
 
 		public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, StructuralType structuralType)
 		{
