@@ -12,7 +12,7 @@ namespace TGADesktop.Tests
 	{
 		static void Near(XYZ expected, XYZ actual) => Assert.True(expected.IsAlmostEqualTo(actual, 1e-6), expected + " != " + actual);
 
-		static T InTransaction<T>(Document doc, Func<T> change)
+		internal static T InTransaction<T>(Document doc, Func<T> change)
 		{
 			using (var tx = new Transaction(doc, "change"))
 			{

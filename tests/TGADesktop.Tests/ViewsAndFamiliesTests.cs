@@ -16,19 +16,10 @@ namespace TGADesktop.Tests
 {
 	public class ViewsAndFamiliesTests
 	{
-		internal static Document NewProject(string version = "2021") => new Application(version).NewProjectDocument(UnitSystem.Metric);
+		private static Document NewProject(string version = "2021") => new Application(version).NewProjectDocument(UnitSystem.Metric);
 
-		/// <summary>Adds elements as the host would (Revit's projects come with views and view types).</summary>
-		internal static T Add<T>(Document doc, T element) where T : Element
-		{
-			using (var t = new Transaction(doc, "host"))
-			{
-				t.Start();
-				doc.AddElement(element);
-				t.Commit();
-			}
-			return element;
-		}
+		/// <summary>Adds an element as the host would (Revit's projects come with views and view types).</summary>
+		private static T Add<T>(Document doc, T element) where T : Element => GeometryTests.InTransaction(doc, () => doc.AddElement(element));
 
 		[Fact]
 		public void FamilyLoader_LoadsSymbolFromSupportFolderOnce()
@@ -54,6 +45,34 @@ namespace TGADesktop.Tests
 			Assert.NotNull(FamilyLoader.loadRevitFamilySymbolFromSupportFolder("pelriVio Connection Line", "Standard", NewProject("2022")));
 			Assert.Null(FamilyLoader.loadRevitFamilySymbolFromSupportFolder("pelriVio Connection Line", "Standard", NewProject("2023")));
 		}
+
+		[Fact]
+		public void VisualHelpers_FilterOnceLinesAndTagsInsertedAndDeleted()
+		{
+			Document doc = NewProject();
+			doc.ActiveView = Add(doc, new View(ViewType.FloorPlan, "Plan"));
+			Assert.True(VisualHelpers.insertConnectionLine(doc, new XYZ(1, 1, 0), new XYZ(4, 5, 0)));
+			Assert.True(VisualHelpers.insertWarningTag(doc, new XYZ(2, 2, 1)));
+			// A second tag within 10 mm of the first is not placed.
+			Assert.True(VisualHelpers.insertWarningTag(doc, new XYZ(2, 2, 1 + 5 / 304.8)));
+			ParameterFilterElement filter = FilterUtils.getFilterInProject(doc, VisualHelpers.FILTERNAME_VISUALHELPER);
+			Assert.Equal(new[] { filter.Id }, doc.ActiveView.GetFilters());
+			Assert.Equal(0, doc.ActiveView.GetFilterOverrides(filter.Id).ProjectionLineColor.Green);
+			FamilyInstance[] placed = Instances(doc);
+			Assert.Equal(new[] { "pelriVio Connection Line", "pelriVio Warning Tag" }, placed.Select(i => i.Symbol.FamilyName));
+			Assert.Equal(5, placed[0].LookupParameter("Length").AsDouble(), 9);
+			Assert.True(placed[0].GetTotalTransform().BasisY.IsAlmostEqualTo(new XYZ(0.6, 0.8, 0)));
+			Assert.True(placed[0].GetTotalTransform().Origin.IsAlmostEqualTo(new XYZ(1, 1, 0)));
+
+			VisualHelpers.deleteConnectionLines(doc);
+			Assert.Equal(new[] { placed[1] }, Instances(doc));
+			VisualHelpers.deleteAll(doc);
+			Assert.Empty(Instances(doc));
+			Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(Family)));
+			Assert.False(doc.IsModifiable);
+		}
+
+		private static FamilyInstance[] Instances(Document doc) => new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().ToArray();
 
 		[Fact]
 		public void FilterUtils_FindsFilterInProjectAndInView()

@@ -200,11 +200,11 @@ namespace pelriVio.UtilsMirror.Revit
         /// </summary>
         public static List<ElementId> getFamilyInstanceIdsByFamilyName(Document doc, string familyName)
         {
-            // Instances are matched by their element Name using equalsNoCase. An empty list means
+            // Instances are matched by their family's name using equalsNoCase. An empty list means
             // no instance matched.
             return new List<ElementId>(new FilteredElementCollector(doc)
                     .OfClass(typeof(FamilyInstance))
-                    .Where(e => e.Name.equalsNoCase(familyName))
+                    .Where(e => ((FamilyInstance)e).Symbol.FamilyName.equalsNoCase(familyName))
                     .Select(x => x.Id));
         }
 
