@@ -57,7 +57,7 @@ namespace Autodesk.Revit.DB
 		public OverrideGraphicSettings GetFilterOverrides(ElementId filterElementId)
 		{
 			OverrideGraphicSettings settings;
-			return new OverrideGraphicSettings(filterOverrides.TryGetValue(filterElementId, out settings) ? settings : null);
+			return filterOverrides.TryGetValue(filterElementId, out settings) ? settings : new OverrideGraphicSettings();
 		}
 
 		public void SetFilterOverrides(ElementId filterElementId, OverrideGraphicSettings overrideGraphicSettings)
@@ -67,20 +67,12 @@ namespace Autodesk.Revit.DB
 			OverrideGraphicSettings old;
 			bool had = filterOverrides.TryGetValue(filterElementId, out old);
 			Document.Changed(this, () => { if (had) filterOverrides[filterElementId] = old; else filterOverrides.Remove(filterElementId); });
-			filterOverrides[filterElementId] = new OverrideGraphicSettings(overrideGraphicSettings);
+			filterOverrides[filterElementId] = overrideGraphicSettings;
 		}
 	}
 
 	public class OverrideGraphicSettings
 	{
-		public OverrideGraphicSettings() { }
-
-		internal OverrideGraphicSettings(OverrideGraphicSettings other)
-		{
-			ProjectionLineColor = other?.ProjectionLineColor;
-			ProjectionFillColor = other?.ProjectionFillColor;
-		}
-
 		public Color ProjectionLineColor { get; private set; }
 
 		public Color ProjectionFillColor { get; private set; }
