@@ -217,6 +217,7 @@ namespace TGADesktop.Tests
 			CompilerResults compiled = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(options,
 				"public class SharedParamDescriptionsWrapper { public static string getDescription(string n) { return \"about \" + n; } }");
 			Assert.NotNull(compiled.CompiledAssembly);
+			File.Delete(options.OutputAssembly);
 			domain.SetData("result", before + "|" + (string)describe.Invoke(null, new object[] { "LIN_X" }));
 		}
 	}
