@@ -36,6 +36,8 @@ namespace RevitHost
 		public Host(string addinManifest, string version = "2021")
 		{
 			Autodesk.Revit.UI.Selection.Selection.ClearPicks();
+			UIDocument.ClearPlacements();
+			Assembly.Load("RevitFramework"); // Revit's own placement, which Revit always has loaded
 			Application = new Application(version);
 			UiApp = new UIApplication(Application);
 			UiApp.ActiveUIDocument = new UIDocument(Application.NewProjectDocument(UnitSystem.Metric));
@@ -63,10 +65,11 @@ namespace RevitHost
 		private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)
 		{
 			Document doc = e.GetDocument();
+			string inOtherDoc = doc == Document ? "" : " in " + doc.Title;
 			foreach (ElementId id in e.GetAddedElementIds())
-				Output.WriteLine("  created " + Describe(doc.GetElement(id)));
+				Output.WriteLine("  created " + Describe(doc.GetElement(id)) + inOtherDoc);
 			foreach (ElementId id in e.GetDeletedElementIds())
-				Output.WriteLine("  deleted " + id);
+				Output.WriteLine("  deleted " + id + inOtherDoc);
 		}
 
 		public static string Describe(Element e) => e == null ? "-" : e.Id + " " + e.UniqueId + " " + e.GetType().Name + " \"" + e.Name + "\"";

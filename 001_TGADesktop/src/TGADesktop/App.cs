@@ -29,7 +29,8 @@ namespace TGADesktop
 				CmdHandler.GatherMaterial, CmdHandler.GTechGetDesktopSettings, CmdHandler.GTechGetEprops, CmdHandler.GTechRadiatorCoordSys,
 				CmdHandler.GTechRoomLabel, CmdHandler.GTechUpdateRoomLabel, CmdHandler.UpdateHandleMap, CmdHandler.ProcessCommandBatch,
 				CmdHandler.GTechGetDistance, CmdHandler.GTechSelectElement, CmdHandler.GTechShowElements, CmdHandler.GTechZoomElements,
-				pelriVio.UtilsMirror.Revit.CommandWrappers.WriteMetaDataToElem.execute })
+				pelriVio.UtilsMirror.Revit.CommandWrappers.WriteMetaDataToElem.execute,
+				DTDrawModelRevit.drawModel, DTDrawModelRevit.linWebCmd_export, DTDrawModelRevit.linWebCmd_annotate, DTDrawModelRevit.linWebCmd_collect })
 			{
 				CmdHandler.defWrapperCallback(callback.Method.Name, callback);
 			}

@@ -158,7 +158,7 @@ namespace Autodesk.Revit.Creation
 	using Autodesk.Revit.DB;
 
 	/// <summary>What the application creates (Application.Create).</summary>
-	public class Application
+	public partial class Application
 	{
 		public CategorySet NewCategorySet() => new CategorySet();
 

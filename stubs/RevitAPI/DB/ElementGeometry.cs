@@ -9,7 +9,7 @@ namespace Autodesk.Revit.DB
 {
 	public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
 
-	public class Options
+	public partial class Options
 	{
 		public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Medium;
 

@@ -160,11 +160,11 @@ namespace Autodesk.Revit.DB
 	}
 
 	/// <summary>A connector of a family document (its coordinate system in family coordinates).</summary>
-	public class ConnectorElement : Element
+	public partial class ConnectorElement : Element
 	{
 		public ConnectorElement(Transform coordinateSystem) { CoordinateSystem = coordinateSystem; }
 
-		public Transform CoordinateSystem { get; }
+		public Transform CoordinateSystem { get; internal set; }
 	}
 
 	public class MEPCurveType : ElementType

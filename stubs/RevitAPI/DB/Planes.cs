@@ -35,6 +35,7 @@ namespace Autodesk.Revit.DB
 				point.Point = t.OfPoint(point.Point);
 			if (curve != null)
 				curve.Curve = curve.Curve.CreateTransformed(t);
+			Transforming(t);
 			return true;
 		}
 	}
@@ -52,7 +53,7 @@ namespace Autodesk.Revit.DB
 		public double Elevation { get; }
 	}
 
-	public class Plane : GeometryObject
+	public partial class Plane : GeometryObject
 	{
 		private Plane(XYZ normal, XYZ origin) { Normal = normal; Origin = origin; }
 

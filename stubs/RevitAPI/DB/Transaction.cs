@@ -38,12 +38,17 @@ namespace Autodesk.Revit.DB
 
 		public TransactionStatus Start()
 		{
-			if (status != TransactionStatus.Uninitialized)
+			if (status == TransactionStatus.Started)
 				throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction has already been started.");
 			if (document.openTransaction != null)
 				throw new Autodesk.Revit.Exceptions.InvalidOperationException("Another transaction is already open in the document.");
 			if (string.IsNullOrEmpty(name))
 				throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction has no name.");
+			// A transaction that has ended may be started again.
+			undo.Clear();
+			added.Clear();
+			modified.Clear();
+			deleted.Clear();
 			document.openTransaction = this;
 			return status = TransactionStatus.Started;
 		}
@@ -167,7 +172,7 @@ namespace Autodesk.Revit.DB
 		FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor);
 	}
 
-	public class FailureHandlingOptions
+	public partial class FailureHandlingOptions
 	{
 		internal IFailuresPreprocessor preprocessor;
 
@@ -192,7 +197,7 @@ namespace Autodesk.Revit.DB
 		public FailureSeverity Severity { get; }
 	}
 
-	public class FailureMessageAccessor
+	public partial class FailureMessageAccessor
 	{
 		internal FailureMessageAccessor(FailureMessage message) { Message = message; }
 
@@ -216,7 +221,7 @@ namespace Autodesk.Revit.DB
 		}
 	}
 
-	public class FailuresAccessor
+	public partial class FailuresAccessor
 	{
 		private readonly Document document;
 

@@ -95,7 +95,8 @@ namespace TGADesktop.ModelCreator {
                                 return fi.Symbol.FamilyName != familySymbol.FamilyName;
                             });
 
-                            // get insertedFamilyInstances
+                            // get insertedFamilyInstances (a replaced instance is among the ids already)
+                            insertedFamilyInstances.Clear();
                             foreach (ElementId elementId in cbElementIds) {
                                 FamilyInstance fi = uiApp.ActiveUIDocument.Document.GetElement(elementId) as FamilyInstance;
                                 if (fi != null) {

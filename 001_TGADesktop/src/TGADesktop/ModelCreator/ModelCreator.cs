@@ -11,6 +11,7 @@ using Autodesk.Revit.UI.Selection;
 using pelriVio.UtilsMirror.General.Logging;
 using pelriVio.UtilsMirror.Revit;
 using pelriVio.UtilsMirror.Revit.DataStorage;
+using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters;
 using pelriVio.UtilsMirror.Revit.ResourceHandling;
 using pelriVio.UtilsMirror.Revit.TransactionHandling;
 using Transform = Autodesk.Revit.DB.Transform;
