@@ -17,11 +17,11 @@ namespace TGADesktop.Tests
 		private const double MM = 1 / 304.8;
 
 		/// <summary>The drawings and family files the products name ("//" makes a path valid for the add-in).</summary>
-		private static string File(string name, string text = "placeholder drawing")
+		private static string TempFile(string name, string text = "placeholder drawing")
 		{
 			string path = Path.Combine(Path.GetTempPath(), "TGADesktop.DrawModelTests", name);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			System.IO.File.WriteAllText(path, text);
+			File.WriteAllText(path, text);
 			return Path.GetDirectoryName(path) + "//" + Path.GetFileName(path);
 		}
 
@@ -33,7 +33,7 @@ namespace TGADesktop.Tests
 
 		/// <summary>A damper from two drawings, its connectors at -200 and +200 mm along X facing out.</summary>
 		private static string[] Damper(params string[] more) => new[] { "HstName:ACME", "Artikelnummer:DK-200", "Kurztext:Damper DN200",
-			"RevitFamilyCategory:DuctAccessory", "FullDwgPath:" + File("Damper.dwg"), "FullDwgPathEinfach:" + File("Damper_simple.dwg"),
+			"RevitFamilyCategory:DuctAccessory", "FullDwgPath:" + TempFile("Damper.dwg"), "FullDwgPathEinfach:" + TempFile("Damper_simple.dwg"),
 			Connector(1, -200, "0:0:1", "0:1:0"), Connector(2, 200, "0:1:0", "0:0:1") }.Concat(more).ToArray();
 
 		private static List<T> All<T>(Host host) => new FilteredElementCollector(host.Document).OfClass(typeof(T)).Cast<T>().ToList();
@@ -87,8 +87,8 @@ namespace TGADesktop.Tests
 		{
 			using (Host host = HostRun.Start())
 			{
-				string valve = File("Valve.rfa", "REVIT FAMILY (stand-in)\nCATEGORY\tOST_MechanicalEquipment\nTYPE\tDN50\n");
-				File(Path.Combine("2021", "Valve.rfa"), "REVIT FAMILY (stand-in)\nCATEGORY\tOST_PipeAccessory\nTYPE\tDN50\n");
+				string valve = TempFile("Valve.rfa", "REVIT FAMILY (stand-in)\nCATEGORY\tOST_MechanicalEquipment\nTYPE\tDN50\n");
+				TempFile(Path.Combine("2021", "Valve.rfa"), "REVIT FAMILY (stand-in)\nCATEGORY\tOST_PipeAccessory\nTYPE\tDN50\n");
 				host.Lines("PLACE 1 2 3");
 				ProNode reply = host.Call("drawModel", Node("HstName:ACME", "FullRfaPath:" + valve, "RfaName:Valve", "RfaType:DN50", "RfaFindFamilyForRunningInstance:true"));
 
@@ -108,8 +108,8 @@ namespace TGADesktop.Tests
 			using (Host host = HostRun.Start())
 			{
 				host.Lines("PLACE 0 10 0\nPLACE 5 10 0");
-				ProNode reply = host.Call("drawModel", Node("HstName:ACME", "Artikelnummer:FL-1", "Kurztext:Flange", "FullDwgPathEinfach:" + File("Flange.dwg"),
-					"multipleInsertions:true", "[DtAnbauteilData]\r\nArtikelnummer:FL-1-B\r\nKurztext:Bolts\r\nFullDwgPathEinfach:" + File("Bolts.dwg") +
+				ProNode reply = host.Call("drawModel", Node("HstName:ACME", "Artikelnummer:FL-1", "Kurztext:Flange", "FullDwgPathEinfach:" + TempFile("Flange.dwg"),
+					"multipleInsertions:true", "[DtAnbauteilData]\r\nArtikelnummer:FL-1-B\r\nKurztext:Bolts\r\nFullDwgPathEinfach:" + TempFile("Bolts.dwg") +
 					"\r\nAttachTranslation:0:0:300\r\n[ENDE_DtAnbauteilData]"));
 
 				List<FamilyInstance> flanges = Placed(host, reply);
@@ -136,7 +136,7 @@ namespace TGADesktop.Tests
 				using (Host host = HostRun.Start())
 				{
 					host.Lines("PLACE 7 0 0");
-					FamilyInstance placed = Placed(host, host.Call("drawModel", Node("HstName:ACME", "FullDwgPath:" + File("Damper.dwg")))).Single();
+					FamilyInstance placed = Placed(host, host.Call("drawModel", Node("HstName:ACME", "FullDwgPath:" + TempFile("Damper.dwg")))).Single();
 					AssertAt(new XYZ(7, 0, 0), placed.GetTotalTransform().Origin);
 				}
 			}
@@ -172,7 +172,7 @@ namespace TGADesktop.Tests
 
 				// A family without opposing connectors cannot take an accessory's place.
 				host.Lines("ACCESSORY Pipe 0 30 0\nPICK " + All<FamilyInstance>(host).Last().Id);
-				Assert.Equal("Failure", host.Call("drawModel", Node("HstName:ACME", "FullDwgPath:" + File("Damper.dwg"), "replace:true")).m_strName);
+				Assert.Equal("Failure", host.Call("drawModel", Node("HstName:ACME", "FullDwgPath:" + TempFile("Damper.dwg"), "replace:true")).m_strName);
 				Assert.StartsWith("Ersetzen nicht möglich", System.Windows.MessageBox.Shown.Last());
 			}
 		}
