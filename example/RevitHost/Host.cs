@@ -97,6 +97,8 @@ namespace RevitHost
 				{
 					Output.WriteLine("! " + ex.Message);
 				}
+				// Revit is idle between the lines: what a command left running (a placement) finishes.
+				while (Idle()) { }
 			}
 		}
 

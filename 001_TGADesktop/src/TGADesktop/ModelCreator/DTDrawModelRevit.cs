@@ -494,8 +494,8 @@ namespace TGADesktop.ModelCreator {
                         reader.Read();
                         fullDwgPath = reader.Value;
                         string[] tokens = fullDwgPath.Split(new char[] { '/' });
-                        string localRoot = Path.GetFullPath(Path.GetTempPath() + "linWebCmd\\");
-                        string fullDwgPathLocal = Path.GetFullPath(localRoot + tokens[tokens.Length - 3] + "\\" + tokens[tokens.Length - 2] + "\\");
+                        string localRoot = Path.GetFullPath(Path.GetTempPath() + "linWebCmd" + Path.DirectorySeparatorChar);
+                        string fullDwgPathLocal = Path.GetFullPath(localRoot + tokens[tokens.Length - 3] + Path.DirectorySeparatorChar + tokens[tokens.Length - 2] + Path.DirectorySeparatorChar);
                         string fileName = Path.GetFullPath(fullDwgPathLocal + tokens[tokens.Length - 1]);
                         if (!fullDwgPathLocal.StartsWith(localRoot, StringComparison.OrdinalIgnoreCase)
                             || !fileName.StartsWith(fullDwgPathLocal, StringComparison.OrdinalIgnoreCase)
@@ -508,7 +508,7 @@ namespace TGADesktop.ModelCreator {
                             wc.DownloadFile(fullDwgPath, fileName);
                         }
                         ProNodeAttr attrFullDwgPath = new ProNodeAttr("FullDwgPath");
-                        attrFullDwgPath.m_values.Add(fileName);
+                        attrFullDwgPath.m_values.Add(Path.GetDirectoryName(fileName) + "//" + Path.GetFileName(fileName)); // ModelEntity takes only paths with a drive, a UNC prefix or "//"
                         dtAnbauteilData.addAttr(attrFullDwgPath);
                         ProNodeAttr attrDwgBaseName = new ProNodeAttr("DwgBaseName");
                         attrDwgBaseName.m_values.Add(tokens[tokens.Length - 1]);

@@ -53,11 +53,13 @@ namespace TGADesktop.telreTor
         }
 
         /// <summary>
-        /// Appends the text as it is.
+        /// Appends the values of a value text in the node's text form: "v1:v2" gives two values,
+        /// each unescaped as the node's parser does (line breaks, '®' for ':'); no text is one empty value.
         /// </summary>
         public void setValueRaw(string value)
         {
-            m_values.Add(value);
+            foreach (string val in (value ?? "").Split(':'))
+                m_values.Add(val.Replace("&r&n", "\r\n").Replace("®", ":"));
         }
 
         public void getSubStringReset()
