@@ -59,6 +59,23 @@ namespace TGADesktop.Tests
 		}
 
 		[Fact]
+		public void WriteMetaDataToElem_WritesANewParameterOnTheInstanceAndATypeParameterOnItsType()
+		{
+			using (Host host = HostRun.Start())
+			{
+				host.Lines("WALL 0 0 10 0");
+				FamilyInstance radiator = new FilteredElementCollector(host.Document).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Single();
+				// The host has no shared parameter file yet: neither parameter is in it.
+				string series = "[ZZ_SERIES]\r\nvalue:Series 22\r\nunit:1000001\r\nisInstanceParameter:0\r\n[ENDE_ZZ_SERIES]\r\n";
+				Assert.Equal("Success", host.Call("execute", Element(radiator.UniqueId, Param("ZZ_NOTE", "first write") + series)).m_strName);
+
+				Assert.Equal("first write", radiator.LookupParameter("ZZ_NOTE").AsString());
+				Assert.Null(radiator.LookupParameter("ZZ_SERIES"));
+				Assert.Equal("Series 22", host.Document.GetElement(radiator.GetTypeId()).LookupParameter("ZZ_SERIES").AsString());
+			}
+		}
+
+		[Fact]
 		public void ExtensibleStorageAndEed_WriteAndReadBackAndEedKeepsValuesMarkedWithQuestionMark()
 		{
 			using (Host host = HostRun.Start())

@@ -7,12 +7,11 @@ namespace Autodesk.Revit.DB
 {
 	public partial class Element
 	{
-		/// <summary>
-		/// A shared definition finds the parameter by its GUID. A null definition finds none: the
-		/// add-in asks so for a parameter whose definition is not in the shared parameter file yet.
-		/// </summary>
+		/// <summary>A shared definition finds the parameter by its GUID; a null definition throws, as in Revit.</summary>
 		public Parameter get_Parameter(Definition definition)
 		{
+			if (definition == null)
+				throw new Autodesk.Revit.Exceptions.ArgumentNullException("definition");
 			if (definition is ExternalDefinition)
 				return get_Parameter(((ExternalDefinition)definition).GUID);
 			return parameters.FirstOrDefault(p => p.Definition == definition);

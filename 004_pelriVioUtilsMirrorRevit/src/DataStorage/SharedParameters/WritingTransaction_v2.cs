@@ -1359,7 +1359,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
         private bool assignTargetRevitParam(Autodesk.Revit.DB.Document doc, Autodesk.Revit.DB.ElementId elemId, ParamToBeWritten param)
         {
             Element element = getElement(doc, elemId);
-            param.targetRevitParam = element.get_Parameter(getExternalDefinition(param.guid));
+            param.targetRevitParam = element.get_Parameter(param.guid) ?? getElement(doc, element.GetTypeId())?.get_Parameter(param.guid);
             return false;
         }
         #endregion TypeDefs Methods
