@@ -76,6 +76,22 @@ namespace TGADesktop.Tests
 		}
 
 		[Fact]
+		public void TransferDataFromSchemaToSchema_StoresTheMapsOfElementAndDocumentUnderTheTargetSchema()
+		{
+			using (Host host = HostRun.Start())
+			{
+				Element room = SharedParameterTests.Room(host);
+				Assert.True(ExtensibleStorageManager.appendToElement(host.Document, room.Id, "K", "V"));
+				Assert.True(ExtensibleStorageManager.appendToElement(host.Document, room.Id, "N", 7));
+				Assert.True(ExtensibleStorageManager.appendToDocument(host.Document, "D", 1.5));
+
+				Assert.True(ExtensibleStorageManager.transferDataFromSchemaToSchema(host.Document, ExtensibleStorageManager.EProjectStorage.eGeneral, ExtensibleStorageManager.EProjectStorage.eBackup));
+				Assert.Equal("K:\r\nV\r\n\r\nN:\r\n7\r\n\r\n", ExtensibleStorageManager.getAllAsStringFromElement(host.Document, ExtensibleStorageManager.EProjectStorage.eBackup, room.Id));
+				Assert.Equal(1.5, ExtensibleStorageManager.getDoubleFromDocument(host.Document, ExtensibleStorageManager.EProjectStorage.eBackup, "D"));
+			}
+		}
+
+		[Fact]
 		public void ExtensibleStorageAndEed_WriteAndReadBackAndEedKeepsValuesMarkedWithQuestionMark()
 		{
 			using (Host host = HostRun.Start())

@@ -971,6 +971,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
                                         entityTo.Set<IDictionary<string, double>>("doubleMap", doubleMap, DisplayUnitType.DUT_CUSTOM);
                                         break;
                                 }
+                                item.SetEntity(entityTo);
                             }
                         }
                     }
