@@ -31,8 +31,14 @@ namespace pelriVio.UtilsMirror.Revit
 
             this.Element = element;
 
-            // A null view means the model bounding box is used.
-            this.BoundingBox = element.get_BoundingBox(null);
+            // A null view means the model bounding box is used. Its corners are moved by the
+            // transform, as the faces are, so that the box encloses the geometry where it is drawn.
+            BoundingBoxXYZ box = element.get_BoundingBox(null);
+            this.BoundingBox = box == null || transform == null ? box : (from x in new[] { box.Min.X, box.Max.X }
+                                                                        from y in new[] { box.Min.Y, box.Max.Y }
+                                                                        from z in new[] { box.Min.Z, box.Max.Z }
+                                                                        let corner = transform.OfPoint(new XYZ(x, y, z))
+                                                                        select new BoundingBoxXYZ { Min = corner, Max = corner }).GetBoundingBox();
 
             // A null transform means the geometry is kept in model coordinates.
             Transform geometryTransform = transform != null ? transform : Transform.Identity;

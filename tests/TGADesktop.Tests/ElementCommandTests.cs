@@ -62,11 +62,12 @@ namespace TGADesktop.Tests
 		{
 			using (Host host = HostRun.Start())
 			{
-				host.Lines("LINK 100 0 0");
+				host.Lines("WALL 0 0 10 0\nLINK 100 0 0");
 				Document linked = Linked(host);
-				Element linkedWall = First<Wall>(linked), link = First<RevitLinkInstance>(host.Document);
-				// The active document does not hold the wall's id: it is found in the link, with the link's transform.
-				Assert.Null(host.Document.GetElement(linkedWall.Id));
+				Element linkedWall = First<Wall>(linked), link = First<RevitLinkInstance>(host.Document), wall = First<Wall>(host.Document);
+				// The active document holds the linked wall's id too (its own wall): the wall found in the link is drawn, with the link's transform.
+				Assert.Equal(wall.Id, linkedWall.Id);
+				host.UiApp.ActiveUIDocument.Selection.SetElementIds(new[] { link.Id });
 				Assert.Equal("OK", RetCode(host, "GTechShowElements", linkedWall.UniqueId + "|7#k"));
 				DrawingServer server = Highlights().Single();
 				Assert.Same(host.Document, server.Document);
@@ -75,13 +76,19 @@ namespace TGADesktop.Tests
 				XYZ[] vertices = geometry.Faces.SelectMany(f => f.Mesh.Vertices).ToArray();
 				Assert.Equal(100, vertices.Min(v => v.X), 9);
 				Assert.Equal(110, vertices.Max(v => v.X), 9);
+				// The box handed to Revit encloses the wall where it is drawn.
+				Outline box = server.GetBoundingBox(null);
+				Assert.Equal(vertices.Min(v => v.X), box.MinimumPoint.X, 9);
+				Assert.Equal(vertices.Max(v => v.X), box.MaximumPoint.X, 9);
+				// Drawn: the selection is left as it was.
+				Assert.Equal(new[] { link.Id }, host.UiApp.ActiveUIDocument.Selection.GetElementIds());
 
 				// The linked radiator has no geometry to draw: OK, the highlight before goes.
-				Assert.Equal("OK", RetCode(host, "GTechShowElements", First<FamilyInstance>(linked).Id.ToString()));
+				Assert.Equal("OK", RetCode(host, "GTechShowElements", First<FamilyInstance>(linked).UniqueId));
 				Assert.Empty(Highlights());
-				host.UiApp.ActiveUIDocument.Selection.SetElementIds(new[] { linkedWall.Id });
-				Assert.Equal("OK", RetCode(host, "GTechShowElements", link.Id + "#x"));
 				Assert.Equal(new[] { link.Id }, host.UiApp.ActiveUIDocument.Selection.GetElementIds());
+				Assert.Equal("OK", RetCode(host, "GTechShowElements", wall.Id + "#x"));
+				Assert.Equal(new[] { wall.Id }, host.UiApp.ActiveUIDocument.Selection.GetElementIds());
 
 				Assert.Equal("0", host.Tool.Call("GTechShowElements", Node("999")));
 			}
@@ -124,24 +131,26 @@ namespace TGADesktop.Tests
 		}
 
 		[Fact]
-		public void DeleteAndHandleMapFindAnIdOnlyALinkHoldsAndTheActiveDocumentFirst()
+		public void HandleMapFindsAnIdOnlyALinkHoldsAndDeleteOnlyTheActiveDocumentsElements()
 		{
 			using (Host host = HostRun.Start())
 			{
 				host.Lines("LINK 100 0 0");
 				Document linked = Linked(host);
-				Element linkedWall = First<Wall>(linked), linkType = First<RevitLinkType>(host.Document);
+				Element linkedWall = First<Wall>(linked), linkType = First<RevitLinkType>(host.Document), linkedFamily = First<Family>(linked);
 				// 300002 is the link's type in the active document and the radiator family in the link.
-				Assert.Equal(linkType.Id, First<Family>(linked).Id);
+				Assert.Equal(linkType.Id, linkedFamily.Id);
 				string node = "[DwgHdlMap]\r\nDrawing:m:" + host.Document.ProjectInformation.UniqueId + "\r\nH1:k1:" + linkedWall.Id + "\r\nH2:k2:" + linkType.Id + "\r\n[ENDE_DwgHdlMap]";
 				ProNode map = host.Call("UpdateHandleMap", node);
 				Assert.Equal(new object[] { "k1", linkedWall.UniqueId }, map.getAttrByName("H1").values.ToArray());
 				Assert.Equal(new object[] { "k2", linkType.UniqueId }, map.getAttrByName("H2").values.ToArray());
 
-				// Found in the link, but the active document cannot delete it.
+				// Elements of the link are not looked for: nothing is deleted, though the active document holds the family's id.
 				Assert.True(host.Tool.Delete(linkedWall.Id.ToString()));
-				Assert.StartsWith("Löschen von Instanz " + linkedWall.Id + " fehlgeschlagen - Ausnahme", System.Windows.MessageBox.Shown.Single());
+				Assert.True(host.Tool.Delete(linkedFamily.UniqueId));
+				Assert.Equal(new[] { linkedWall.Id.ToString(), linkedFamily.UniqueId }.Select(id => "Löschen von Instanz " + id + " fehlgeschlagen - Element nicht gefunden"), System.Windows.MessageBox.Shown);
 				Assert.NotNull(linked.GetElement(linkedWall.Id));
+				Assert.NotNull(host.Document.GetElement(linkType.Id));
 				Assert.True(host.Tool.Delete(linkType.Id.ToString()));
 				Assert.Null(host.Document.GetElement(linkType.Id));
 				Assert.NotNull(linked.GetElement(linkType.Id));

@@ -15,6 +15,8 @@ namespace TGADesktop.Tests
 			return new FilteredElementCollector(host.Document).OfClass(typeof(Autodesk.Revit.DB.Architecture.Room)).Last();
 		}
 
+		private static Document Linked(Host host) => new FilteredElementCollector(host.Document).OfClass(typeof(RevitLinkInstance)).Cast<RevitLinkInstance>().First().GetLinkDocument();
+
 		[Fact]
 		public void HandshakeVersionDocumentProbeAndEntityCheck()
 		{
@@ -25,8 +27,30 @@ namespace TGADesktop.Tests
 				Assert.Equal(new[] { host.Document.Title, host.Document.ProjectInformation.UniqueId }, host.Tool.DocName());
 				Assert.Equal(1u, host.Tool.CheckWrapper("GTechGetEprops"));
 				Assert.Equal(0u, host.Tool.CheckWrapper("NoSuchWrapper"));
-				Assert.Equal(1u, host.Tool.KnownEntity("42"));
+				Assert.Equal(0u, host.Tool.KnownEntity("42"));
 				Assert.Equal(0u, host.Tool.KnownEntity("abc"));
+			}
+		}
+
+		[Fact]
+		public void KnownEntityIsAnElementOfTheActiveDocumentOnly()
+		{
+			using (Host host = HostRun.Start())
+			{
+				Element room = Room(host, "A", "1");
+				host.Lines("LINK 100 0 0");
+				// The link holds the room's id too, and its radiator's id only the link holds.
+				Assert.NotNull(Linked(host).GetElement(room.Id));
+				ElementId linkedOnly = new FilteredElementCollector(Linked(host)).OfClass(typeof(FamilyInstance)).First().Id;
+				Assert.Null(host.Document.GetElement(linkedOnly));
+				Assert.Equal(1u, host.Tool.KnownEntity(room.Id.ToString()));
+				Assert.Equal(0u, host.Tool.KnownEntity(linkedOnly.ToString()));
+				Assert.True(host.Tool.Delete(room.Id.ToString()));
+				Assert.Equal(0u, host.Tool.KnownEntity(room.Id.ToString()));
+				ElementId link = new FilteredElementCollector(host.Document).OfClass(typeof(RevitLinkInstance)).First().Id;
+				Assert.Equal(1u, host.Tool.KnownEntity(link.ToString()));
+				host.UiApp.ActiveUIDocument = null;
+				Assert.Equal(0u, host.Tool.KnownEntity(link.ToString()));
 			}
 		}
 
@@ -81,11 +105,15 @@ namespace TGADesktop.Tests
 			using (Host host = HostRun.Start())
 			{
 				Element room = Room(host, "Office", "101");
+				host.Lines("LINK 100 0 0");
 				string node = "[]\r\nElementId:{0}\r\n[Attributes]\r\nComments:{1}\r\nName:Lab\r\n[ENDE_Attributes]\r\n[ENDE_]";
 				Assert.Equal("OK", host.Call("GTechRoomLabel", string.Format(node, room.Id, "north")).getStrAttrValue("RetCode"));
 				Assert.Equal("north", room.LookupParameter("Comments").AsString());
 				Assert.Equal("Lab 101", room.Name);
 				Assert.Equal("OK", host.Call("GTechUpdateRoomLabel", string.Format(node, room.UniqueId, "south")).getStrAttrValue("RetCode"));
+				Assert.Equal("south", room.LookupParameter("Comments").AsString());
+				// The link holds the room's id too: its element's UniqueId names no room of the active document.
+				Assert.Equal("Error", host.Call("GTechRoomLabel", string.Format(node, Linked(host).GetElement(room.Id).UniqueId, "x")).getStrAttrValue("RetCode"));
 				Assert.Equal("south", room.LookupParameter("Comments").AsString());
 
 				Assert.Equal("Error", host.Call("GTechRoomLabel", "[]\r\n[Attributes]\r\nComments:x\r\n[ENDE_Attributes]\r\n[ENDE_]").getStrAttrValue("RetCode"));

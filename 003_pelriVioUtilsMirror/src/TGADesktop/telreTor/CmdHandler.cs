@@ -790,24 +790,17 @@ namespace TGADesktop.telreTor
                     return null;
                 }
 
-                ElementId elemId = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs(uiApp.ActiveUIDocument.Document, uniqueId)?.Id;
+                Element element = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs(uiApp.ActiveUIDocument.Document, uniqueId, out Transform transfo);
 
-                if (elemId == null)
+                if (element == null)
                 {
                     return null;
                 }
 
-                Element element = ModelUtil.getRevitElement(uiApp, elemId, out Document targetDoc, out Transform transfo);
-
-                if (element == null || targetDoc == null)
-                {
-                    return null;
-                }
-
-                // If highlighting fails and the element lives in another document, the command
-                // reports OK without changing the selection.
-                if (!App.HighlightElement(uiApp.ActiveUIDocument, element, transfo) &&
-                    !targetDoc.Equals(uiApp.ActiveUIDocument.Document))
+                // If the element was drawn or lives in another document, the command reports OK
+                // without changing the selection.
+                if (App.HighlightElement(uiApp.ActiveUIDocument, element, transfo) ||
+                    !element.Document.Equals(uiApp.ActiveUIDocument.Document))
                 {
                     ProNode retNode = new ProNode("");
                     ProNodeAttr pAttr = new ProNodeAttr("RetCode");
@@ -1107,10 +1100,9 @@ namespace TGADesktop.telreTor
                     case CmdType.COM_DELETE_INSTANCE:
                         {
                             string elementuid = map.getString();
-                            // The id may be any kind accepted by the getter, and the element may
-                            // be found in linked documents. The delete is issued on the active
-                            // document.
-                            ElementId eid = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs(uiApp.ActiveUIDocument.Document, elementuid)?.Id;
+                            // The id may be any kind accepted by the getter. Only the active
+                            // document is searched, as the delete is issued there.
+                            ElementId eid = ElementGetters.getElementWithAnyId(uiApp.ActiveUIDocument.Document, elementuid)?.Id;
                             if (eid != null)
                             {
                                 try
@@ -1154,11 +1146,10 @@ namespace TGADesktop.telreTor
 
                     case CmdType.COM_KNOWNENTITY:
                         {
-                            // Text that is not an integer throws and is answered with 0. Any
-                            // integer is answered with 1, because the new id is never null and no
-                            // lookup is made.
+                            // Text that is not an integer throws and is answered with 0. An
+                            // integer is answered with 1 only when the active document holds it.
                             ElementId eid = new ElementId(Convert.ToInt32(map.getString()));
-                            map.setUint((uint)((eid != null) ? 1 : 0));
+                            map.setUint((uint)((uiApp?.ActiveUIDocument?.Document?.GetElement(eid) != null) ? 1 : 0));
                         }
                         break;
 

@@ -24,9 +24,8 @@ namespace TGADesktop.telreTor
             }
             var id = idAttr.values[0] as string;
 
-            // The lookup may find the element in a linked document, but only an id that also
-            // resolves in the active document gets past the checks that follow.
-            var targetElementId = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs(uiApp.ActiveUIDocument.Document, id)?.Id;
+            // Only the active document is searched: its rooms and spaces are labelled.
+            var targetElementId = ElementGetters.getElementWithAnyId(uiApp.ActiveUIDocument.Document, id)?.Id;
             if (targetElementId == null)
             {
                 return false;
