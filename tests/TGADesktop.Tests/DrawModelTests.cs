@@ -17,7 +17,7 @@ namespace TGADesktop.Tests
 		private const double MM = 1 / 304.8;
 
 		/// <summary>The drawings and family files the products name ("//" makes a path valid for the add-in).</summary>
-		private static string TempFile(string name, string text = "placeholder drawing")
+		internal static string TempFile(string name, string text = "placeholder drawing")
 		{
 			string path = Path.Combine(Path.GetTempPath(), "TGADesktop.DrawModelTests", name);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -25,7 +25,7 @@ namespace TGADesktop.Tests
 			return Path.GetDirectoryName(path) + "//" + Path.GetFileName(path);
 		}
 
-		private static string Node(params string[] lines) => "[Product]\r\n" + string.Join("\r\n", lines) + "\r\n[ENDE_Product]";
+		internal static string Node(params string[] lines) => "[Product]\r\n" + string.Join("\r\n", lines) + "\r\n[ENDE_Product]";
 
 		private static string Connector(int nr, int x, string xAxis, string yAxis) =>
 			"[Anschluss]\r\nRohrKanal:Kanal\r\nForm:Rund\r\nNenndurchmesser:200\r\nUrsprungXYZ:" + x + ":0:0\r\nXAchseXYZ:" + xAxis +
@@ -79,6 +79,21 @@ namespace TGADesktop.Tests
 				FamilyInstance again = Placed(host, host.Call("drawModel", Node(Damper()))).Single();
 				Assert.Same(damper.Symbol, again.Symbol);
 				Assert.Single(All<Family>(host));
+			}
+		}
+
+		[Fact]
+		public void PlacesASingleConnectorDamper_InLowDetailOnly()
+		{
+			using (Host host = HostRun.Start())
+			{
+				host.Lines("PLACE 10 0 0");
+				ProNode reply = host.Call("drawModel", Node("HstName:ACME", "Artikelnummer:KL-1", "Kurztext:Damper blade", "RevitFamilyCategory:DuctAccessoryKlappe",
+					"geometryLowDetailOnly:true", "FullDwgPath:" + TempFile("Damper.dwg"), "FullDwgPathEinfach:" + TempFile("Damper_simple.dwg"), Connector(1, 0, "1:0:0", "0:1:0")));
+
+				Assert.Empty(System.Windows.MessageBox.Shown);
+				// The connector's normal (X axis × Y axis) is turned to -Z.
+				AssertAt(-XYZ.BasisZ, Placed(host, reply).Single().MEPModel.ConnectorManager.Connectors.Single().CoordinateSystem.BasisZ);
 			}
 		}
 

@@ -323,10 +323,9 @@ namespace TGADesktop.ModelCreator
 								pelriVio.UtilsMirror.Revit.Transformations.rotate(symbolInstanceMediumLevel, qRot, familyDocument);
 							if (symbolInstanceLowLevel != null)
 								pelriVio.UtilsMirror.Revit.Transformations.rotate(symbolInstanceLowLevel, qRot, familyDocument);
-							// The second turn reads the bounding box of the high level instance
-							// only, which is null in low detail mode; the catch below then reports
-							// the import as failed.
-							GeometryElement geo = symbolInstanceHightLevel.get_Geometry(new Options());
+							// The second turn reads the bounding box of the instance that exists
+							// (high, else medium, else low level).
+							GeometryElement geo = (symbolInstanceHightLevel ?? symbolInstanceMediumLevel ?? symbolInstanceLowLevel).get_Geometry(new Options());
 							BoundingBoxXYZ bounding = geo.GetBoundingBox();
 							XYZ size = bounding.Max - bounding.Min;
 							//Zweite Transformation, welche den Hebel immer über eine gleiche Seite legt
