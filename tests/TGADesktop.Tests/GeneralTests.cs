@@ -49,6 +49,14 @@ namespace TGADesktop.Tests
 		}
 
 		[Fact]
+		public void LinFamilyId_TheManufacturerIdIsCleanedLikeTheOthers()
+		{
+			// Without a short text, or with one too long for the other ids, the id is the manufacturer's: a family and file name.
+			Assert.StartsWith("Danfoss A S #", LinFamilyId.createId("Danfoss A/S", "A1", "", "", "f.dwg", "", "", "h", false));
+			Assert.StartsWith("Danfoss A S #", LinFamilyId.createId("Danfoss A/S", "A1", new string('x', 150), "", "f.dwg", "", "", "h", false));
+		}
+
+		[Fact]
 		public void Logger_WritesItsFile()
 		{
 			string path = Path.GetTempPath() + @"pelriVio\log_modelCreatorWeb.txt";

@@ -91,10 +91,9 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
 
 			string sId_WithoutDescription = string.Format("{0} #{1}#{2}", sManufacturer, Hashing.md5Base32(sId_WithManufacturer, 14), sLowDetailPart);
 
-			// sId_WithoutDescription is not cleaned here, so characters in the manufacturer name
-			// pass into that id unchanged.
 			cleanId(ref sId);
 			cleanId(ref sId_WithManufacturer);
+			cleanId(ref sId_WithoutDescription);
 
 			// Preference order: manufacturer variant if it fits in 140 characters, then the plain
 			// variant, then the manufacturer-plus-hash fallback.
