@@ -9,6 +9,7 @@ using pelriVio.UtilsMirror.Revit;
 using pelriVio.UtilsMirror.Revit.DataStorage;
 using pelriVio.UtilsMirror.Revit.Traversion;
 using pelriVio.UtilsMirror.Revit.Traversion.TraversisonRules;
+using RevitHost;
 using Xunit;
 
 namespace TGADesktop.Tests
@@ -148,6 +149,69 @@ namespace TGADesktop.Tests
 			Func<RevitTraversion.ITraversionRule, Connector[]> found = r => ((ConnectorSet)outmost.GetMethod("getConnectors").Invoke(r, null)).ToArray();
 			Assert.Equal(new[] { C(net.PipeA, 0), C(net.PipeB, 1) }, found(inner));
 			Assert.Equal(new[] { C(net.Elbow, 0) }, found(outer));
+		}
+
+		/// <summary>A product from a drawing to replace the picked accessory: connectors (Rohr or Kanal) at -200 and +200 mm along X, facing out.</summary>
+		static string Replacement(string kind) => DrawModelTests.Node(new[] { "HstName:ACME", "Artikelnummer:" + kind, "FullDwgPath:" + DrawModelTests.TempFile(kind + ".dwg"), "replace:true" }
+			.Concat(new[] { "-200:0:0\r\nXAchseXYZ:0:0:1\r\nYAchseXYZ:0:1:0", "200:0:0\r\nXAchseXYZ:0:1:0\r\nYAchseXYZ:0:0:1" }.Select((axes, i) =>
+				"[Anschluss]\r\nRohrKanal:" + kind + "\r\nForm:Rund\r\nNenndurchmesser:200\r\nUrsprungXYZ:" + axes + "\r\nSwitch-Punkt-Nr:" + (i + 1) + "\r\n[ENDE_Anschluss]")).ToArray());
+
+		[Fact]
+		public void Replace_AValveWhoseOutletSitsOnAnElbow_KeepsTheElbowAndThePipeAfterIt()
+		{
+			using (Host host = HostRun.Start())
+			{
+				Document doc = host.Document;
+				Element valve, elbow, pipeC;
+				using (var t = new Transaction(doc, "net"))
+				{
+					t.Start();
+					ElementId type = doc.AddElement(new PipeType("Standard")).Id, none = ElementId.InvalidElementId;
+					valve = Fitting(doc, new XYZ(5, 0, 0), Domain.DomainPiping, Frame(-0.5, 0, 0, -XYZ.BasisX), Frame(0.5, 0, 0, XYZ.BasisX));
+					Pipe.Create(doc, type, none, C(valve, 0), XYZ.Zero);
+					elbow = Fitting(doc, new XYZ(5.5, 0, 0), Domain.DomainPiping, Frame(0, 0, 0, -XYZ.BasisX), Frame(0.5, 0.5, 0, XYZ.BasisY));
+					C(valve, 1).ConnectTo(C(elbow, 0));
+					pipeC = Pipe.Create(doc, type, none, C(elbow, 1), new XYZ(6, 10, 0));
+					t.Commit();
+				}
+				host.Lines("PICK " + valve.Id);
+				Assert.Equal("Success", host.Call("drawModel", Replacement("Rohr")).m_strName);
+
+				Assert.False(valve.IsValidObject);
+				Assert.True(elbow.IsValidObject && pipeC.IsValidObject);
+				Assert.IsType<Pipe>(C(elbow, 0).AllRefs.Single().Owner);
+			}
+		}
+
+		[Fact]
+		public void Replace_ARectangularDuctRunAt45Degrees_KeepsItsWidthAndHeight()
+		{
+			using (Host host = HostRun.Start())
+			{
+				Document doc = host.Document;
+				XYZ d = new XYZ(1, 1, 0).Normalize(), across = XYZ.BasisZ.CrossProduct(d);
+				// A rectangular connector 2 ft wide and 1 ft high at a distance along the run, its X axis level across the run.
+				Func<FamilyInstance, double, XYZ, Connector> rectangular = (owner, at, z) => new Connector(owner, new Transform(Transform.Identity)
+					{ Origin = d * at, BasisX = across, BasisY = z.CrossProduct(across), BasisZ = z }, Domain.DomainHvac, ConnectorType.End, ConnectorProfileType.Rectangular) { Width = 2, Height = 1 };
+				FamilyInstance damper;
+				using (var t = new Transaction(doc, "run"))
+				{
+					t.Start();
+					ElementId type = doc.AddElement(new DuctType("Rectangular")).Id;
+					damper = Fitting(doc, XYZ.Zero, Domain.DomainHvac);
+					// damper - duct - an end cap, on each side
+					foreach (int side in new[] { -1, 1 })
+						Duct.Create(doc, type, ElementId.InvalidElementId, rectangular(damper, side * 0.5, side * d), rectangular(Fitting(doc, XYZ.Zero, Domain.DomainHvac), side * 5, -side * d));
+					t.Commit();
+				}
+				host.Lines("PICK " + damper.Id);
+				Assert.Equal("Success", host.Call("drawModel", Replacement("Kanal")).m_strName);
+
+				List<Duct> ducts = new FilteredElementCollector(doc).OfClass(typeof(Duct)).Cast<Duct>().ToList();
+				Assert.Equal(2, ducts.Count);
+				Assert.All(ducts, duct => Assert.Equal(new[] { 2.0, 1.0 },
+					new[] { duct.get_Parameter(BuiltInParameter.RBS_CURVE_WIDTH_PARAM).AsDouble(), duct.get_Parameter(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM).AsDouble() }));
+			}
 		}
 
 		[Fact]

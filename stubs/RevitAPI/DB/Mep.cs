@@ -2,6 +2,7 @@
 // instance, pipes and ducts (MEP curves) with their types, and connector elements of families.
 // Connectors of a family instance are kept in the instance's own coordinates, so they follow it
 // when it moves or turns; the two end connectors of a pipe or duct sit at the ends of its curve.
+// A rectangular duct holds its width and height, taken from the connector it starts at.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -62,6 +63,11 @@ namespace Autodesk.Revit.DB
 		public ConnectorProfileType Shape { get; }
 
 		public FlowDirectionType AssignedFlowDirection { get; set; }
+
+		/// <summary>The size of a rectangular connector of a family instance (feet; the stand-in is given it).</summary>
+		public double Width { get; set; }
+
+		public double Height { get; set; }
 
 		public Transform CoordinateSystem
 		{
@@ -229,16 +235,22 @@ namespace Autodesk.Revit.DB.Mechanical
 
 	public class Duct : MEPCurve
 	{
-		public Duct(Line line, ElementId ductTypeId, ElementId levelId, ConnectorProfileType shape = ConnectorProfileType.Round)
-			: base(line, ductTypeId, levelId, Domain.DomainHvac, shape, BuiltInCategory.OST_DuctCurves) { }
+		public Duct(Line line, ElementId ductTypeId, ElementId levelId, ConnectorProfileType shape = ConnectorProfileType.Round, double width = 0, double height = 0)
+			: base(line, ductTypeId, levelId, Domain.DomainHvac, shape, BuiltInCategory.OST_DuctCurves)
+		{
+			if (shape != ConnectorProfileType.Rectangular)
+				return;
+			AddParameter(new InternalDefinition("Width", ParameterType.Length, BuiltInParameter.RBS_CURVE_WIDTH_PARAM), StorageType.Double, width);
+			AddParameter(new InternalDefinition("Height", ParameterType.Length, BuiltInParameter.RBS_CURVE_HEIGHT_PARAM), StorageType.Double, height);
+		}
 
 		public DuctType DuctType => Document?.GetElement(typeId) as DuctType;
 
-		/// <summary>A duct between two connectors; its profile is that of the start connector.</summary>
+		/// <summary>A duct between two connectors; its profile and size are those of the start connector.</summary>
 		public static Duct Create(Document document, ElementId ductTypeId, ElementId levelId, Connector startConnector, Connector endConnector)
-			=> Create(document, new Duct(Line.CreateBound(startConnector.Origin, endConnector.Origin), ductTypeId, levelId, startConnector.Shape), startConnector, endConnector);
+			=> Create(document, new Duct(Line.CreateBound(startConnector.Origin, endConnector.Origin), ductTypeId, levelId, startConnector.Shape, startConnector.Width, startConnector.Height), startConnector, endConnector);
 
 		public static Duct Create(Document document, ElementId ductTypeId, ElementId levelId, Connector startConnector, XYZ endPoint)
-			=> Create(document, new Duct(Line.CreateBound(startConnector.Origin, endPoint), ductTypeId, levelId, startConnector.Shape), startConnector, null);
+			=> Create(document, new Duct(Line.CreateBound(startConnector.Origin, endPoint), ductTypeId, levelId, startConnector.Shape, startConnector.Width, startConnector.Height), startConnector, null);
 	}
 }

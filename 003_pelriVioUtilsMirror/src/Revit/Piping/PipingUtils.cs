@@ -220,6 +220,7 @@ namespace pelriVio.UtilsMirror.Revit.Piping
             var trGetOutmostPhysicalConnectorsSecond = new TRGetOutmostPhysicalConnectors(false);
             
             rvTraver.addRule(trGetElementIds);
+            rvTraver.addRule(trCancelOnCurves);
             rvTraver.addRule(trCancelOnFamilyInstances);
             rvTraver.addRule(trGetOutmostPhysicalConnectorsFirst);
             rvTraver.addRule(trGetOutmostPhysicalConnectorsSecond);
@@ -723,12 +724,11 @@ namespace pelriVio.UtilsMirror.Revit.Piping
         {
             if ((ductConnector == null) || (oldAccessoryConnector == null)) return false;
 
-            // Returns true whenever the two X axes are not exactly parallel, so any floating-point
-            // drift also counts as a swap. Example: a dot product of 0.9999999 triggers a swap,
-            // while only exactly 1 or -1 does not.
+            // Returns true when the two X axes are not parallel (in either direction); a dot
+            // product within 1e-6 of 1 or -1 counts as parallel.
             if (Math.Abs(
                     ductConnector.CoordinateSystem.BasisX.DotProduct(
-                        oldAccessoryConnector.CoordinateSystem.BasisX)) != 1) return true;
+                        oldAccessoryConnector.CoordinateSystem.BasisX)) < 1 - 1e-6) return true;
             return false;
         }
     }
