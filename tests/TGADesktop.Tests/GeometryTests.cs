@@ -46,6 +46,19 @@ namespace TGADesktop.Tests
 		}
 
 		[Fact]
+		public void Transformations_ATurnOfMoreThan90DegreesAboutX_IsReadSoThatItRecomposes()
+		{
+			Transform t = Transform.CreateRotation(XYZ.BasisX, 2.0);
+			Transformations.Rotation r = t.getAbsoluteRotation();
+			Near(new XYZ(2.0, 0, 0), new XYZ(r.rotationOverXAxis, r.rotationOverYAxis, r.rotationOverZAxis));
+			// Z · Y · X gives the transform back.
+			Transform back = Transform.CreateRotation(XYZ.BasisZ, r.rotationOverZAxis) * Transform.CreateRotation(XYZ.BasisY, r.rotationOverYAxis) * Transform.CreateRotation(XYZ.BasisX, r.rotationOverXAxis);
+			Near(t.BasisX, back.BasisX);
+			Near(t.BasisY, back.BasisY);
+			Near(t.BasisZ, back.BasisZ);
+		}
+
+		[Fact]
 		public void PolygonCreator_DrawsPlanarPolygonsAsModelLinesOnASketchPlane()
 		{
 			var doc = new Document(new Application("2021"), "P");

@@ -280,9 +280,7 @@ namespace pelriVio.UtilsMirror.Revit
 				: XYZ.BasisY.AngleOnPlaneTo(tNew.BasisY, XYZ.BasisZ);
 
 			tNew = Transform.CreateRotation(XYZ.BasisZ, -retVal.rotationOverZAxis) * tNew;
-			retVal.rotationOverYAxis = (!areVectorsParallel(tNew.BasisZ, XYZ.BasisY))
-				? XYZ.BasisZ.AngleOnPlaneTo(tNew.BasisZ, XYZ.BasisY)
-				: XYZ.BasisX.AngleOnPlaneTo(tNew.BasisX, XYZ.BasisY);
+			retVal.rotationOverYAxis = XYZ.BasisX.AngleOnPlaneTo(tNew.BasisX, XYZ.BasisY);
 
 			tNew = Transform.CreateRotation(XYZ.BasisY, -retVal.rotationOverYAxis) * tNew;
 			retVal.rotationOverXAxis = (!areVectorsParallel(tNew.BasisY, XYZ.BasisX))
