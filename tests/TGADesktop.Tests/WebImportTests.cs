@@ -57,9 +57,8 @@ namespace TGADesktop.Tests
 					"\"drawings\": [{\"dwg\": \"PORTAL/dwg/WebImportTests/DK/Damper.dwg\"}, {\"dwg\": \"PORTAL/dwg/WebImportTests/DK/Motor.dwg\", \"position\": {\"x\": 0, \"y\": 0, \"z\": 300}}]}}",
 					"dwg/WebImportTests/DK/Damper.dwg", "dwg/WebImportTests/DK/Motor.dwg");
 				host.Lines("PLACE 10 0 0");
-				// The empty node at once; the product is complete when Revit's placement has finished (Revit is idle).
-				Assert.Equal("", host.Call("linWebCmd_export", node).m_strName);
-				while (host.Idle()) { }
+				// drawModel's answer, when Revit's placement has finished: the product is complete.
+				Assert.Equal("Success", host.Call("linWebCmd_export", node).m_strName);
 
 				Assert.True(File.Exists(Path.Combine(local, "DK", "Damper.dwg")) && File.Exists(Path.Combine(local, "DK", "Motor.dwg")));
 				FamilyInstance damper = Placed(host)[0], motor = Placed(host)[1];
@@ -70,6 +69,21 @@ namespace TGADesktop.Tests
 				Assert.Equal("Damper - DN200", damper.LookupParameter("LIN_SHORT_DESCRIPTION").AsString());
 				Assert.Equal("Fire damper", damper.LookupParameter("LIN_LONG_DESCRIPTION").AsString());
 				Assert.Equal(200 * MM, damper.get_Parameter(SharedParameterTests.GuidOf("LIN_VP_WIDTH")).AsDouble(), 9);
+			}
+		}
+
+		[Fact]
+		public void Export_AnswersOnce_AfterThePlacement()
+		{
+			using (Host host = HostRun.Start())
+			{
+				string node = Serve(host, "{\"configuration\": {\"vendorName\": \"ACME\", \"drawings\": [{\"dwg\": \"PORTAL/dwg/WebImportTests/Once/Box.dwg\"}]}}", "dwg/WebImportTests/Once/Box.dwg");
+				host.Lines("PLACE 0 0 0");
+				TGADesktop.telreTor.ProNode reply = host.Call("linWebCmd_export", node);
+				Assert.Equal("Success", reply.m_strName);
+				Assert.Equal(Placed(host).Single().UniqueId, reply.getAttrByName("elementId").m_values[0]);
+				// The next command gets its own answer.
+				Assert.Equal("[]\r\n[ENDE_]", host.Tool.Call("linWebCmd_collect", "[]\r\n[ENDE_]").TrimEnd());
 			}
 		}
 

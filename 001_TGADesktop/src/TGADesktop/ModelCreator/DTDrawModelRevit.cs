@@ -695,7 +695,7 @@ namespace TGADesktop.ModelCreator {
                     }
                 }
 
-                drawModel(uiApp, configData);
+                return drawModel(uiApp, configData);
             }
             catch (Exception)
             {
