@@ -27,8 +27,8 @@ namespace TGADesktop.Tests
 
 		internal static string Node(params string[] lines) => "[Product]\r\n" + string.Join("\r\n", lines) + "\r\n[ENDE_Product]";
 
-		private static string Connector(int nr, int x, string xAxis, string yAxis) =>
-			"[Anschluss]\r\nRohrKanal:Kanal\r\nForm:Rund\r\nNenndurchmesser:200\r\nUrsprungXYZ:" + x + ":0:0\r\nXAchseXYZ:" + xAxis +
+		internal static string Connector(int nr, int x, string xAxis, string yAxis, string kind = "Kanal") =>
+			"[Anschluss]\r\nRohrKanal:" + kind + "\r\nForm:Rund\r\nNenndurchmesser:200\r\nUrsprungXYZ:" + x + ":0:0\r\nXAchseXYZ:" + xAxis +
 			"\r\nYAchseXYZ:" + yAxis + "\r\nSwitch-Punkt-Nr:" + nr + "\r\n[ENDE_Anschluss]";
 
 		/// <summary>A damper from two drawings, its connectors at -200 and +200 mm along X facing out.</summary>

@@ -152,9 +152,8 @@ namespace TGADesktop.Tests
 		}
 
 		/// <summary>A product from a drawing to replace the picked accessory: connectors (Rohr or Kanal) at -200 and +200 mm along X, facing out.</summary>
-		static string Replacement(string kind) => DrawModelTests.Node(new[] { "HstName:ACME", "Artikelnummer:" + kind, "FullDwgPath:" + DrawModelTests.TempFile(kind + ".dwg"), "replace:true" }
-			.Concat(new[] { "-200:0:0\r\nXAchseXYZ:0:0:1\r\nYAchseXYZ:0:1:0", "200:0:0\r\nXAchseXYZ:0:1:0\r\nYAchseXYZ:0:0:1" }.Select((axes, i) =>
-				"[Anschluss]\r\nRohrKanal:" + kind + "\r\nForm:Rund\r\nNenndurchmesser:200\r\nUrsprungXYZ:" + axes + "\r\nSwitch-Punkt-Nr:" + (i + 1) + "\r\n[ENDE_Anschluss]")).ToArray());
+		static string Replacement(string kind) => DrawModelTests.Node("HstName:ACME", "Artikelnummer:" + kind, "FullDwgPath:" + DrawModelTests.TempFile(kind + ".dwg"), "replace:true",
+			DrawModelTests.Connector(1, -200, "0:0:1", "0:1:0", kind), DrawModelTests.Connector(2, 200, "0:1:0", "0:0:1", kind));
 
 		[Fact]
 		public void Replace_AValveWhoseOutletSitsOnAnElbow_KeepsTheElbowAndThePipeAfterIt()
