@@ -98,6 +98,20 @@ namespace TGADesktop.Tests
 		}
 
 		[Fact]
+		public void PlacesAHeatingProduct_WhoseTwoConnectorsAreNotNumbered1And2()
+		{
+			using (Host host = HostRun.Start())
+			{
+				host.Lines("PLACE 0 5 0");
+				ProNode reply = host.Call("drawModel", Node("HstName:ACME", "Artikelnummer:HV-1", "Kurztext:Valve", "TecInsNameHz:H_14", "FullDwgPath:" + TempFile("Damper.dwg"),
+					Connector(3, -200, "0:0:1", "0:1:0", "Rohr"), Connector(4, 200, "0:1:0", "0:0:1", "Rohr")));
+
+				Assert.Equal("Success", reply?.m_strName);
+				Assert.Equal(2, Placed(host, reply).Single().MEPModel.ConnectorManager.Connectors.Size);
+			}
+		}
+
+		[Fact]
 		public void PlacesAReadyFamily_TheVersionSubfolderFirst_AndFailsWithoutTheFile()
 		{
 			using (Host host = HostRun.Start())

@@ -51,8 +51,7 @@ namespace TGADesktop.ModelCreator
 
         /// <summary>
         /// Copies every field. The three vectors are rebuilt as the zero vector plus the source, so
-        /// the clone does not hold the same XYZ objects. A null vector in the source would fail
-        /// here, because the addition needs a value.
+        /// the clone does not hold the same XYZ objects; a null vector stays null.
         /// </summary>
         public object Clone()
         {
@@ -62,9 +61,9 @@ namespace TGADesktop.ModelCreator
             cloned.breite = this.breite;
             cloned.hoehe = this.hoehe;
             cloned.form = this.form;
-            cloned.ursprung = new XYZ()+this.ursprung;
-            cloned.xAchse = new XYZ()+this.xAchse;
-            cloned.yAchse= new XYZ()+this.yAchse;
+            cloned.ursprung = this.ursprung == null ? null : new XYZ()+this.ursprung;
+            cloned.xAchse = this.xAchse == null ? null : new XYZ()+this.xAchse;
+            cloned.yAchse= this.yAchse == null ? null : new XYZ()+this.yAchse;
             cloned.berechnungstyp = this.berechnungstyp;
             cloned.verwendungsBezeichnung = this.verwendungsBezeichnung;
             cloned.switchPunktNummer = this.switchPunktNummer;

@@ -35,8 +35,8 @@ namespace TGADesktop.ModelCreator
 				try
 				{
 					// A failed close is ignored so the remaining documents and files are still
-					// processed.
-					rd?.Close();
+					// processed. Temporary documents are closed without saving.
+					rd?.Close(false);
 				}
 				catch (Exception)
 				{
@@ -44,10 +44,15 @@ namespace TGADesktop.ModelCreator
 			}
 			foreach (string sfp in files)
 			{
-				// File.Delete exceptions are not caught; one failure stops deletion of the
-				// remaining files.
-				if (File.Exists(sfp))
-					File.Delete(sfp);
+				// A failed delete is ignored so the remaining files are still deleted.
+				try
+				{
+					if (File.Exists(sfp))
+						File.Delete(sfp);
+				}
+				catch (Exception)
+				{
+				}
 			}
 		}
 	}

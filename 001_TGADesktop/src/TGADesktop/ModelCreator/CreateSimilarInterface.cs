@@ -65,8 +65,8 @@ namespace TGADesktop.ModelCreator
 		}
 
 		/// <summary>
-		/// Returns false when the reflected method is unavailable. Both callbacks are dereferenced,
-		/// so despite the null defaults they must be supplied.
+		/// Returns false when the reflected method is unavailable. A callback left null is passed
+		/// on as null.
 		/// </summary>
 		public static bool PlaceInstance(UIApplication uiApp, FamilySymbol familySymbol, bool onlyOneInsertion = false, CallOnTemporaryFamilyInstance callOnTemporaryFamilyInstance = null, CallWhenFinished callWhenFinished = null, double? offset = null)
 		{
@@ -75,8 +75,8 @@ namespace TGADesktop.ModelCreator
 
 			// The callbacks are rebound to the host's own delegate types, because Invoke needs
 			// exactly those parameter types.
-			var methodDelegate = Delegate.CreateDelegate(CallWhenFinishedDelegate, callWhenFinished.Target, callWhenFinished.Method);
-			var familyInstanceDelegate = Delegate.CreateDelegate(CallOnTemporaryFamilyInstanceDelegate, callOnTemporaryFamilyInstance.Target, callOnTemporaryFamilyInstance.Method);
+			var methodDelegate = callWhenFinished == null ? null : Delegate.CreateDelegate(CallWhenFinishedDelegate, callWhenFinished.Target, callWhenFinished.Method);
+			var familyInstanceDelegate = callOnTemporaryFamilyInstance == null ? null : Delegate.CreateDelegate(CallOnTemporaryFamilyInstanceDelegate, callOnTemporaryFamilyInstance.Target, callOnTemporaryFamilyInstance.Method);
 
 			Object o = createSimilarMethod.Invoke(null, new object[] {
 						uiApp,

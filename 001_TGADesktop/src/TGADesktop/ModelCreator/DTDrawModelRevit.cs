@@ -303,7 +303,8 @@ namespace TGADesktop.ModelCreator {
                                         // Revit simply does not find the new symbol inside GetFamilySymbol IDs if the doc was NOT REGENERATED after the load! No idea why
                                         uiApp.ActiveUIDocument.Document.Regenerate();
                                         
-                                        break;
+                                        if (familySymbol != null)
+                                            break; // else the next path is tried
 
                                     }
                                     catch(Exception e) {
@@ -367,21 +368,24 @@ namespace TGADesktop.ModelCreator {
                                 int iTriesCounter = 0;
                                 bool bSuccess = false;
 
-                                while (!bSuccess && iTriesCounter < 25) {
-                                    try {
-                                        uiApp.ActiveUIDocument.PromptForFamilyInstancePlacement(familySymbol);
-                                        bSuccess = true;
-                                    }
-                                    catch (Autodesk.Revit.Exceptions.OperationCanceledException) {
-                                        bSuccess = true;
-                                    }
-                                    catch (Autodesk.Revit.Exceptions.InvalidOperationException) {
-                                        System.Threading.Thread.Sleep(200);
-                                        iTriesCounter++;
+                                try {
+                                    while (!bSuccess && iTriesCounter < 25) {
+                                        try {
+                                            uiApp.ActiveUIDocument.PromptForFamilyInstancePlacement(familySymbol);
+                                            bSuccess = true;
+                                        }
+                                        catch (Autodesk.Revit.Exceptions.OperationCanceledException) {
+                                            bSuccess = true;
+                                        }
+                                        catch (Autodesk.Revit.Exceptions.InvalidOperationException) {
+                                            System.Threading.Thread.Sleep(200);
+                                            iTriesCounter++;
+                                        }
                                     }
                                 }
-
-                                uiApp.Application.DocumentChanged -= changedHandler;
+                                finally {
+                                    uiApp.Application.DocumentChanged -= changedHandler;
+                                }
 
                                 if (!bSuccess) {
                                     MessageBox.Show("Failure inserting the object.", "Contoso - Error");
@@ -395,7 +399,12 @@ namespace TGADesktop.ModelCreator {
                         if (model.replaceIds.Count == 0) {
                             UIDocument uiDoc = uiApp.ActiveUIDocument;
                             Selection selection = uiDoc.Selection;
-                            Reference reference = selection.PickObject(ObjectType.Element);
+                            Reference reference = null;
+                            try {
+                                reference = selection.PickObject(ObjectType.Element);
+                            }
+                            catch (Autodesk.Revit.Exceptions.OperationCanceledException) {
+                            }
                             if (reference == null)
                                 return new ProNode("Failure"); // user aborted
 

@@ -503,7 +503,7 @@ namespace TGADesktop.ModelCreator
 				{
 					if (iValidAnschluesseCounter == 2)
 					{
-						if (model.tecInsNameHz == "H_14")
+						if (model.tecInsNameHz == "H_14" && anschluss1 != null && anschluss2 != null)
 							anschluss1.SetLinkedConnectorElement(anschluss2);
 
 						if ((bLinearlyDependent && connectorCategoryId == new ElementId(BuiltInCategory.OST_DuctAccessory)) ||
@@ -1079,10 +1079,9 @@ namespace TGADesktop.ModelCreator
 					iErrorCounter++;
 				}
 
-				// face is still null when no planar face was found, so this line is reached with a
-				// null face on that path; the error counter has already been raised in the else
-				// branch above.
-				normalVector = face.FaceNormal;
+				// face is still null when no planar face was found: the normal stays null then; the
+				// error counter has already been raised in the else branch above.
+				normalVector = face?.FaceNormal;
 				connectorOrigin = punkt;
 				iConnectorId = curAnschluss.switchPunktNummer; //nur um zu schauen, welcher anschluss ist es.
 			}
