@@ -37,11 +37,11 @@ namespace TGADesktop.ModelCreator
             foreach (Document revitDocument in revitDocuments)
             {
                 // A failure while closing one document does not stop the remaining documents from
-                // being closed.
+                // being closed. Temporary documents are closed without saving.
                 try
                 {
                     if (revitDocument != null)
-                        revitDocument.Close();
+                        revitDocument.Close(false);
                 }
                 catch (Exception)
                 { }
@@ -50,9 +50,15 @@ namespace TGADesktop.ModelCreator
 
             foreach (string sFilePath in files)
             {
-                // Paths that no longer exist are skipped.
-                if (File.Exists(sFilePath))
-                    File.Delete(sFilePath);
+                // Paths that no longer exist are skipped, and a failed delete does not stop the
+                // remaining files from being deleted.
+                try
+                {
+                    if (File.Exists(sFilePath))
+                        File.Delete(sFilePath);
+                }
+                catch (Exception)
+                { }
             }
         }
     }

@@ -105,6 +105,8 @@ namespace TGADesktop.ModelCreator
 								return i.Symbol.FamilyName != familySymbol.FamilyName;
 							});
 
+							// A replaced instance is among the ids already.
+							insertedFamilyInstances.Clear();
 							foreach (var elId in cbElementIds)
 							{
 								var famInst = uiApp.ActiveUIDocument.Document.GetElement(elId) as FamilyInstance;
@@ -301,7 +303,10 @@ namespace TGADesktop.ModelCreator
 											uiApp.ActiveUIDocument.Document.LoadFamilySymbol(rfaFullPath, model.rfaType, famLoadOptions, out familySymbol);
 
 											uiApp.ActiveUIDocument.Document.Regenerate();
-											break;
+											if (familySymbol != null)
+											{
+												break; // else the next path is tried
+											}
 										}
 										catch (Exception e)
 										{
@@ -349,30 +354,35 @@ namespace TGADesktop.ModelCreator
 
 								int count = 0;
 								bool success = false;
-								while (!success && count < 25)
+								try
 								{
-									try
+									while (!success && count < 25)
 									{
-										uiApp.ActiveUIDocument.PromptForFamilyInstancePlacement(familySymbol);
-										success = true;
+										try
+										{
+											uiApp.ActiveUIDocument.PromptForFamilyInstancePlacement(familySymbol);
+											success = true;
+										}
+										catch (Autodesk.Revit.Exceptions.OperationCanceledException)
+										{
+											success = true;
+										}
+										catch (Autodesk.Revit.Exceptions.InvalidOperationException)
+										{
+											Thread.Sleep(200);
+											count++;
+										}
 									}
-									catch (Autodesk.Revit.Exceptions.OperationCanceledException)
-									{
-										success = true;
-									}
-									catch (Autodesk.Revit.Exceptions.InvalidOperationException)
-									{
-										Thread.Sleep(200);
-										count++;
-									}
+								}
+								finally
+								{
+									uiApp.Application.DocumentChanged -= handler;
 								}
 								if (!success)
 								{
 									MessageBox.Show("Failure inserting the object.", "liNear - Error");
 									return new ProNode("Failure");
 								}
-
-								uiApp.Application.DocumentChanged -= handler;
 							}
 						}
 					}
@@ -380,7 +390,14 @@ namespace TGADesktop.ModelCreator
 				{
 					if (model.replaceIds.Count == 0)
 					{
-						Reference pickedRef = uiApp.ActiveUIDocument.Selection.PickObject(ObjectType.Element);
+						Reference pickedRef = null;
+						try
+						{
+							pickedRef = uiApp.ActiveUIDocument.Selection.PickObject(ObjectType.Element);
+						}
+						catch (Autodesk.Revit.Exceptions.OperationCanceledException)
+						{
+						}
 						if (pickedRef == null)
 						{
 							return new ProNode("Failure");
@@ -639,7 +656,7 @@ namespace TGADesktop.ModelCreator
 						}
 					}
 				}
-				drawModel(uiApp, rootNode);
+				return drawModel(uiApp, rootNode);
 			}
 			catch (Exception ex)
 			{

@@ -287,9 +287,10 @@ namespace TGADesktop.ModelCreator
                             if (lowLevelInstance != null)
                                 Transformations.rotate(lowLevelInstance, matrix, document, true);
 
-                            // After that, if the fine geometry is deeper in Y than in X, a further
-                            // -90° about Z puts the longer side along X.
-                            BoundingBoxXYZ bbox = highLevelInstance.get_Geometry(new Options()).GetBoundingBox();
+                            // After that, if the geometry (the fine one, else the medium, else the
+                            // coarse one) is deeper in Y than in X, a further -90° about Z puts the
+                            // longer side along X.
+                            BoundingBoxXYZ bbox = (highLevelInstance ?? mediumLevelInstance ?? lowLevelInstance).get_Geometry(new Options()).GetBoundingBox();
                             XYZ dim = bbox.Max - bbox.Min;
                             Transform rotation = Transform.Identity;
                             if (dim.Y > dim.X)

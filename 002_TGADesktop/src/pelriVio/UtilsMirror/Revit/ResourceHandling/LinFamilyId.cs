@@ -95,6 +95,7 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
 
             cleanId(ref sIdFine);
             cleanId(ref sIdMedium);
+            cleanId(ref sIdCoarse);
 
             // An empty or blank description always yields the coarse id, whatever its length.
             if (string.IsNullOrWhiteSpace(sShortDescription))
