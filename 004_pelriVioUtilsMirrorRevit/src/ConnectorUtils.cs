@@ -149,8 +149,8 @@ namespace pelriVio.UtilsMirror.Revit
         public static Connector getConnectorFromId(Element element, int connectorId)
         {
             // All connector types are searched here, including logical ones. Returns null when the
-            // id is not found.
-            foreach (Connector conn in ConnectorUtils.getConnectors(element, false))
+            // id is not found or the element has no connectors.
+            foreach (Connector conn in ConnectorUtils.getConnectors(element, false) ?? new ConnectorSet())
             {
                 if (conn.Id == connectorId) return conn;
             }

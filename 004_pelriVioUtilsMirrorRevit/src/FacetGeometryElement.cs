@@ -22,6 +22,9 @@ namespace pelriVio.UtilsMirror.Revit
 
         private double? levelOfDetail_;
 
+        private GeometryElement geometry_;
+        private Transform geometryTransform_;
+
         public FacetGeometryElement(Element element, Transform transform = null,
            ViewDetailLevel viewLevelOfDetail = ViewDetailLevel.Medium,
            bool includeNonVisibleObjects = false)
@@ -49,10 +52,12 @@ namespace pelriVio.UtilsMirror.Revit
             options.IncludeNonVisibleObjects = includeNonVisibleObjects;
             // get_Geometry may return null. AddGeometryElement ignores that case.
             GeometryElement geom = element.get_Geometry(options);
+            this.geometry_ = geom;
+            this.geometryTransform_ = geometryTransform;
 
 
             // Faces are triangulated here, while levelOfDetail_ is still null. Setting
-            // LevelOfDetail afterwards has no effect on the faces already collected.
+            // LevelOfDetail afterwards collects them anew with that level of detail.
             AddGeometryElement(geom, geometryTransform);
         }
 
@@ -72,6 +77,9 @@ namespace pelriVio.UtilsMirror.Revit
                 }
 
                 this.levelOfDetail_ = value;
+                this.faces_.Clear();
+                this.curves_.Clear();
+                AddGeometryElement(this.geometry_, this.geometryTransform_);
             }
         }
 
@@ -132,11 +140,10 @@ namespace pelriVio.UtilsMirror.Revit
             {
                 RGBA color = null;
 
-                // The face's material id decides whether to look up a colour, but the lookup
-                // itself uses the mesh's id.
+                // The face's material decides the colour.
                 if (face.MaterialElementId != ElementId.InvalidElementId)
                 {
-                    Material material = Element.Document.GetElement(mesh.MaterialElementId) as Material;
+                    Material material = Element.Document.GetElement(face.MaterialElementId) as Material;
                     if (material != null)
                     {
                         // Transparency is 0–100, so multiplying by 2.55 maps it to 0–255. For

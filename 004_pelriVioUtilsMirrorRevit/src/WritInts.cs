@@ -246,8 +246,10 @@ namespace pelriVio.UtilsMirror.Revit
 			}
 			bInvalidTarget = false;
 
-			// Sets curDocument and curElementId before the ProNode's params are appended to them.
-			this.toElement(elementToStoreDataTo?.Id);
+			// Sets curDocument and curElementId before the ProNode's params are appended to them;
+			// the element's own document, which may be a linked one.
+			curDocument = elementToStoreDataTo.Document;
+			curElementId = elementToStoreDataTo.Id;
 			this.viaProNodeInternal(sharedParamsProNode, dontWriteLinParams, onlyThoseParameterNames);
 			return this;
 		}
@@ -257,6 +259,7 @@ namespace pelriVio.UtilsMirror.Revit
 		/// attribute; any failure reading it marks the target invalid.
 		/// </summary>
 		public WritingTransaction_ToElement toElementViaProNode(ProNode sharedParamsProNode, ElementId elementIdToStoreDataTo = null) {
+			Element elementToStoreDataTo = null;
 			if (elementIdToStoreDataTo == null) {
 				try
 				{
@@ -273,6 +276,7 @@ namespace pelriVio.UtilsMirror.Revit
 						return this;
 					}
 					elementIdToStoreDataTo = realElemId;
+					elementToStoreDataTo = revitElement;
 				}
 				catch (Exception)
 				{
@@ -280,9 +284,9 @@ namespace pelriVio.UtilsMirror.Revit
 					return this;
 				}
 			}
-			// The id is resolved in the active document, even when the ProNode id came from a
-			// linked document.
-			Element elementToStoreDataTo = this.activeUIDocument.GetElement(elementIdToStoreDataTo);
+			// An id given by the caller is resolved in the active document; the element found for
+			// the ProNode's id is kept, also when it came from a linked document.
+			elementToStoreDataTo = elementToStoreDataTo ?? this.activeUIDocument.GetElement(elementIdToStoreDataTo);
 			this.toElementViaProNode(sharedParamsProNode, elementToStoreDataTo);
 			return this;
 		}
@@ -444,9 +448,9 @@ namespace pelriVio.UtilsMirror.Revit
 						break;
 					}
 					case WritingTransaction_v2.EWritingMode.eExternalDefs: {
-						// This yields one null instead of the external definitions in
-						// allParamInfos.
-						yield return null;
+						foreach (var param in this.wt.allParamInfos) {
+							yield return param;
+						}
 						break;
 					}
 					case WritingTransaction_v2.EWritingMode.eNothing:

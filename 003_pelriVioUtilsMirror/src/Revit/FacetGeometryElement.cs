@@ -13,6 +13,9 @@ namespace pelriVio.UtilsMirror.Revit
 
         private double? levelOfDetail_;
 
+        private GeometryElement geometry_;
+        private Transform transform_;
+
         public FacetGeometryElement(Element element, Transform transform = null,
             ViewDetailLevel viewLevelOfDetail = ViewDetailLevel.Medium, bool includeNonVisibleObjects = false)
         {
@@ -24,12 +27,14 @@ namespace pelriVio.UtilsMirror.Revit
             // A null transform means the geometry stays in the element's own coordinates.
             var tf = transform ?? Transform.Identity;
             var options = new Options { DetailLevel = viewLevelOfDetail, ComputeReferences = false, IncludeNonVisibleObjects = includeNonVisibleObjects };
-            AddGeometryElement(element.get_Geometry(options), tf);
+            geometry_ = element.get_Geometry(options);
+            transform_ = tf;
+            AddGeometryElement(geometry_, tf);
         }
 
         /// <summary>
         /// Used to adjust the level of detail used when calling <see cref="Face.Triangulate(double)"/>.  A value of null means <see cref="Face.Triangulate()"/>
-        /// will be used.
+        /// will be used. Setting it collects the faces anew.
         /// </summary>
         public double? LevelOfDetail
         {
@@ -43,6 +48,9 @@ namespace pelriVio.UtilsMirror.Revit
                     throw new System.ArgumentException("level of detail needs to be between 0 and 1.", nameof(LevelOfDetail));
                 }
                 levelOfDetail_ = value;
+                faces_.Clear();
+                curves_.Clear();
+                AddGeometryElement(geometry_, transform_);
             }
         }
 
@@ -153,11 +161,10 @@ namespace pelriVio.UtilsMirror.Revit
             if (mesh != null)
             {
                 RGBA color = null;
-                // The check reads the face's material, but the lookup below uses the mesh's
-                // material id.
+                // The face's material decides the colour.
                 if (face.MaterialElementId != ElementId.InvalidElementId)
                 {
-                    if (Element.Document.GetElement(mesh.MaterialElementId) is Material mat)
+                    if (Element.Document.GetElement(face.MaterialElementId) is Material mat)
                     {
                         // Transparency is 0..100, so scaling by 2.55 maps it to 0..255, e.g. 40
                         // gives 102.

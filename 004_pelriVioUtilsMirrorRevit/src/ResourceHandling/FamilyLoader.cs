@@ -24,7 +24,7 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
         /// <returns>the just loaded family or the family that was already loaded</returns>
         public static RevitGeometry.Family loadRevitFamilyFromSupportFolder(String familyName, RevitGeometry.Document doc)
         {
-            return loadRevitFamilyFromSupportFolder(familyName, doc, null);
+            return loadRevitFamilyFromSupportFolder(familyName, doc, null, Assembly.GetCallingAssembly());
         }
 
         /// <summary>
@@ -33,8 +33,9 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
         /// <param name="familyName">name of the family (without the rfa extension), name needs to match filename</param>
         /// <param name="doc">the target revit document to load the family into</param>
         /// <param name="familyLoadOptions">optional load options passed to the family loading, may be null</param>
+        /// <param name="callingAssembly">the assembly beside whose Support folder the family is searched, null for the one that called this method</param>
         /// <returns>the just loaded family or the family that was already loaded</returns>
-        public static RevitGeometry.Family loadRevitFamilyFromSupportFolder(String familyName, RevitGeometry.Document doc, RevitGeometry.IFamilyLoadOptions familyLoadOptions)
+        public static RevitGeometry.Family loadRevitFamilyFromSupportFolder(String familyName, RevitGeometry.Document doc, RevitGeometry.IFamilyLoadOptions familyLoadOptions, Assembly callingAssembly = null)
         {
             #region Check if Family is already loaded
             // Family names are compared without regard to case; the first match is returned and no
@@ -54,9 +55,9 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
             // an integer.
             string sRevitVersionOlder = ((int.Parse(sRevitVersion) - 1).ToString());
 
-            // The support folder sits beside the assembly that called this method, not this
-            // library.
-            string sTargetFolder = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location);
+            // The support folder sits beside the assembly that called this method (or the
+            // overload above), not this library.
+            string sTargetFolder = Path.GetDirectoryName((callingAssembly ?? Assembly.GetCallingAssembly()).Location);
             #region Support Folder
 
             sTargetFolder = Path.Combine(sTargetFolder, "Support");
@@ -207,8 +208,11 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
                 }
 
                 // Steps one release back, for example "...\2021\..." to "...\2020\...", and stops
-                // below 2015.
-                var iDirName = Convert.ToInt32(sDirName) - 1; // minus 1 to see if there are such families in previous version
+                // below 2015 or at a folder name that is not a year.
+                int iDirName;
+                if (!int.TryParse(sDirName, out iDirName))
+                    break;
+                iDirName -= 1; // minus 1 to see if there are such families in previous version
                 if (iDirName < 2015)
                     break;
                 // Replace changes every occurrence of the year text in the path, not only the

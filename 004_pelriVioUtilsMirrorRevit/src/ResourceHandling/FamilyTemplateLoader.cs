@@ -30,7 +30,7 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
         /// <returns></returns>
         public static Autodesk.Revit.DB.Document createFamilyDocumentViaTemplateFromSupportFolder(FamilyTemplate templateName, UIApplication uiApp)
         {
-            return createFamilyDocumentViaTemplateFromSupportFolder(getFileNamePrefix(templateName), uiApp);
+            return createFamilyDocumentViaTemplateFromSupportFolder(getFileNamePrefix(templateName), uiApp, Assembly.GetCallingAssembly());
         }
 
         /// <summary>
@@ -64,14 +64,15 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
         /// </summary>
         /// <param name="sTemplateName">the template name, do not used file-extensions</param>
         /// <param name="uiApp">used to get the version number</param>
+        /// <param name="callingAssembly">the assembly beside which the shipped templates are searched, null for the one that called this method</param>
         /// <returns></returns>
-        public static Autodesk.Revit.DB.Document createFamilyDocumentViaTemplateFromSupportFolder(String sTemplateName, UIApplication uiApp)
+        public static Autodesk.Revit.DB.Document createFamilyDocumentViaTemplateFromSupportFolder(String sTemplateName, UIApplication uiApp, Assembly callingAssembly = null)
         {
             // Parsed as the year used in the versioned template file name, for example "Metric Air
             // Terminal_2021.rft".
             uint iRevitYear = uint.Parse(uiApp.Application.VersionNumber);
 
-            string sTargetFolder = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location);
+            string sTargetFolder = Path.GetDirectoryName((callingAssembly ?? Assembly.GetCallingAssembly()).Location);
 
             #region Support Folder
             // A "RevitMain" folder next to the assembly's folder takes precedence as the support
@@ -145,6 +146,8 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
             catch (InvalidOperationException)
             {
                 MessageBox.Show(i18n.__TR("Öffnen der Datei fehlgeschlagen"));
+                fDoc?.Close(false);
+                fDoc = null;
             }
             catch (Exception)
             {

@@ -20,21 +20,23 @@ namespace pelriVio.UtilsMirror.Revit.Views
         {
             try
             {
-                // A failure here leaves the transaction null, and the view is then created with
-                // whatever transaction is already open on the document.
                 this.transaction = TransactionManager.getTransaction(document, "Erstelle temporäre 3d-Ansicht.", true);
+
+                // Create isometric 3D view
+                Autodesk.Revit.DB.ElementId viewFamilyTypeId = new FilteredElementCollector(document)
+                    .OfClass(typeof(Autodesk.Revit.DB.ViewFamilyType))
+                    .Cast<Autodesk.Revit.DB.ViewFamilyType>()
+                    .FirstOrDefault(x => x.ViewFamily == Autodesk.Revit.DB.ViewFamily.ThreeDimensional)
+                    .Id;
+                this.view3D = Autodesk.Revit.DB.View3D.CreateIsometric(document, viewFamilyTypeId);
             }
             catch (Exception)
             {
+                // The caller gets no object to dispose, so the transaction opened here is closed
+                // (rolled back) before the failure is passed on.
+                this.transaction?.Dispose();
+                throw;
             }
-
-            // Create isometric 3D view
-            Autodesk.Revit.DB.ElementId viewFamilyTypeId = new FilteredElementCollector(document)
-                .OfClass(typeof(Autodesk.Revit.DB.ViewFamilyType))
-                .Cast<Autodesk.Revit.DB.ViewFamilyType>()
-                .FirstOrDefault(x => x.ViewFamily == Autodesk.Revit.DB.ViewFamily.ThreeDimensional)
-                .Id;
-            this.view3D = Autodesk.Revit.DB.View3D.CreateIsometric(document, viewFamilyTypeId);
         }
 
         public void Dispose()

@@ -14,13 +14,13 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
     {
         public static Family loadRevitFamilyFromSupportFolder(string familyName, Document doc)
         {
-            return loadRevitFamilyFromSupportFolder(familyName, doc, null);
+            return loadRevitFamilyFromSupportFolder(familyName, doc, null, Assembly.GetCallingAssembly());
         }
         /// <summary>
         /// A family already in the document with the same name, ignoring case, is returned without
         /// loading anything.
         /// </summary>
-        public static Family loadRevitFamilyFromSupportFolder(string familyName, Document doc, IFamilyLoadOptions familyLoadOptions)
+        public static Family loadRevitFamilyFromSupportFolder(string familyName, Document doc, IFamilyLoadOptions familyLoadOptions, Assembly callingAssembly = null)
         {
             List<Family> foundFamilies = new List<Family>(new FilteredElementCollector(doc)
                 .OfClass(typeof(Family))
@@ -37,9 +37,9 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
             // The support folder is keyed by version number; for example, on 2021 the 2021 folder
             // is tried first and then 2020. A non-numeric version makes uint.Parse throw.
             string rvtPreviousVersion = (uint.Parse(rvtVersion) - 1) + "";
-            // The folder is taken from the calling assembly, so the Support folder has to sit next
-            // to whichever add-in calls this method.
-            string assemblyFolder = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location);
+            // The folder is taken from the calling assembly (the overload above passes its own
+            // caller), so the Support folder has to sit next to whichever add-in calls this method.
+            string assemblyFolder = Path.GetDirectoryName((callingAssembly ?? Assembly.GetCallingAssembly()).Location);
             string supportFolder = Path.Combine(assemblyFolder, "Support");
             string familyFile = Path.Combine(supportFolder, "Revit Families", rvtVersion, familyName + ".rfa");
             if (!File.Exists(familyFile))

@@ -52,17 +52,18 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
         public static Document createFamilyDocumentViaTemplateFromSupportFolder(FamilyTemplate templateName, UIApplication uiApp)
         {
             string prefix = getFileNamePrefix(templateName);
-            return createFamilyDocumentViaTemplateFromSupportFolder(prefix, uiApp);
+            return createFamilyDocumentViaTemplateFromSupportFolder(prefix, uiApp, Assembly.GetCallingAssembly());
         }
         /// <summary>
         /// Tries three places in order: the support folder with a version suffix (for example
         /// "Metric Air Terminal_2021.rft"), the application's template path, and then the support
-        /// folder without a suffix. Returns null if none exists.
+        /// folder without a suffix. Returns null if none exists. The support folder is the one
+        /// beside callingAssembly, or beside the assembly that called this method when it is null.
         /// </summary>
-        public static Document createFamilyDocumentViaTemplateFromSupportFolder(String sTemplateName, UIApplication uiApp)
+        public static Document createFamilyDocumentViaTemplateFromSupportFolder(String sTemplateName, UIApplication uiApp, Assembly callingAssembly = null)
         {
             uint version = uint.Parse(uiApp.Application.VersionNumber);
-            String assemblyFolder = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location);
+            String assemblyFolder = Path.GetDirectoryName((callingAssembly ?? Assembly.GetCallingAssembly()).Location);
             // A "RevitMain" folder next to the assembly folder takes precedence over the
             // assembly's own Support folder.
             String mainFolder = Path.Combine(Path.GetDirectoryName(assemblyFolder), "RevitMain");
@@ -119,6 +120,8 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
             catch (System.InvalidOperationException)
             {
                 MessageBox.Show(i18n.__TR("Öffnen der Datei fehlgeschlagen"));
+                doc?.Close(false);
+                doc = null;
             }
             catch (Exception)
             {

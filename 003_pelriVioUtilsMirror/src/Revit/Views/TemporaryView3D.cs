@@ -19,21 +19,23 @@ namespace pelriVio.UtilsMirror.Revit.Views
         {
             try
             {
-                // Any failure to obtain a transaction is swallowed; the view is then created
-                // without a transaction from this class, and Dispose commits nothing.
                 transaction = TransactionManager.getTransaction(document, "Erstelle temporäre 3d-Ansicht.");
+                // Takes the first 3D view family type; if the document has none, familyType is null
+                // and the next line throws.
+                var familyType = new FilteredElementCollector(document)
+                    .OfClass(typeof(ViewFamilyType))
+                    .Cast<ViewFamilyType>()
+                    .FirstOrDefault(x => ViewFamily.ThreeDimensional == x.ViewFamily);
+                ElementId id = familyType.Id;
+                view3D = View3D.CreateIsometric(document, id);
             }
             catch (Exception)
             {
+                // A failure is passed on; as the caller gets no object to dispose, the transaction
+                // opened here is closed (rolled back) first.
+                transaction?.Dispose();
+                throw;
             }
-            // Takes the first 3D view family type; if the document has none, familyType is null
-            // and the next line throws.
-            var familyType = new FilteredElementCollector(document)
-                .OfClass(typeof(ViewFamilyType))
-                .Cast<ViewFamilyType>()
-                .FirstOrDefault(x => ViewFamily.ThreeDimensional == x.ViewFamily);
-            ElementId id = familyType.Id;
-            view3D = View3D.CreateIsometric(document, id);
         }
 
         public void Dispose()

@@ -310,12 +310,14 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                     HashSet<string> paramNames = SharedParametersManager.getInstance(uiApp).getTagsCache(doc).getParamNames(tagId);
                                     foreach (ParamToBeWritten param in iter.iterate_3_OverParams())
                                     {
-                                        if (param.creationMode == WritingTransaction_v2.ECreationMode.eCreateIfTagUsesIt)
-                                            param.creationMode =
-                                                paramNames != null && paramNames.Contains(param.paramName)
-                                                ? WritingTransaction_v2.ECreationMode.eCreate
-                                                : WritingTransaction_v2.ECreationMode.eDontCreate;
+                                        if (param.creationMode == WritingTransaction_v2.ECreationMode.eCreateIfTagUsesIt && paramNames != null && paramNames.Contains(param.paramName))
+                                            param.creationMode = WritingTransaction_v2.ECreationMode.eCreate;
                                     }
+                                }
+                                foreach (ParamToBeWritten param in iter.iterate_3_OverParams())
+                                {
+                                    if (param.creationMode == WritingTransaction_v2.ECreationMode.eCreateIfTagUsesIt)
+                                        param.creationMode = WritingTransaction_v2.ECreationMode.eDontCreate;
                                 }
                             }
                         }
@@ -1359,6 +1361,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
         private bool assignTargetRevitParam(Autodesk.Revit.DB.Document doc, Autodesk.Revit.DB.ElementId elemId, ParamToBeWritten param)
         {
             Element element = getElement(doc, elemId);
+            if (element == null)
+                return false;
             param.targetRevitParam = element.get_Parameter(param.guid) ?? getElement(doc, element.GetTypeId())?.get_Parameter(param.guid);
             return false;
         }
