@@ -140,6 +140,56 @@ namespace TGADesktop.Tests
 		}
 
 		[Fact]
+		public void LinTransactionInterruptor_OfAReusedTransactionKeepsItsWorkAndNestsWithoutLosingIt()
+		{
+			Document doc = NewProject();
+			LinTransaction outer = TransactionManager.getTransaction(doc, "Outer");
+			// A nested step reuses the open transaction.
+			Assert.Same(outer, TransactionManager.getTransaction(doc, "Nested"));
+			View view = doc.AddElement(new View(ViewType.FloorPlan, "Plan"));
+			using (new LinTransactionInterruptor(doc))
+			{
+				// Nothing is open: none is made when creation is not allowed, and none is interrupted again.
+				Assert.Null(TransactionManager.getTransaction(doc, "Peek", false));
+				using (new LinTransactionInterruptor(doc))
+					Assert.False(doc.IsModifiable);
+				using (LinTransaction inside = TransactionManager.getTransaction(doc, "Inside"))
+				{
+					Assert.NotSame(outer, inside);
+					doc.AddElement(new View(ViewType.FloorPlan, "Inside"));
+					inside.commit();
+				}
+				Assert.False(doc.IsModifiable);
+			}
+			// After the interruption the outer transaction is handed out again.
+			Assert.Same(outer, TransactionManager.getTransaction(doc, "Later"));
+			outer.Dispose();
+			outer.Dispose();
+			outer.rollback();
+			outer.Dispose();
+			Assert.False(doc.IsModifiable);
+			// The interruption committed what was done before it.
+			Assert.Same(view, doc.GetElement(view.Id));
+		}
+
+		[Fact]
+		public void TransactionManager_CleanupRollsBackTheOpenTransactionsOfEveryDocument()
+		{
+			Document first = NewProject(), second = NewProject();
+			TransactionManager.getTransaction(first, "First");
+			// A step reused the first document's transaction and never closed it.
+			TransactionManager.getTransaction(first, "Reused");
+			View view = first.AddElement(new View(ViewType.FloorPlan, "Plan"));
+			TransactionManager.getTransaction(second, "Second");
+			View other = second.AddElement(new View(ViewType.FloorPlan, "Plan"));
+			TransactionManager.cleanAllOpenTransactions();
+			Assert.Null(first.GetElement(view.Id));
+			Assert.Null(second.GetElement(other.Id));
+			Assert.False(first.IsModifiable || second.IsModifiable);
+			Assert.False(TransactionManager.isTransactionGroupExisting(first) || TransactionManager.isTransactionGroupExisting(second));
+		}
+
+		[Fact]
 		public void SwallowAllFailures_DeletesWarningsAndContinues()
 		{
 			Document doc = NewProject();

@@ -37,6 +37,11 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling
             // before the groups that enclose them.
             for (int i = transactionsAndTransactionGroupsStack.Count - 1; i >= 0; i--)
             {
+                // A Dispose also removes the group its transaction created, so i can be past the end.
+                if (i >= transactionsAndTransactionGroupsStack.Count)
+                {
+                    continue;
+                }
                 //Spam rollbacks until all transactions are closed (work-around for ELEMENTID_INVALID_ELEMENT_EXCEPTION)
                 object nextItem = transactionsAndTransactionGroupsStack[i];
                 // Each stack entry is either a transaction or a group, so exactly one of these two
@@ -45,6 +50,8 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling
                 LinTransactionGroup nextTransactionGroup = nextItem as LinTransactionGroup;
                 if (nextTransaction != null)
                 {
+                    // A reused transaction's count is dropped, so the rollback and Dispose end it.
+                    nextTransaction.transactionCount = 0;
                     nextTransaction.rollback();
                     nextTransaction.Dispose();
                     countTrans++;
@@ -106,9 +113,13 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling
                     transaction = transaction.nestedLinTransaction;
                 }
                 // The chain ended in an interrupted transaction, so a nested one is started
-                // beneath it; it is not added to the dictionary or the stack.
+                // beneath it when creation is allowed; it is not added to the dictionary or the stack.
                 if (transaction == null)
                 {
+                    if (!allowCreation)
+                    {
+                        return null;
+                    }
                     transaction = new LinTransaction(document, name);
                     linTransactionChild.nestedLinTransaction = transaction;
                     transaction.parentTransaction = linTransactionChild;

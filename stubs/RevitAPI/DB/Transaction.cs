@@ -241,8 +241,9 @@ namespace Autodesk.Revit.DB
 
 		public void DeleteWarning(FailureMessageAccessor failure)
 		{
-			if (failure.GetSeverity() == FailureSeverity.Warning)
-				document.postedFailures.Remove(failure.Message);
+			if (failure.GetSeverity() != FailureSeverity.Warning)
+				throw new Autodesk.Revit.Exceptions.ArgumentException("The failure is not a warning.");
+			document.postedFailures.Remove(failure.Message);
 		}
 
 		public void DeleteAllWarnings() => document.postedFailures.RemoveAll(m => m.Severity == FailureSeverity.Warning);

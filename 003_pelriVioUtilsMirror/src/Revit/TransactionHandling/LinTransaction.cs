@@ -105,7 +105,8 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling {
 					parentTransaction.nestedLinTransaction = null;
 				}
 
-				if (document.IsValidObject) {
+				// A transaction nested under an interruption was never registered in the map.
+				if (document.IsValidObject && parentTransaction == null) {
 					TransactionManager.transactions.Remove (document);
 				}
 				int transactionIndex = TransactionManager.transactionsAndTransactionGroupsStack.IndexOf (this);

@@ -17,15 +17,18 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling {
 			this.document = document;
 
 			TransactionManager.transactions.TryGetValue (document, out transaction);
+			// An interrupted transaction is already closed; the live one is nested under it, if any.
+			while (transaction != null && transaction.isInsideInterruption) {
+				transaction = transaction.nestedLinTransaction;
+			}
 			if (transaction == null) {
 				interrupting = false;
 				return;
 			}
 
 			transactionName = transaction.name;
-			// When nested this commit only regenerates, yet the Revit transaction is still
-			// disposed next.
-			transaction.commit ();
+			// The Revit transaction itself is committed, also when nested, as it is disposed next.
+			transaction.revitTransaction.Commit ();
 
 			bool bDebug = TransactionManager.bDebugTransactionmanager;
 

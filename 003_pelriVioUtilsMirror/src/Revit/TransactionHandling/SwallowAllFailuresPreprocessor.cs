@@ -4,15 +4,16 @@ using Autodesk.Revit.DB;
 
 namespace pelriVio.UtilsMirror.Revit.TransactionHandling {
 	/// <summary>
-	/// Deletes every failure message as a warning and continues; errors that are not warnings are
-	/// not handled differently here.
+	/// Deletes every warning and continues; errors are not warnings and are left to Revit's failure
+	/// processing.
 	/// </summary>
 	public class SwallowAllFailuresPreprocessor : IFailuresPreprocessor {
 		public FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor) {
 			IList<FailureMessageAccessor> failures = failuresAccessor.GetFailureMessages();
 
 			foreach (FailureMessageAccessor curFailure in failures) {
-				failuresAccessor.DeleteWarning(curFailure);
+				if (curFailure.GetSeverity() == FailureSeverity.Warning)
+					failuresAccessor.DeleteWarning(curFailure);
 			}
 
 			return FailureProcessingResult.Continue;

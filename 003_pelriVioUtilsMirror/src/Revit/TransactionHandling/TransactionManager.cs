@@ -17,11 +17,18 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling
             // back before the ones that enclose them.
             for (int i = transactionsAndTransactionGroupsStack.Count - 1; i >= 0; i--)
             {
+                // A Dispose also removes the group its transaction created, so i can be past the end.
+                if (i >= transactionsAndTransactionGroupsStack.Count)
+                {
+                    continue;
+                }
                 object transactionOrTransactionGroup = transactionsAndTransactionGroupsStack[i];
                 var lt = transactionOrTransactionGroup as LinTransaction;
                 var ltg = transactionOrTransactionGroup as LinTransactionGroup;
                 if (lt != null)
                 {
+                    // A reused transaction's count is dropped, so the rollback and Dispose end it.
+                    lt.transactionCount = 0;
                     lt.rollback();
                     lt.Dispose();
                     transactionsRolledBack += 1;
@@ -74,9 +81,13 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling
             }
 
             // The last link was interrupted with nothing nested under it, so a new transaction is
-            // hung under that link. It is not added to the maps or the shared list.
+            // hung under that link when creation is allowed. It is not added to the maps or the shared list.
             if (result == null)
             {
+                if (!allowCreation)
+                {
+                    return null;
+                }
                 result = new LinTransaction(document, name);
                 currentSubtransaction.nestedLinTransaction = result;
                 result.parentTransaction = currentSubtransaction;
