@@ -90,7 +90,11 @@ namespace pelriVio.UtilsMirror.General
             {
                 System.Timers.Timer timer = source as System.Timers.Timer;
                 CleanupFunction cleanupFunction = null;
-                cleanupFunctions.TryGetValue(timer, out cleanupFunction);
+                // A timer already removed (by Dispose or its first event) has nothing left to run.
+                if (!cleanupFunctions.TryGetValue(timer, out cleanupFunction))
+                {
+                    return;
+                }
 
                 // Each timer fires once: it is removed and disposed before its cleanup runs, under
                 // the same lock as construction.

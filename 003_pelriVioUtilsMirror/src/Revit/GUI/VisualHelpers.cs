@@ -197,6 +197,7 @@ namespace pelriVio.UtilsMirror.Revit.GUI {
                 if (families.Count > 0) {
                     doc.Delete(families.First().Id);
                 }
+                trans.commit(false);
             }
         }
 
