@@ -213,6 +213,36 @@ namespace TGADesktop.Tests
 			}
 		}
 
+		[Theory]
+		[InlineData(30, 0, 0)]  // a level run at 30° to the product's connector, its Y axis up as the product's
+		[InlineData(0, 90, -90)]  // a run straight up, the connector turned about itself
+		public void Replace_AnEndAccessory_FacesItsPipe(double degreesInPlan, double degreesUp, double degreesAboutItself)
+		{
+			using (Host host = HostRun.Start())
+			{
+				Document doc = host.Document;
+				Transform frame = Transform.CreateRotation(XYZ.BasisZ, degreesInPlan * Math.PI / 180) * Transform.CreateRotation(XYZ.BasisY, -degreesUp * Math.PI / 180)
+					* new Transform(Transform.Identity) { BasisX = XYZ.BasisY, BasisY = XYZ.BasisZ, BasisZ = XYZ.BasisX } * Transform.CreateRotation(XYZ.BasisZ, degreesAboutItself * Math.PI / 180);
+				FamilyInstance cap;
+				using (var t = new Transaction(doc, "run"))
+				{
+					t.Start();
+					// One connector at the origin facing along the run, a pipe from it.
+					cap = Fitting(doc, XYZ.Zero, Domain.DomainPiping, frame);
+					Pipe.Create(doc, doc.AddElement(new PipeType("Standard")).Id, ElementId.InvalidElementId, C(cap, 0), frame.BasisZ * 10);
+					t.Commit();
+				}
+				host.Lines("PICK " + cap.Id);
+				// The product's one connector faces +X, its Y axis up.
+				Assert.Equal("Success", host.Call("drawModel", DrawModelTests.Node("HstName:ACME", "Artikelnummer:Cap", "FullDwgPath:" + DrawModelTests.TempFile("Cap.dwg"), "replace:true",
+					DrawModelTests.Connector(1, 0, "0:1:0", "0:0:1", "Rohr"))).m_strName);
+
+				Connector placed = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Single().MEPModel.ConnectorManager.Connectors.Cast<Connector>().Single();
+				Assert.True(placed.CoordinateSystem.BasisZ.IsAlmostEqualTo(frame.BasisZ, 1e-6), placed.CoordinateSystem.BasisZ.ToString());
+				Assert.True(placed.Origin.IsAlmostEqualTo(XYZ.Zero, 1e-6), placed.Origin.ToString());
+			}
+		}
+
 		[Fact]
 		public void RohrnetzUtils_RegistersFamiliesUnderTheirBlocknameMap()
 		{

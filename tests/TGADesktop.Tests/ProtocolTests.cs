@@ -146,9 +146,9 @@ namespace TGADesktop.Tests
 				ProNodeAttr eh3d = map.getAttrByName("EH3D");
 				Assert.Equal(new object[] { "k3", a.UniqueId + "#Foo|" + a.UniqueId + "=" + b.UniqueId + "=7" }, eh3d.values.ToArray());
 				Assert.Equal(new object[] { "k4", b.UniqueId + "#Bar" }, map.findAttr("EH3D", eh3d).values.ToArray());
-				// Values that map to nothing are left out.
+				// Values that map to nothing are left out; an attribute that no mapping is meant for is passed on as given.
 				Assert.Single(map.m_attrs, x => x.Name == "EH2D");
-				Assert.Null(map.getAttrByName("Other"));
+				Assert.Equal(new object[] { "k6", "text" }, map.getAttrByName("Other").values.ToArray());
 
 				Assert.Equal("Failure", host.Call("UpdateHandleMap", node.Replace(project, "another-project")).m_strName);
 			}

@@ -135,7 +135,7 @@ namespace pelriVio.UtilsMirror.Revit.Piping
 
             // Connector-to-connector transform; only its rotation is used below, since translation
             // is handled by the two moves that follow.
-            var trafoOuter = connectorBasedLast * connectorAlignedLast.Inverse;
+            var trafoOuter = connectorAlignedLast * connectorBasedLast.Inverse;
             // The two moves shift the instance so that the new connector's origin lands on the old
             // connector's origin. Example: a connector at (1,0,0) and a target at (5,2,0) give a
             // net shift of (4,2,0).
@@ -147,8 +147,8 @@ namespace pelriVio.UtilsMirror.Revit.Piping
 
             uiDoc.Document.Regenerate();
 
-            // The rotation above can leave the connector's Z axis flipped or tilted against the
-            // old one, so it is realigned about the connector before connecting.
+            // The rotation above turns the new connector's frame onto the old one; a tilt that
+            // rounding leaves between the Z axes is realigned about the connector before connecting.
             correctRotationIfNecessary(uiDoc, connectorBased, connectorAlignedLast, newFamilyInstance);
 
             // Connecting only succeeds once origins and directions match, so this must stay after
@@ -627,7 +627,7 @@ namespace pelriVio.UtilsMirror.Revit.Piping
             FamilyInstance newFamilyInstance)
         {
             var rotAngle = newConnector.CoordinateSystem.BasisZ.AngleTo(oldConnectorTransform.BasisZ);
-            var crossBasisZ = newConnector.CoordinateSystem.BasisZ.CrossProduct(oldConnectorTransform.BasisZ);
+            var crossBasisZ = newConnector.CoordinateSystem.BasisZ.CrossProduct(oldConnectorTransform.BasisZ).Normalize();
             // AngleTo returns a value from 0 to pi, so 0 means the Z axes already coincide and
             // nothing is rotated.
             if (rotAngle > 0)

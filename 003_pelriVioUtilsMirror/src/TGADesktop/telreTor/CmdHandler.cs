@@ -396,7 +396,7 @@ namespace TGADesktop.telreTor
         /// <param name="uiApp">The Revit UI application.</param>
         /// <param name="par">The "DwgHdlMap" node.</param>
         /// <returns>A "Failure" element, if the node or the drawing does not match the active document.
-        /// Otherwise a "DwgHdlMap" element with the "Drawing" attribute and every handle attribute that could be mapped.</returns>
+        /// Otherwise a "DwgHdlMap" element with the "Drawing" attribute, every handle attribute that could be mapped and, as given, every other one that no mapping is meant for.</returns>
         public static ProNode UpdateHandleMap(UIApplication uiApp, ProNode par)
         {
             // read in and use project info of active document
@@ -562,9 +562,10 @@ namespace TGADesktop.telreTor
                     else
                     {
                         entry = ProAttDrawing;  // none of the above means return value is the final attribute node without mapping into any value
+                        DwgHdlMap.addAttr(entry);
                     }
 
-                    // Entries are added to the reply only when a unique id was produced.
+                    // Mapped entries are added to the reply only when a unique id was produced.
                     if (uqId != null)
                     {
                         entry.setValue(uqId);
