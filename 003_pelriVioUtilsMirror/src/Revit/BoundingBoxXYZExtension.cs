@@ -26,7 +26,7 @@ namespace pelriVio.UtilsMirror.Revit
 		/// </summary>
 		public static BoundingBoxXYZ GetBoundingBox(this IEnumerable<BoundingBoxXYZ> bbs, double off = 0.0)
 		{
-			if (!bbs.Any(b => b != null))
+			if (bbs == null || !bbs.Any(b => b != null))
 				return null;
 
 			double minX = Double.PositiveInfinity, minY = Double.PositiveInfinity, minZ = Double.PositiveInfinity;

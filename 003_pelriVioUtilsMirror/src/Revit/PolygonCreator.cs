@@ -80,7 +80,7 @@ namespace pelriVio.UtilsMirror.Revit
 				return;
 
 			// prev keeps the first point, and viewPlaneNormal holds the previous point, not a
-			// normal; each point is joined to its predecessor.
+			// normal; each point is joined from its predecessor, as the closing line runs.
 			XYZ prev = null;
 			XYZ viewPlaneNormal = XYZ.Zero;
 			foreach (XYZ pt in loop)
@@ -89,7 +89,7 @@ namespace pelriVio.UtilsMirror.Revit
 					prev = pt;
 				else
 				{
-					var e = CreateModelLine(doc, sketchPlane, pt, viewPlaneNormal);
+					var e = CreateModelLine(doc, sketchPlane, viewPlaneNormal, pt);
 					if (e != null)
 						rval.Add(e.Id);
 				}

@@ -570,13 +570,18 @@ namespace pelriVio.UtilsMirror.Revit.Piping
                 if (!familySymbol.Family.IsEditable) return;
 
                 List<ConnectorElement> zeConnectors;
+                var familyDocument = uiDoc.Document.EditFamily(familySymbol.Family);
                 var sOpposingConnectors =
                     ConnectorUtils.getOpposingConnectorElements(
                         new List<ConnectorElement>(
-                            new FilteredElementCollector(uiDoc.Document.EditFamily(familySymbol.Family))
+                            new FilteredElementCollector(familyDocument)
                                 .OfClass(typeof(ConnectorElement)).Cast<ConnectorElement>()), out zeConnectors);
 
-                if ((sOpposingConnectors.Count < 1) || (sOpposingConnectors.ElementAt(0).Count < 2)) return;
+                if ((sOpposingConnectors.Count < 1) || (sOpposingConnectors.ElementAt(0).Count < 2))
+                {
+                    familyDocument.Close(false);
+                    return;
+                }
 
                 var connectorStart = sOpposingConnectors.ElementAt(0).ElementAt(0);
                 var connectorEnd = sOpposingConnectors.ElementAt(0).ElementAt(1);
@@ -597,6 +602,8 @@ namespace pelriVio.UtilsMirror.Revit.Piping
                 if (eFlowDirectionEnd == null)
                     eFlowDirectionEnd = connectorEnd.get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM)
                         ?.AsInteger();
+                // The family document was opened for reading only and is closed unsaved.
+                familyDocument.Close(false);
 
                 // Only the start connector's value is checked. The end value may be null, and that
                 // null is cast unchecked.

@@ -16,9 +16,8 @@ namespace pelriVio.UtilsMirror.Revit.Traversion {
 		/// </summary>
 		private List<ITraversionRule> traversionRules = new List<ITraversionRule>();
 		/// <summary>
-		/// Keyed by integer element id and never cleared, so a second call to traverse on the same
-		/// instance skips elements seen before and throws when adding an already visited start
-		/// element.
+		/// Keyed by integer element id and cleared at the start of each call to traverse, so a second
+		/// call on the same instance walks afresh.
 		/// </summary>
 		private Dictionary<int, bool> alreadyVisited = new Dictionary<int, bool>();
         private static bool bDebug = false;
@@ -84,6 +83,7 @@ namespace pelriVio.UtilsMirror.Revit.Traversion {
 
 			// The start element is marked before recursion so a neighbour pointing back to it
 			// never re-enters it.
+			alreadyVisited.Clear ();
 			alreadyVisited.Add (startElement.Id.IntegerValue, true);
 
 			// Canceling is disabled for the start element, so cancel criteria are never asked with

@@ -330,15 +330,16 @@ namespace TGADesktop.telreTor
 
             foreach (ProNodeAttr pna in m_attrs)
             {
-                sRes += sIndentation + (bNiceFormat ? new string(' ', indentation + 2) : "");
+                sRes += sIndentation + (bNiceFormat ? new string(' ', 2) : "");
                 sRes += pna.Name + ":" + (bNiceFormat ? " " : "");
                 bool bIsFirstValue = true;
                 foreach (object pso in pna.values)
                 {
                     string s = string.Concat(pso);
                     // Values are escaped so that a line break or ':' inside a value cannot split
-                    // the line or the value list when it is read back.
-                    s = s.Replace("\r\n", "&r&n");
+                    // the line or the value list when it is read back (a lone '\r' or '\n' reads
+                    // back as "\r\n").
+                    s = s.Replace("\r\n", "\n").Replace('\r', '\n').Replace("\n", "&r&n");
                     s = s.Replace(":", "®");
                     sRes += bIsFirstValue ? "" : ":";
                     sRes += s;
