@@ -37,6 +37,23 @@ namespace TGADesktop.Tests
 
 				Assert.Equal("Failure", host.Call("execute", "[Element]\r\n[ENDE_Element]").m_strName);
 				Assert.Equal("Failure", host.Call("execute", Element("999", Param("LIN_STLB", "x"))).m_strName);
+				// Extended data without its application name is not written.
+				Assert.Equal("Failure", host.Call("execute", "[Element]\r\nelementId:" + room.UniqueId + "\r\n[EED]\r\n1000:no application\r\n[ENDE_EED]\r\n[ENDE_Element]").m_strName);
+			}
+		}
+
+		[Fact]
+		public void MetadataBatch_WithAFailingChildFailsAndWritesNothing()
+		{
+			using (Host host = HostRun.Start())
+			{
+				Element a = SharedParameterTests.Room(host);
+				string good = Element(a.Id.ToString(), Param("LIN_ARTICLE_NUMBER", "A-1"));
+				Assert.Equal("Failure", host.Call("execute", "[MetadataBatch]\r\n" + good + Element("999", Param("LIN_ARTICLE_NUMBER", "B-1")) + "[ENDE_MetadataBatch]").m_strName);
+				Assert.Null(a.get_Parameter(SharedParameterTests.GuidOf("LIN_ARTICLE_NUMBER"))?.AsString());
+
+				Assert.Equal("Success", host.Call("execute", "[MetadataBatch]\r\n" + good + "[ENDE_MetadataBatch]").m_strName);
+				Assert.Equal("A-1", a.get_Parameter(SharedParameterTests.GuidOf("LIN_ARTICLE_NUMBER")).AsString());
 			}
 		}
 
@@ -109,6 +126,45 @@ namespace TGADesktop.Tests
 				Assert.Equal(new[] { "liNear", "first", "8" }, values);
 
 				Assert.False(EedManager.writeToElementViaProNode(host.Document, room, SharedParameterTests.Node("[EED]\r\n1000:no application\r\n[ENDE_EED]")));
+			}
+		}
+
+		[Fact]
+		public void Eed_DebugTextSkipsOtherSchemas_AndAWriterThatCannotStartBlocksNoLaterWrite()
+		{
+			using (Host host = HostRun.Start())
+			{
+				Element room = SharedParameterTests.Room(host);
+				Assert.True(ExtensibleStorageManager.appendToElement(host.Document, room.Id, "ProductData", "4711"));
+				Assert.True(EedManager.writeToElementViaProNode(host.Document, room, SharedParameterTests.Node("[EED]\r\n1001:liNear\r\n1000:first\r\n[ENDE_EED]")));
+				Assert.Contains("    1000: first\r\n", EedManager.getEedAsDebugText(room));
+
+				// "AB" and "BA" have the same product of character codes, so the same schema GUID:
+				// the writer of the second one cannot make its schema.
+				Assert.True(EedManager.writeToElementViaProNode(host.Document, room, SharedParameterTests.Node("[EED]\r\n1001:AB\r\n1000:x\r\n[ENDE_EED]")));
+				Assert.ThrowsAny<System.Exception>(() => EedManager.startEedWriting(host.Document, "BA", room));
+				Assert.True(EedManager.writeToElementViaProNode(host.Document, room, SharedParameterTests.Node("[EED]\r\n1001:liNear\r\n1000:second\r\n[ENDE_EED]")));
+				Assert.False(host.Document.IsModifiable);
+				IList<short> codes;
+				IList<string> values;
+				EedManager.readEed(host.Document, "liNear", room, out codes, out values);
+				Assert.Equal(new[] { "liNear", "second" }, values);
+			}
+		}
+
+		[Fact]
+		public void RepairSchema_OfAKindOtherThanGeneralKeepsTheDataOfThatKindOnly()
+		{
+			using (Host host = HostRun.Start())
+			{
+				Assert.True(ExtensibleStorageManager.appendToDocument(host.Document, ExtensibleStorageManager.EProjectStorage.eCooling, "C", "cold"));
+				Assert.True(ExtensibleStorageManager.appendToDocument(host.Document, ExtensibleStorageManager.EProjectStorage.eHeating, "H", "warm"));
+
+				ExtensibleStorageManager.repairSchema(host.Document, ExtensibleStorageManager.EProjectStorage.eCooling);
+				ExtensibleStorageManager.repairSchema(host.Document, ExtensibleStorageManager.EProjectStorage.eHeating);
+				Assert.Equal("cold", ExtensibleStorageManager.getStringFromDocument(host.Document, ExtensibleStorageManager.EProjectStorage.eCooling, "C"));
+				Assert.Equal("warm", ExtensibleStorageManager.getStringFromDocument(host.Document, ExtensibleStorageManager.EProjectStorage.eHeating, "H"));
+				Assert.Null(ExtensibleStorageManager.getStringFromDocument(host.Document, ExtensibleStorageManager.EProjectStorage.eHeating, "C"));
 			}
 		}
 	}

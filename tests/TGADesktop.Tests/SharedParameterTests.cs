@@ -81,8 +81,29 @@ namespace TGADesktop.Tests
 				Assert.Contains("\tCustom_Note\tTEXT\t\t", SharedParameterFile(host));
 
 				Document familyDoc = FamilyDocument(host);
-				Assert.True(manager.writeParameters(familyDoc).addParamByEnum(SharedParamDefs.EParams.LIN_LONG_DESCRIPTION, "long").submit());
+				Assert.True(manager.writeParameters(familyDoc).addParamByEnum(SharedParamDefs.EParams.LIN_LONG_DESCRIPTION, "long")
+					.addParamByName("Custom_Series", "s", Guid.Empty, ParameterType.Invalid, BuiltInParameterGroup.INVALID, pelriVio.UtilsMirror.General.Enums.EUnit.eUnitText, true)
+					.addParamByEnum(SharedParamDefs.EParams.LIN_VE_AIRFLOWRATE, "100", pelriVio.UtilsMirror.General.Enums.EUnit.eUnitM3pH)
+					.submit());
 				Assert.True(familyDoc.FamilyManager.get_Parameter(GuidOf("LIN_LONG_DESCRIPTION")).IsInstance);
+				Assert.False(familyDoc.FamilyManager.GetParameters().Single(p => p.Definition.Name == "Custom_Series").IsInstance);
+				Assert.NotNull(familyDoc.FamilyManager.get_Parameter(GuidOf("LIN_VE_AIRFLOWRATE")));
+			}
+		}
+
+		[Fact]
+		public void WriteParameters_CopiesModelParametersOfAnotherElementAndSkipsOnesThatAreNotShared()
+		{
+			using (Host host = HostRun.Start())
+			{
+				Element room = Room(host);
+				SharedParametersManager manager = SharedParametersManager.getInstance(host.UiApp);
+				Assert.True(manager.writeParamsViaProNode(Node("[A]\r\n" + MetadataTests.Param("LIN_MANUFACTURER", "ACME") + "[ENDE_A]"), room.Id));
+				FamilyInstance instance = Instance(host);
+
+				Assert.True(manager.writeParameters(instance).addParam(room.LookupParameter("Comments")).addParam(room.get_Parameter(GuidOf("LIN_MANUFACTURER"))).submit());
+				Assert.Equal("ACME", instance.get_Parameter(GuidOf("LIN_MANUFACTURER")).AsString());
+				Assert.Null(instance.LookupParameter("Comments"));
 			}
 		}
 
@@ -152,6 +173,23 @@ namespace TGADesktop.Tests
 		}
 
 		[Fact]
+		public void SharedParamsMapper_DropsAProjectMappingThatCannotBeReadWhole()
+		{
+			using (Host host = HostRun.Start())
+			{
+				Room(host);
+				SharedParamsMapper mapper = SharedParamsMapper.getInstance(host.UiApp, host.Document);
+				string id = Guid.NewGuid().ToString();
+				// The same parameter mapped twice: the table cannot be read.
+				string line = SharedParamDefs.ParamGroups.LINEAR_COMMON + "\tLIN_MANUFACTURER\tCustom\tHersteller\t0\r\n";
+				mapper.setProjectMapping("[Metadata]\r\nversion=1\r\nname=Twice\r\nid=" + id + "\r\n\r\n[Mappings]\r\n" + line + line);
+
+				Assert.DoesNotContain(mapper.AllMappingsForGui, m => m.ID == id);
+				Assert.Null(mapper.projectMapping);
+			}
+		}
+
+		[Fact]
 		public void SharedParamsPurger_DeletesByNameAndByGuidAndKeepsTheOthers()
 		{
 			using (Host host = HostRun.Start())
@@ -162,7 +200,27 @@ namespace TGADesktop.Tests
 				SharedParamsPurger purger = SharedParamsPurger.getInstance();
 				purger.uiApp = host.UiApp;
 
-				purger.delete().byName("LIN_MANUFACTURER").byGuid(GuidOf("LIN_STLB")).submit();
+				// Two shared parameters of the same name (other GUIDs): a deletion by that name takes both.
+				string file = Path.GetTempFileName();
+				File.WriteAllText(file, "*META\tVERSION\tMINVERSION\r\nMETA\t2\t1\r\n*GROUP\tID\tNAME\r\nGROUP\t1\tA\r\nGROUP\t2\tB\r\n" +
+					"*PARAM\tGUID\tNAME\tDATATYPE\tDATACATEGORY\tGROUP\tVISIBLE\tDESCRIPTION\tUSERMODIFIABLE\r\n" +
+					"PARAM\t" + Guid.NewGuid() + "\tDup\tTEXT\t\t1\t1\t\t1\r\nPARAM\t" + Guid.NewGuid() + "\tDup\tTEXT\t\t2\t1\t\t1\r\n");
+				string sharedParameterFile = host.Application.SharedParametersFilename;
+				host.Application.SharedParametersFilename = file;
+				CategorySet rooms = host.Application.Create.NewCategorySet();
+				rooms.Insert(room.Category);
+				using (var t = new Transaction(host.Document, "Bind"))
+				{
+					t.Start();
+					foreach (DefinitionGroup group in host.Application.OpenSharedParameterFile().Groups)
+						host.Document.ParameterBindings.Insert(group.Definitions["Dup"], host.Application.Create.NewInstanceBinding(rooms), BuiltInParameterGroup.PG_DATA);
+					t.Commit();
+				}
+				host.Application.SharedParametersFilename = sharedParameterFile;
+				File.Delete(file);
+				Assert.Equal(2, purger.getAllInternalDefinitions().Count(d => d.Name == "Dup"));
+
+				purger.delete().byName("LIN_MANUFACTURER").byName("Dup").byGuid(GuidOf("LIN_STLB")).submit();
 				Assert.Equal(new[] { "LIN_ARTICLE_NUMBER" }, purger.getAllInternalDefinitions().Select(d => d.Name));
 				Assert.Null(room.get_Parameter(GuidOf("LIN_MANUFACTURER")));
 				Assert.Null(room.get_Parameter(GuidOf("LIN_STLB")));

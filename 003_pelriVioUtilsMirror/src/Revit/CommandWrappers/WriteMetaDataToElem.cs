@@ -21,9 +21,11 @@ namespace pelriVio.UtilsMirror.Revit.CommandWrappers {
                 try {
                     using (var transgroup = TransactionManager.getTransaction(uiApp.ActiveUIDocument.Document, "pelriVio Building Update", true)) {
                         foreach (TGADesktop.telreTor.ProNode node in par.children) {
-                            // Child results are discarded, so a child that returns Failure without
-                            // throwing still leaves the batch reporting Success.
-                            execute(uiApp, node);
+                            // A child's Failure fails the batch; leaving without commit rolls back
+                            // what the batch has written so far.
+                            if (execute(uiApp, node).m_strName != "Success") {
+                                return new TGADesktop.telreTor.ProNode("Failure");
+                            }
                         }
                         transgroup.commit(false);
                     }
@@ -49,9 +51,11 @@ namespace pelriVio.UtilsMirror.Revit.CommandWrappers {
                 TGADesktop.telreTor.ProNode sharedParamProNode = par.findChild("Attributes");
                 if (sharedParamProNode != null) {
                     try {
-                        // Metadata is written before extended data; if it throws, extended data is
-                        // not attempted.
-                        SharedParametersManager.getInstance(uiApp).writeParamsViaProNode(sharedParamProNode, targetElemId);
+                        // Metadata is written before extended data; if it throws or fails, extended
+                        // data is not attempted.
+                        if (!SharedParametersManager.getInstance(uiApp).writeParamsViaProNode(sharedParamProNode, targetElemId)) {
+                            return new TGADesktop.telreTor.ProNode("Failure");
+                        }
                     } catch (Exception ex) {
                         MessageBox.Show("Schreiben eines Shared Parameters fehlgeschlagen: " + ex.Message);
                         return new TGADesktop.telreTor.ProNode("Failure");
@@ -62,9 +66,11 @@ namespace pelriVio.UtilsMirror.Revit.CommandWrappers {
                 Element targetElem = uiApp.ActiveUIDocument.Document.GetElement(targetElemId);
                 if (eedProNode != null && targetElem != null) {
                     try {
-                        EedManager.writeToElementViaProNode(uiApp.ActiveUIDocument.Document,
+                        if (!EedManager.writeToElementViaProNode(uiApp.ActiveUIDocument.Document,
                             targetElem,
-                            eedProNode);
+                            eedProNode)) {
+                            return new TGADesktop.telreTor.ProNode("Failure");
+                        }
                     } catch (Exception ex) {
                         MessageBox.Show("Schreiben der EED fehlgeschlagen: " + ex.Message);
                         return new TGADesktop.telreTor.ProNode("Failure");

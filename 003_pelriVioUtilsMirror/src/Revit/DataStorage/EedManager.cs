@@ -151,8 +151,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
             if (elementToWriteTo == null) {
                 throw new Exception("Parameter 'elementToWriteTo' must not be null.");
             }
+            // The guard is set only once the writer exists, so a constructor that throws leaves
+            // later writes possible.
+            var eedWriter = new EedWritingTransaction(doc, sRegApp, elementToWriteTo);
             activeWritingTransactionElement = elementToWriteTo;
-            return new EedWritingTransaction(doc, sRegApp, elementToWriteTo);
+            return eedWriter;
         }
 
         /// <summary>
@@ -187,6 +190,10 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
                 var archEntity = elementToReadFrom.GetEntity(schema);
                 var field = schema.GetField("rbArrType");
                 var fieldString = schema.GetField("rbArrString");
+                // Entities of other schemas (no eed arrays) are skipped.
+                if (field == null || fieldString == null) {
+                    continue;
+                }
                 var rbArrType = archEntity.Get<IList<short>>(field);
                 var rbArrString = archEntity.Get<IList<string>>(fieldString);
                 outputStr += string.Format("  Schema: {0}\r\n", guid);
@@ -213,11 +220,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
 
             /// <summary>
             /// Starts its own transaction and clears any existing arrays, so a submit replaces all
-            /// earlier extended data for this application.
+            /// earlier extended data for this application. The transaction is started last, so a
+            /// constructor that throws leaves none open.
             /// </summary>
             public EedWritingTransaction(Document doc, string sRegApp, Element elementToWriteTo) {
                 this.sRegApp = sRegApp;
-                trans = TransactionManager.getTransaction(doc, "Append Eed", true);
                 element = elementToWriteTo;
                 var schema = getResBufSchema(sRegApp);
                 fieldType = schema.GetField("rbArrType");
@@ -233,6 +240,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
 
                 rbArrType.Clear();
                 rbArrString.Clear();
+                trans = TransactionManager.getTransaction(doc, "Append Eed", true);
             }
 
 

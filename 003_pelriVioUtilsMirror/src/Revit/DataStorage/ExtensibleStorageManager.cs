@@ -114,11 +114,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
         }
 
         /// <summary>
-        /// Repairs the general schema in three ordered steps: copy all general data into the backup
-        /// schema, erase the general schema with all its entities, then copy the backup back, which
-        /// recreates the schema. Erasing before the backup succeeds would lose the data. Every
-        /// early return leaves the outer transaction without a commit, so only a fully successful
-        /// run is committed.
+        /// Repairs the schema of the given kind in three ordered steps: copy all its data into the
+        /// emptied backup schema, erase that schema with all its entities, then copy the backup
+        /// back, which recreates the schema. Erasing before the backup succeeds would lose the
+        /// data. Every early return leaves the outer transaction without a commit, so only a fully
+        /// successful run is committed.
         /// </summary>
         public static void repairSchema(Document doc, EProjectStorage projectStorage)
         {
@@ -159,8 +159,15 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
                     return;
                 }
 
+                // Alte Sicherung löschen: an earlier repair's backup (of any kind) would otherwise
+                // be copied back into this schema too.
+                Schema backupSchema = getSchema(EProjectStorage.eBackup);
+                if (backupSchema != null)
+                    foreach (var item in new FilteredElementCollector(doc).WherePasses(new ExtensibleStorageFilter(backupSchema.GUID)).ToList())
+                        item.DeleteEntity(backupSchema);
+
                 // Daten exportieren
-                if (!transferDataFromSchemaToSchema(doc, EProjectStorage.eGeneral, EProjectStorage.eBackup))
+                if (!transferDataFromSchemaToSchema(doc, projectStorage, EProjectStorage.eBackup))
                 {
                     System.Windows.MessageBox.Show(i18n._TR("Alte Daten konnten nicht gesichert werden.\n\n" +
                         "Bitte stellen Sie sicher, dass Sie Schreibrechte auf das Projekt (und alle Elemente in diesem) besitzen. " +
@@ -174,7 +181,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
                 Schema.EraseSchemaAndAllEntities(schema, true);
 
                 // Daten zurückspielen, Schema implizit neu erstellen
-                if (!transferDataFromSchemaToSchema(doc, EProjectStorage.eBackup, EProjectStorage.eGeneral))
+                if (!transferDataFromSchemaToSchema(doc, EProjectStorage.eBackup, projectStorage))
                 {
                     System.Windows.MessageBox.Show(i18n._TR(
                         "Es ist ein Fehler aufgetreten. Reparatur nicht möglich.\n\nBitte speichern Sie das Projekt NICHT ab.\nKontaktieren Sie bitte den pelriVio Kundensupport."),

@@ -50,9 +50,10 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 				
 				GroupEntity g = null;
 				
-				// If sGroupName is not registered, g stays null and reading g.sGroupName below
-				// throws.
+				// An unregistered sGroupName gives null, as a missing file does.
 				SharedParametersManager.getInstance().groupsByName.TryGetValue( sGroupName, out g );
+				if( g == null )
+					return null;
 
 				// The group comes from the file by name; a missing group gives null rather than an
 				// exception.

@@ -83,10 +83,10 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 		public string	groupName	{ get { if (paramEntity != null) return paramEntity.sGroupName; return SharedParamDefs.ParamGroups.THIRD_PARTY; } }
 		public string	paramName	{ get { if (paramEntity != null) return paramEntity.sParamName; if (plainRevitParam != null) return plainRevitParam.Definition.Name; return ""; } }
 		/// <summary>
-		/// Without a shared definition the GUID may be unavailable from the model parameter; the
-		/// wrapper itself returns Guid.Empty only when neither form is set.
+		/// A model parameter that is not shared has no GUID and gives Guid.Empty, as a wrapper with
+		/// neither form set does.
 		/// </summary>
-		public Guid		guid		{ get { if (paramEntity != null) return paramEntity.guid;		if (plainRevitParam != null) return plainRevitParam.GUID;       return Guid.Empty; } }
+		public Guid		guid		{ get { if (paramEntity != null) return paramEntity.guid;		if (plainRevitParam != null && plainRevitParam.IsShared) return plainRevitParam.GUID;       return Guid.Empty; } }
 		public ParameterType dataType { get { if (paramEntity != null) return paramEntity.dataType; if (plainRevitParam != null) return plainRevitParam.Definition.ParameterType; return ParameterType.Invalid; } }
 		public BuiltInParameterGroup builtInParameterGroup { get { if (paramEntity != null) return paramEntity.builtInParameterGroup; if (plainRevitParam != null) return plainRevitParam.Definition.ParameterGroup; return BuiltInParameterGroup.INVALID; } }
 		public string	description { get { if (paramEntity != null) return paramEntity.sDescription; return ""; } }

@@ -266,7 +266,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
             FamilyParameter existingParam = familyManager.get_Parameter(paramGuid);
             if (existingParam == null) {
                 try {
-                    familyManager.AddParameter(externalDefinition, builtInParameterGroup, true);
+                    familyManager.AddParameter(externalDefinition, builtInParameterGroup, bIsInstanceParam);
                 }
                 catch (Exception e) {
                     if (bDebugOutput) LinDebug.writeLine("   problems adding param", e.Message);
@@ -340,7 +340,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
                     if (bDebugOutput) LinDebug.writeLine("--> '" + itemParamName + "' GUID=" + itemParam.guid.ToString());
                     addSingleParamDefinitionToFamilyIfNecessary(familyManager, itemParam.guid, itemParam.externalDefinition, itemParam.builtInParameterGroup, itemParamName,
                         familyInstance?.Symbol?.Family?.Name,
-                        !itemParam.paramEntity.bIsTypeParam);
+                        itemParam.paramEntity == null || !itemParam.paramEntity.bIsTypeParam);
                 }
                 trans.commit(false);
             }
@@ -352,16 +352,20 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
             if (this.familyInstance != null) {
                 using (LinTransactionInterruptor noTrans = new LinTransactionInterruptor(doc)) {
                     Document familyDoc = doc.EditFamily(this.familyInstance.Symbol.Family);
-                    addParamDefinitionsToFamily(familyDoc);
-
-                    var options = new FamilyLoadOptions(true, true); /// attention: important to overwrite all existing parameters, else def-file-mapping for category-specific params doesnt work.
                     try {
-                        familyDoc.LoadFamily(doc, options);
-                    }
-                    catch (Exception e) {
+                        addParamDefinitionsToFamily(familyDoc);
 
+                        var options = new FamilyLoadOptions(true, true); /// attention: important to overwrite all existing parameters, else def-file-mapping for category-specific params doesnt work.
+                        try {
+                            familyDoc.LoadFamily(doc, options);
+                        }
+                        catch (Exception e) {
+
+                        }
                     }
-                    familyDoc.Close(false);
+                    finally {
+                        familyDoc.Close(false);
+                    }
                 }
             } else {
                 using (LinTransaction trans = TransactionManager.getTransaction(doc, "Fehlende Parameter in Familie anlegen", true)) {
@@ -833,7 +837,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
                     ParamToBeWritten itemParam = paramsToBeWritten[i];
 
                     if (itemParam.paramName == "LIN_VE_AIRFLOWRATE") {
-                        Parameter existingParam = instance.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_PARAM); ;
+                        Parameter existingParam = instance?.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_PARAM); ;
 
                         bool bWriteDirect = (existingParam != null && !existingParam.IsReadOnly);
                         if (bDebugOutput) LinDebug.writeLine("--> ", itemParam.paramName);

@@ -668,7 +668,12 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
 
             bool bDidOverride = mappingSource == EMappingSource.eProject ? (SharedParamsMapper.getInstanceInternal().projectMapping != null) : false;
 
-            string sMappingFileContents = getSerializer(Version).toString(this);
+            MappingFileSerializer serializer = getSerializer(Version);
+            if (serializer == null)
+            {
+                return false;
+            }
+            string sMappingFileContents = serializer.toString(this);
 
             if (mappingSource == EMappingSource.eProject)
             {
@@ -707,6 +712,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
             }
             catch (Exception e)
             {
+                this.Validity = MappingFile.ReadError.eCorrupt;
                 return false;
             }
         }
@@ -727,9 +733,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
                     int iIndexNewline = sFileContents.IndexOf("\r\n", iIndexEqual);
                     if (iIndexNewline < 0)
                     {
-                        // When the value is the last line without a CRLF, the last character is
-                        // cut off, e.g. "...\r\nversion=12" parses as 1.
-                        iIndexNewline = sFileContents.Length - 1;
+                        // The value is the last line, without a CRLF: it runs to the end.
+                        iIndexNewline = sFileContents.Length;
                     }
                     Int32.TryParse(sFileContents.Substring(iIndexEqual, iIndexNewline - iIndexEqual), out iVersion);
                 }
@@ -748,7 +753,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
                     int iIndexNewline = sFileContents.IndexOf("\r\n", iIndexEqual);
                     if (iIndexNewline < 0)
                     {
-                        iIndexNewline = sFileContents.Length - 1;
+                        iIndexNewline = sFileContents.Length;
                     }
                     sName = sFileContents.Substring(iIndexEqual, iIndexNewline - iIndexEqual);
                     sName = sName.Trim();
@@ -777,6 +782,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
             }
             catch (Exception e)
             {
+                // A table that cannot be read whole is corrupt, like one without a valid version.
+                this.Validity = MappingFile.ReadError.eCorrupt;
                 return false;
             }
 

@@ -64,22 +64,29 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsPu
 
                 if (toBeDeletedByName.Count > 0) //Deleting by name
                 {
-                    Dictionary<string, ElementId> lookUp = new Dictionary<string, ElementId>();
+                    Dictionary<string, List<ElementId>> lookUp = new Dictionary<string, List<ElementId>>();
                     foreach (InternalDefinitionModel def in internalDefinitions)
                     {
-                        // Dictionary.Add throws on a repeated key, so two shared parameters with
-                        // the same name in the project make submit fail before anything is
-                        // deleted.
-                        lookUp.Add(def.Name, def.elementId);
+                        // Several shared parameters (other GUIDs) can have the same name; a
+                        // deletion by that name deletes each of them.
+                        if (!lookUp.ContainsKey(def.Name))
+                            lookUp.Add(def.Name, new List<ElementId>());
+                        lookUp[def.Name].Add(def.elementId);
                     }
                     foreach (string name in toBeDeletedByName)
                     {
-                        ElementId id;
+                        List<ElementId> ids;
                         // Names not present in the project are skipped without notice.
-                        if (lookUp.TryGetValue(name, out id) && !alreadyDeleted.Contains(id))
+                        if (lookUp.TryGetValue(name, out ids))
                         {
-                            doc.Delete(id);
-                            alreadyDeleted.Add(id);
+                            foreach (ElementId id in ids)
+                            {
+                                if (!alreadyDeleted.Contains(id))
+                                {
+                                    doc.Delete(id);
+                                    alreadyDeleted.Add(id);
+                                }
+                            }
                         }
                     }
                 }
