@@ -133,9 +133,8 @@ namespace pelriVio.UtilsMirror.Revit
         /// </summary>
         public static Connector getConnectorFromId(Element element, int connectorId)
         {
-            // Throws when the element is not a FamilyInstance, Pipe or Duct, because getConnectors
-            // then yields null and it is enumerated here.
-            foreach (Connector conn in getConnectors(element))
+            // An element that is not a FamilyInstance, Pipe or Duct has no connectors.
+            foreach (Connector conn in getConnectors(element) ?? new ConnectorSet())
             {
                 if (conn.Id == connectorId)
                 { return conn; }

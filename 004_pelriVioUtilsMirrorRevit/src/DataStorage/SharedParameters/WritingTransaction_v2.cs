@@ -682,21 +682,25 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                             dCategoryId2Name.TryGetValue(keyValuePair.Key, out sFamilyName);
 
                             Document curFamilyDoc = doc.EditFamily(family);
-                            addParamDefinitionsToFamily(curFamilyDoc, sFamilyName, keyValuePair.Value.Values);
-
-
-
-                            FamilyLoadOptions flo = new FamilyLoadOptions(true, true); // because of this bug: http://thebuildingcoder.typepad.com/blog/2013/05/decompose-roof-ceiling-and-floor-to-bundle-parameter-values.html#4
                             try
                             {
-                                curFamilyDoc.LoadFamily(doc, flo);
+                                addParamDefinitionsToFamily(curFamilyDoc, sFamilyName, keyValuePair.Value.Values);
+
+
+
+                                FamilyLoadOptions flo = new FamilyLoadOptions(true, true); // because of this bug: http://thebuildingcoder.typepad.com/blog/2013/05/decompose-roof-ceiling-and-floor-to-bundle-parameter-values.html#4
+                                try
+                                {
+                                    curFamilyDoc.LoadFamily(doc, flo);
+                                }
+                                catch (Exception exc)
+                                {
+                                }
                             }
-                            catch (Exception exc)
+                            finally
                             {
+                                curFamilyDoc.Close(false);
                             }
-
-
-                            curFamilyDoc.Close(false);
                         }
                     }
 
