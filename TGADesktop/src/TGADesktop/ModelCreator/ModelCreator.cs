@@ -37,12 +37,12 @@ namespace TGADesktop.ModelCreator
 		/// Handles the call if a FamilySymbol has to be created
 		/// </summary>
 		/// <param name="model"></param>
-		/// <param name="uiDoc"></param>
+		/// <param name="doc"></param>
 		/// <param name="bGeometryLowDetailOnly"></param>
 		/// <returns></returns>
-		public FamilySymbol getFamily(ModelEntity model, Document uiDoc, bool bGeometryLowDetailOnly = false)
+		public FamilySymbol getFamily(ModelEntity model, Document doc, bool bGeometryLowDetailOnly = false)
 		{
-			using (var e = new Cleaner())
+			using (var cleaner = new Cleaner())
 			{
 				#region 1.) Get valid FamilySymbol
 
@@ -84,7 +84,7 @@ namespace TGADesktop.ModelCreator
 				//Search Families with name
 				if (!string.IsNullOrEmpty(sHstName))
 				{
-					FilteredElementCollector fec = new FilteredElementCollector(uiDoc).OfClass(typeof(Family));
+					FilteredElementCollector fec = new FilteredElementCollector(doc).OfClass(typeof(Family));
 					IEnumerable<Element> lFamilies = fec.Where(element => element.Name == sId);
 					List<Element> familiesList = lFamilies.ToList();
 
@@ -97,7 +97,7 @@ namespace TGADesktop.ModelCreator
 						//Iterate String Collection
 						foreach (ElementId id in symbolIds)
 						{
-							var symbol = uiDoc.GetElement(id) as FamilySymbol;
+							var symbol = doc.GetElement(id) as FamilySymbol;
 							//Suche symbol mit dem Standardtype
 							if (symbol.Name == DEFAULT_TYPE_NAME)
 							{
@@ -196,7 +196,7 @@ namespace TGADesktop.ModelCreator
 				else
 				{
 					// From here on the Cleaner owns the family document.
-					e.addRevitDocument(familyDocument);
+					cleaner.addRevitDocument(familyDocument);
 				}
 
 				#endregion
@@ -373,21 +373,21 @@ namespace TGADesktop.ModelCreator
 					// The type name must equal DEFAULT_TYPE_NAME, because both the lookup at the
 					// top and LoadFamilySymbol search for that name.
 					FamilyType newType = newManager.NewType(DEFAULT_TYPE_NAME);
-					var nameParameterId = BuiltInParameter.ALL_MODEL_MANUFACTURER;
+					var manufacturerParameterId = BuiltInParameter.ALL_MODEL_MANUFACTURER;
 					var articleParameterId = BuiltInParameter.ALL_MODEL_MODEL;
 
-					FamilyParameter newTypeParam = newManager.get_Parameter(nameParameterId);
-					FamilyParameter newTypeParam1 = newManager.get_Parameter(articleParameterId);
+					FamilyParameter manufacturerParam = newManager.get_Parameter(manufacturerParameterId);
+					FamilyParameter articleParam = newManager.get_Parameter(articleParameterId);
 					if (!string.IsNullOrEmpty(sHstName))
-						newManager.Set(newTypeParam, sHstName);
+						newManager.Set(manufacturerParam, sHstName);
 					if (!string.IsNullOrEmpty(artikelnummer))
-						newManager.Set(newTypeParam1, artikelnummer);
+						newManager.Set(articleParam, artikelnummer);
 
 					//a.) For air terminals we need to enable MEP Calculation mechanical
 					if (model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.AIR_TERMINAL)
 					{
 						Parameter mepObject =
-							(familyDocument.OwnerFamily as Element).get_Parameter(
+							familyDocument.OwnerFamily.get_Parameter(
 								BuiltInParameter.ROOM_CALCULATION_POINT);
 						if (mepObject != null)
 						{
@@ -470,9 +470,8 @@ namespace TGADesktop.ModelCreator
 				{
 					using (var t = TransactionManager.getTransaction(familyDocument, "Set Family PartType", true))
 					{
-						FamilyManager familyManager = familyDocument.FamilyManager;
 						Parameter partTypeParameter =
-							(familyDocument.OwnerFamily as Element).get_Parameter(
+							familyDocument.OwnerFamily.get_Parameter(
 								BuiltInParameter.FAMILY_CONTENT_PART_TYPE);
 						// Part type 4 is written only when the two connector normals are opposite.
 						partTypeParameter.Set(4);
@@ -490,7 +489,7 @@ namespace TGADesktop.ModelCreator
 					using (var t = TransactionManager.getTransaction(familyDocument, "Set Family PartType", true))
 					{
 						Family curFam = familyDocument.OwnerFamily;
-						Parameter partTypeParameter = (curFam as Element).get_Parameter(BuiltInParameter.FAMILY_CONTENT_PART_TYPE);
+						Parameter partTypeParameter = curFam.get_Parameter(BuiltInParameter.FAMILY_CONTENT_PART_TYPE);
 						curFam.FamilyCategoryId = new ElementId((BuiltInCategory)revitBuiltInCategoryForCategoryName);
 						partTypeParameter.Set((int)(PartType)revitPartType);
 						t.commit(false);
@@ -525,7 +524,6 @@ namespace TGADesktop.ModelCreator
 				#region Create Symbol from family dcoument which was created as recource file
 
 				//Save and load the family document
-				Random r = new Random();
 				string sFileName = "";
 				FamilySymbol loadedSymbol = null;
 				int iLoopCounter = 0;
@@ -551,11 +549,11 @@ namespace TGADesktop.ModelCreator
 					sFileName = familyDocument.PathName;
 
 					//Delete the file after loading
-					e.addFile(sFileName);
+					cleaner.addFile(sFileName);
 					
 					using (var t = TransactionManager.getTransaction(uiApp.ActiveUIDocument.Document, "Modell laden", true))
 					{
-						uiDoc.LoadFamilySymbol(sFileName, DEFAULT_TYPE_NAME, out loadedSymbol);
+						doc.LoadFamilySymbol(sFileName, DEFAULT_TYPE_NAME, out loadedSymbol);
 
 						// The load transaction is committed only when a symbol came back;
 						// otherwise the loop may try again with a modified id.
@@ -589,11 +587,11 @@ namespace TGADesktop.ModelCreator
 
 			//calculate normal vectores
 			XYZ vector1 = (point2 - point1).Normalize();
-			double myDouble = (Math.Abs(vector1.X) + Math.Abs(vector1.Y));
+			double xyComponentSum = (Math.Abs(vector1.X) + Math.Abs(vector1.Y));
 			// The helper axis is Z unless the line is almost vertical (|x|+|y| ≤ 0.001). Then Y is
 			// used, because the cross product with Z would be near zero. Example: direction
 			// (0,0,1) × Y gives (-1,0,0).
-			XYZ basisvector = myDouble > 0.001 ? XYZ.BasisZ : XYZ.BasisY;
+			XYZ basisvector = xyComponentSum > 0.001 ? XYZ.BasisZ : XYZ.BasisY;
 
 			XYZ orthogonalNormal = vector1.CrossProduct(basisvector).Normalize();
 
@@ -937,8 +935,7 @@ namespace TGADesktop.ModelCreator
 				CurveArrArray curveArrArray = app.NewCurveArrArray();
 				curveArrArray.Append(loop);
 
-				Extrusion extrusion;
-				extrusion = factory.NewExtrusion(true, curveArrArray, sketchPlane, Utils.MMtoFT(1));
+				Extrusion extrusion = factory.NewExtrusion(true, curveArrArray, sketchPlane, Utils.MMtoFT(1));
 
 				if (model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT_FACE_BASED_FACESIDE_BACK)
 				{
@@ -1038,18 +1035,17 @@ namespace TGADesktop.ModelCreator
 						cE?.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisZ), finalRotation.rotationOverZAxis);
 
 					XYZ dif = cE.CoordinateSystem.BasisZ;
-					XYZ dif1 = zAchse;
 
 					//bildet die Norm das Passende Pendant
 					dif = dif.Normalize();
 
 					// wenn der Typ Luft Terminal ist - dann konfigureire die Felder "Anschlussart" "Strömungsrichtung" und "PartType Calculation"
 					// Der Anschluss muss konfiguriert sein!
-					if (model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.AIR_TERMINAL & bOnlyConnector)
+					if (model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.AIR_TERMINAL && bOnlyConnector)
 					{
-						Parameter paraConnectionType = (cE as Element).get_Parameter(BuiltInParameter.RBS_PIPE_CONNECTOR_TYPE_PARAM);
-						Parameter paraFlowDirection = (cE as Element).get_Parameter(BuiltInParameter.RBS_FLOW_DIRECTION_PARAM);
-						Parameter paraAirTerminalMepCal = (cE as Element).get_Parameter(BuiltInParameter.RBS_AD_CALCULATION_PARAM);							 
+						Parameter paraConnectionType = cE.get_Parameter(BuiltInParameter.RBS_PIPE_CONNECTOR_TYPE_PARAM);
+						Parameter paraFlowDirection = cE.get_Parameter(BuiltInParameter.RBS_FLOW_DIRECTION_PARAM);
+						Parameter paraAirTerminalMepCal = cE.get_Parameter(BuiltInParameter.RBS_AD_CALCULATION_PARAM);
 						// This parameter is set without a null check, unlike the two below.
 						paraAirTerminalMepCal.Set(1);
 
@@ -1110,9 +1106,9 @@ namespace TGADesktop.ModelCreator
 		{
 			// Each flag is true only when that drawing was imported; the visibility objects of
 			// missing levels are left untouched.
-			bool bIsStartObject = elementIdHighLevel != null;
+			bool bIsHighObject = elementIdHighLevel != null;
 			bool bIsMediumObject = elementIdMediumLevel != null;
-			bool bIsEndObject = elementIdLowLevel != null;
+			bool bIsLowObject = elementIdLowLevel != null;
 
 			bool bVisibleInCoarseHighLevel = true;
 			bool bVisibleInMediumHighLevel = true;
@@ -1128,19 +1124,19 @@ namespace TGADesktop.ModelCreator
 
 			// With no import at all there is nothing to show, and the caller aborts the family
 			// creation.
-			if (!bIsStartObject && !bIsMediumObject && !bIsEndObject)
+			if (!bIsHighObject && !bIsMediumObject && !bIsLowObject)
 			{
 				return false;
 			}
 
-			if (!bIsStartObject && !bIsMediumObject && bIsEndObject)
+			if (!bIsHighObject && !bIsMediumObject && bIsLowObject)
 			{
 				//Hiermit können wir dann auch ein nur symbol haben
 				bVisibleInCoarseLowLevel = true;
 				bVisibleInMediumLowLevel = true;
 				bVisibleInFineLowLevel = true;
 			}
-			else if (!bIsStartObject && bIsMediumObject && !bIsEndObject)
+			else if (!bIsHighObject && bIsMediumObject && !bIsLowObject)
 			{
 				bVisibleInCoarseMediumLevel = true;
 				bVisibleInMediumMediumLevel = true;
@@ -1149,7 +1145,7 @@ namespace TGADesktop.ModelCreator
 				bVisibleInMediumLowLevel = false;
 				bVisibleInFineLowLevel = false;
 			}
-			else if (!bIsStartObject && bIsMediumObject && bIsEndObject)
+			else if (!bIsHighObject && bIsMediumObject && bIsLowObject)
 			{
 				// With medium and low levels only, the low level covers Coarse and the medium
 				// level covers Medium and Fine.
@@ -1160,14 +1156,14 @@ namespace TGADesktop.ModelCreator
 				bVisibleInMediumLowLevel = false;
 				bVisibleInFineLowLevel = false;
 			}
-			else if (bIsStartObject && !bIsMediumObject && !bIsEndObject)
+			else if (bIsHighObject && !bIsMediumObject && !bIsLowObject)
 			{
 				bVisibleInCoarseHighLevel = true;
 				bVisibleInMediumHighLevel = true;
 				bVisibleInFineHighLevel = true;
 			}
 
-			else if (bIsStartObject && !bIsMediumObject && bIsEndObject)
+			else if (bIsHighObject && !bIsMediumObject && bIsLowObject)
 			{
 				// With high and low levels but no medium, the low level covers Coarse and Medium
 				// and the high level covers Fine.
@@ -1178,7 +1174,7 @@ namespace TGADesktop.ModelCreator
 				bVisibleInMediumLowLevel = true;
 				bVisibleInFineLowLevel = false;
 			}
-			else if (bIsStartObject && bIsMediumObject && !bIsEndObject)
+			else if (bIsHighObject && bIsMediumObject && !bIsLowObject)
 			{
 				// With high and medium levels but no low, the medium level covers Coarse and
 				// Medium and the high level covers Fine.
@@ -1189,7 +1185,7 @@ namespace TGADesktop.ModelCreator
 				bVisibleInMediumMediumLevel = true;
 				bVisibleInFineMediumLevel = false;
 			}
-			else if (bIsStartObject && bIsMediumObject && bIsEndObject)
+			else if (bIsHighObject && bIsMediumObject && bIsLowObject)
 			{
 				// With all three levels the split is Coarse shows only the low level, Medium only
 				// the medium level, Fine only the high level, so exactly one drawing is visible
@@ -1205,7 +1201,7 @@ namespace TGADesktop.ModelCreator
 				bVisibleInFineLowLevel = false;
 			}
 
-			if (bIsStartObject)
+			if (bIsHighObject)
 			{
 				visibilityFineObject.IsShownInCoarse = bVisibleInCoarseHighLevel;
 				visibilityFineObject.IsShownInMedium = bVisibleInMediumHighLevel;
@@ -1219,7 +1215,7 @@ namespace TGADesktop.ModelCreator
 				visibilityMediumObject.IsShownInFine = bVisibleInFineMediumLevel;
 			}
 
-			if (bIsEndObject)
+			if (bIsLowObject)
 			{
 				visibilityCoarseObject.IsShownInCoarse = bVisibleInCoarseLowLevel;
 				visibilityCoarseObject.IsShownInMedium = bVisibleInMediumLowLevel;
