@@ -26,7 +26,7 @@ namespace TGADesktop.ModelCreator
 			{
 				Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
 				Assembly framework_assembly = null;
-				Type type = null;
+				Type placementType = null;
 				foreach (Assembly assembly in assemblies)
 				{
 					if (assembly.GetName().Name.StartsWith("RevitFramework"))
@@ -41,16 +41,16 @@ namespace TGADesktop.ModelCreator
 					{
 						if (exportedType.Name == "FamilySymbolPlacement")
 						{
-							type = exportedType;
+							placementType = exportedType;
 							break;
 						}
 					}
 				}
-				if (type != null)
+				if (placementType != null)
 				{
-					createSimilarMethod = type.GetMethod("PlaceInstance");
-					CallWhenFinishedDelegate = type.GetNestedType("CallWhenFinished");
-					CallOnTemporaryFamilyInstanceDelegate = type.GetNestedType("CallOnTemporaryFamilyInstance");
+					createSimilarMethod = placementType.GetMethod("PlaceInstance");
+					CallWhenFinishedDelegate = placementType.GetNestedType("CallWhenFinished");
+					CallOnTemporaryFamilyInstanceDelegate = placementType.GetNestedType("CallOnTemporaryFamilyInstance");
 				}
 			}
 			loaded = true;
@@ -75,19 +75,17 @@ namespace TGADesktop.ModelCreator
 
 			// The callbacks are rebound to the host's own delegate types, because Invoke needs
 			// exactly those parameter types.
-			var methodDelegate = callWhenFinished == null ? null : Delegate.CreateDelegate(CallWhenFinishedDelegate, callWhenFinished.Target, callWhenFinished.Method);
+			var whenFinishedDelegate = callWhenFinished == null ? null : Delegate.CreateDelegate(CallWhenFinishedDelegate, callWhenFinished.Target, callWhenFinished.Method);
 			var familyInstanceDelegate = callOnTemporaryFamilyInstance == null ? null : Delegate.CreateDelegate(CallOnTemporaryFamilyInstanceDelegate, callOnTemporaryFamilyInstance.Target, callOnTemporaryFamilyInstance.Method);
 
-			Object o = createSimilarMethod.Invoke(null, new object[] {
+			return (bool)createSimilarMethod.Invoke(null, new object[] {
 						uiApp,
 						familySymbol,
 						onlyOneInsertion,
 						familyInstanceDelegate,
-						methodDelegate,
+						whenFinishedDelegate,
 						offset
 			});
-			bool retVal = (bool)o;
-			return retVal;
 		}
 	}
 }

@@ -77,15 +77,15 @@ namespace TGADesktop.ModelCreator {
                 // cache world transforms of insertedFamilyInstances
                 Dictionary<FamilyInstance, Transform> mainObjectWorldTransforms = new Dictionary<FamilyInstance, Transform>();
 
-                bool bCalledFromCmdHandler = TGADesktop.telreTor.CmdHandler.iRecCnt > 0;
+                bool bCalledFromCmdHandler = CmdHandler.iRecCnt > 0;
 
                 CreateSimilarInterface.CallWhenFinished callWhenFinished = delegate (List<ElementId> cbElementIds) {
                     // callback
 
                     returnNode = new ProNode("Success");
                     using (new ScopeWorker_SignalCmdHandler(uiApp, bCreateSimilarCalled && bCalledFromCmdHandler, returnNode)) {
-                        using (TransactionGroup templateTg = new TransactionGroup(uiApp.ActiveUIDocument.Document, "Create Model Postprocessing")) {
-                            templateTg.Start();
+                        using (TransactionGroup postprocessingTg = new TransactionGroup(uiApp.ActiveUIDocument.Document, "Create Model Postprocessing")) {
+                            postprocessingTg.Start();
 
                             cbElementIds.RemoveAll(x => {
                                 FamilyInstance fi = uiApp.ActiveUIDocument.Document.getElementAlsoFromLinkedDocs(x) as FamilyInstance;
@@ -231,7 +231,7 @@ namespace TGADesktop.ModelCreator {
                                 }
                             }
 
-                            templateTg.Assimilate();
+                            postprocessingTg.Assimilate();
                         }
                     }
                 };
@@ -751,8 +751,8 @@ namespace TGADesktop.ModelCreator {
         {
             try
             {
-                string fileId = ((List<object>)proNode.getAttrByName("uuid").m_values)[0] as string;
-                string serverHost = ((List<object>)proNode.getAttrByName("cadPortalUrl").m_values)[0] as string;
+                string fileId = proNode.getAttrByName("uuid").m_values[0] as string;
+                string serverHost = proNode.getAttrByName("cadPortalUrl").m_values[0] as string;
                 string strBaseApiUrl = serverHost + "/autocad/fetch/" + fileId;
                 byte[] jsonBytes = null;
                 try
@@ -773,8 +773,7 @@ namespace TGADesktop.ModelCreator {
 
 
                 XmlDictionaryReaderQuotas quotas = new XmlDictionaryReaderQuotas();
-                XmlDictionaryReader reader = JsonReaderWriterFactory.CreateJsonReader(jsonBytes, quotas);
-                return reader;
+                return JsonReaderWriterFactory.CreateJsonReader(jsonBytes, quotas);
             }
             catch (Exception)
             {
@@ -848,7 +847,7 @@ namespace TGADesktop.ModelCreator {
             bool bRollback = false;
 
             foreach (FailureMessageAccessor fma in lFailureMessageAccessors) {
-                f.DeleteElements(fma.GetFailingElementIds().Cast<ElementId>().ToList());
+                f.DeleteElements(fma.GetFailingElementIds().ToList());
                 bRollback = true;
             }
 
