@@ -27,38 +27,38 @@ namespace TGADesktop.ModelCreator
             if (!loaded)
             {
                 Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
-                Assembly exefile = null;
-                Type type = null;
+                Assembly framework_assembly = null;
+                Type placementType = null;
 
                 foreach (Assembly assembly in assemblies)
                 {
                     // The first loaded assembly whose name starts with this prefix is used.
                     if (assembly.GetName().Name.StartsWith("RevitFramework"))
                     {
-                        exefile = assembly;
+                        framework_assembly = assembly;
                         break;
                     }
                 }
 
-                if (exefile != null)
+                if (framework_assembly != null)
                 {
-                    foreach (Type foundType in exefile.ExportedTypes)
+                    foreach (Type foundType in framework_assembly.ExportedTypes)
                     {
                         if (foundType.Name.Equals("FamilySymbolPlacement"))
                         {
-                            type = foundType;
+                            placementType = foundType;
                             break;
                         }
                     }
                 }
 
-                if (type != null)
+                if (placementType != null)
                 {
                     // PlaceInstance is invoked with a null target below, so it has to be static.
-                    createSimilarMethod = type.GetMethod("PlaceInstance");
+                    createSimilarMethod = placementType.GetMethod("PlaceInstance");
 
-                    CallWhenFinishedDelegate = type.GetNestedType("CallWhenFinished");
-                    CallOnTemporaryFamilyInstanceDelegate = type.GetNestedType("CallOnTemporaryFamilyInstance");
+                    CallWhenFinishedDelegate = placementType.GetNestedType("CallWhenFinished");
+                    CallOnTemporaryFamilyInstanceDelegate = placementType.GetNestedType("CallOnTemporaryFamilyInstance");
                 }
             }
 

@@ -13,9 +13,7 @@ using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
-using RevitConn17.Conn;
 using TGADesktop.telreTor;
-using TGADesktop.ModelCreator.Pre17;
 using Application = System.Windows.Application;
 using pelriVio.UtilsMirror.Revit;
 using pelriVio.UtilsMirror.Revit.DataStorage;
@@ -26,12 +24,9 @@ using Autodesk.Revit.Creation;
 using Autodesk.Revit.Exceptions;
 using pelriVio.UtilsMirror.General;
 using pelriVio.UtilsMirror.General.Enums;
-using pelriVio.UtilsMirror.General.Exceptions;
 using pelriVio.UtilsMirror.General.Logging;
 using pelriVio.UtilsMirror.Revit.TransactionHandling;
 using MessageBox = System.Windows.MessageBox;
-using RevitConn17.Helpers;
-using TGADesktop.linOffice;
 
 namespace TGADesktop.ModelCreator
 {
@@ -42,7 +37,7 @@ namespace TGADesktop.ModelCreator
 		/// </summary>
 		private static List<ElementId> addedInstances = new List<ElementId>();
 
-		private static Logger LOGGER = Logger.getByEnum(Logger.ELogFile.LIGHT);
+		private static Logger LOGGER = Logger.getByEnum(Logger.ELogFile.eCsModelCreator);
 
 		/// <summary>
 		/// drawModel
@@ -96,13 +91,13 @@ namespace TGADesktop.ModelCreator
 
 							cbElementIds.RemoveAll(x =>
 							{
-								var i = uiApp.ActiveUIDocument.Document.getElementAlsoFromLinkedDocs(x) as FamilyInstance;
-								if (i == null)
+								var fi = uiApp.ActiveUIDocument.Document.getElementAlsoFromLinkedDocs(x) as FamilyInstance;
+								if (fi == null)
 								{
 									return true;
 								}
 
-								return i.Symbol.FamilyName != familySymbol.FamilyName;
+								return fi.Symbol.FamilyName != familySymbol.FamilyName;
 							});
 
 							// A replaced instance is among the ids already.
@@ -331,11 +326,11 @@ namespace TGADesktop.ModelCreator
 					}
 
 
-					RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.BLOCKNAME_LINKEDL_MAP, familySymbol.FamilyName, model.tecInsNameHz);
-					RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.BLOCKNAME_LINKEDR_MAP, familySymbol.FamilyName, model.tecInsNameTw);
-					RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.BLOCKNAME_LINKEDAND_MAP, familySymbol.FamilyName, model.tecInsNameAw);
-					RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.BLOCKNAME_LINKEDU_MAP, familySymbol.FamilyName, model.tecInsNameLu);
-					RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.BLOCKNAME_HANGER_MAP, familySymbol.FamilyName, model.tecInsNameGs);
+					RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.LINEAR_BLOCKNAMEMAP_HZ, familySymbol.FamilyName, model.tecInsNameHz);
+					RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.LINEAR_BLOCKNAMEMAP_TW, familySymbol.FamilyName, model.tecInsNameTw);
+					RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.LINEAR_BLOCKNAMEMAP_AW, familySymbol.FamilyName, model.tecInsNameAw);
+					RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.LINEAR_BLOCKNAMEMAP_LU, familySymbol.FamilyName, model.tecInsNameLu);
+					RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.LINEAR_BLOCKNAMEMAP_GS, familySymbol.FamilyName, model.tecInsNameGs);
 
 
 					if (!model.replace)
@@ -403,8 +398,8 @@ namespace TGADesktop.ModelCreator
 							return new ProNode("Failure");
 						}
 
-						FamilyInstance e = uiApp.ActiveUIDocument.Document.getElementAlsoFromLinkedDocs(pickedRef.ElementId) as FamilyInstance;
-						if (e == null)
+						FamilyInstance selectedFamilyInstance = uiApp.ActiveUIDocument.Document.getElementAlsoFromLinkedDocs(pickedRef.ElementId) as FamilyInstance;
+						if (selectedFamilyInstance == null)
 						{
 							MessageBox.Show("Selected element is invalid.", "liNear - Error");
 							return new ProNode("Failure");
@@ -419,7 +414,7 @@ namespace TGADesktop.ModelCreator
 							}))
 							{
 								ModelCreatorApp.uiControlledApp.ControlledApplication.FailuresProcessing += rollbackOnFailure;
-								newFamilyInstance = PipingUtils.replacePipeOrDuctAccessory(e, familySymbol, uiApp.ActiveUIDocument);
+								newFamilyInstance = PipingUtils.replacePipeOrDuctAccessory(selectedFamilyInstance, familySymbol, uiApp.ActiveUIDocument);
 								trans.forceCommitAndRestart();
 							}
 						}
@@ -451,11 +446,11 @@ namespace TGADesktop.ModelCreator
 
 				if (!bCreateSimilarCalled)
 				{
-					foreach (var y in insertedFamilyInstances)
+					foreach (var insertedInstance in insertedFamilyInstances)
 					{
-						if (y != null)
+						if (insertedInstance != null)
 						{
-							addedInstances.Add(y.Id);
+							addedInstances.Add(insertedInstance.Id);
 						}
 					}
 					PostFunction(addedInstances);
@@ -718,14 +713,13 @@ namespace TGADesktop.ModelCreator
 					string download = Encoding.Default.GetString(bytes);
 					download = download.Replace(@"\n", "&r&n");
 					bytes = Encoding.Default.GetBytes(download);
-					Logger.getByEnum(Logger.ELogFile.FULL).log(Encoding.Default.GetString(bytes));
+					Logger.getByEnum(Logger.ELogFile.eCsModelCreatorWeb).log(Encoding.Default.GetString(bytes));
 				}
 				catch
 				{
 				}
 				var quotas = new XmlDictionaryReaderQuotas();
-				var reader = JsonReaderWriterFactory.CreateJsonReader(bytes, quotas);
-				return reader;
+				return JsonReaderWriterFactory.CreateJsonReader(bytes, quotas);
 			}
 			catch (Exception ex)
 			{
@@ -792,10 +786,10 @@ namespace TGADesktop.ModelCreator
 			}
 
 			wpt
-				.addParamByEnum(SharedParamDefs.EParams.KATALOG_HST_NAME, model.hstName, EUnit.UNITLESS)
-				.addParamByEnum(SharedParamDefs.EParams.KATALOG_ARTIKELNUMMER, model.artikelnummer, EUnit.UNITLESS)
-				.addParamByEnum(SharedParamDefs.EParams.KATALOG_KURZTEXT, model.kurztextOneLineDashSeparated, EUnit.UNITLESS)
-				.addParamByEnum(SharedParamDefs.EParams.KATALOG_LANGTEXT, model.langtext, EUnit.UNITLESS)
+				.addParamByEnum(SharedParamDefs.EParams.LIN_MANUFACTURER, model.hstName, EUnit.eUnitText)
+				.addParamByEnum(SharedParamDefs.EParams.LIN_ARTICLE_NUMBER, model.artikelnummer, EUnit.eUnitText)
+				.addParamByEnum(SharedParamDefs.EParams.LIN_SHORT_DESCRIPTION, model.kurztextOneLineDashSeparated, EUnit.eUnitText)
+				.addParamByEnum(SharedParamDefs.EParams.LIN_LONG_DESCRIPTION, model.langtext, EUnit.eUnitText)
 				.submit();
 		}
 		private static void rollbackOnFailure(object sender, FailuresProcessingEventArgs e)
@@ -807,7 +801,7 @@ namespace TGADesktop.ModelCreator
 			bool removed = false;
 			foreach (var f in failures)
 			{
-                failuresAccessor.DeleteElements(f.GetFailingElementIds().Cast<ElementId>().ToList());
+                failuresAccessor.DeleteElements(f.GetFailingElementIds().ToList());
 				removed = true;
 			}
 

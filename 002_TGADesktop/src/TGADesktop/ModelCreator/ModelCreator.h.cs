@@ -37,10 +37,10 @@ namespace TGADesktop.ModelCreator
         /// <summary>
         /// Returns the "Standard" type of an existing family whose name equals the built id.
         /// Otherwise it creates a family document, imports up to three drawings, adds connectors
-        /// and parameters, saves the family to the temp folder and loads it into uiDoc. Returns
+        /// and parameters, saves the family to the temp folder and loads it into doc. Returns
         /// null when no template is found, no drawing imports, or the geometry step throws.
         /// </summary>
-        public FamilySymbol getFamily(ModelEntity model, Document uiDoc)
+        public FamilySymbol getFamily(ModelEntity model, Document doc)
         {
             using (Cleaner cleaner = new Cleaner())
             {
@@ -74,7 +74,7 @@ namespace TGADesktop.ModelCreator
                 // records always produce a new family.
                 if (!string.IsNullOrEmpty(sName))
                 {
-                    var existingFamilies = new FilteredElementCollector(uiDoc)
+                    var existingFamilies = new FilteredElementCollector(doc)
                         .OfClass(typeof(Family))
                         .Where(element => element.Name == fullFamilyId).ToList();
 
@@ -86,7 +86,7 @@ namespace TGADesktop.ModelCreator
 
                         foreach (ElementId fsId in (element as Family).GetFamilySymbolIds())
                         {
-                            FamilySymbol symbol = uiDoc.GetElement(fsId) as FamilySymbol;
+                            FamilySymbol symbol = doc.GetElement(fsId) as FamilySymbol;
                             if (symbol.Name == DEFAULT_TYPE_NAME)
                             {
                                 return symbol;
@@ -167,7 +167,7 @@ namespace TGADesktop.ModelCreator
                 View familyView = getView(document);
                 if (familyView == null)
                 {
-                    Logger.getByEnum(Logger.ELogFile.gui).log("ERROR: getView() failed getting the reference plane. No plane with name \"Referenzebene\", \"Ref.-Ebene\" or \"Ref. Level\" found");
+                    Logger.getByEnum(Logger.ELogFile.eCsRevitConn).log("ERROR: getView() failed getting the reference plane. No plane with name \"Referenzebene\", \"Ref.-Ebene\" or \"Ref. Level\" found");
                 }
 
                 // begin family modification
@@ -262,17 +262,17 @@ namespace TGADesktop.ModelCreator
                         if (model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT_FACE_BASED_FACESIDE_BACK)
                         {
                             if (highLevelInstance != null)
-                                highLevelInstance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisX), +Math.PI * -0.5);
+                                highLevelInstance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisX), -Math.PI * 0.5);
                             if (mediumLevelInstance != null)
-                                mediumLevelInstance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisX), +Math.PI * -0.5);
+                                mediumLevelInstance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisX), -Math.PI * 0.5);
                             if (lowLevelInstance != null)
-                                lowLevelInstance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisX), +Math.PI * -0.5);
+                                lowLevelInstance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisX), -Math.PI * 0.5);
                             if (highLevelInstance != null)
-                                highLevelInstance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisZ), +Math.PI * 0.5);
+                                highLevelInstance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisZ), Math.PI * 0.5);
                             if (mediumLevelInstance != null)
-                                mediumLevelInstance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisZ), +Math.PI * 0.5);
+                                mediumLevelInstance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisZ), Math.PI * 0.5);
                             if (lowLevelInstance != null)
-                                lowLevelInstance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisZ), +Math.PI * 0.5);
+                                lowLevelInstance.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisZ), Math.PI * 0.5);
                         }
 
                         // A damper with exactly one connector is reoriented so that the connector
@@ -335,15 +335,15 @@ namespace TGADesktop.ModelCreator
                     fMan.NewType(DEFAULT_TYPE_NAME);
 
                     // The Families hstName - property
-                    var pType = BuiltInParameter.ALL_MODEL_MANUFACTURER;
+                    var pManufacturer = BuiltInParameter.ALL_MODEL_MANUFACTURER;
                     var pModel = BuiltInParameter.ALL_MODEL_MODEL;
-                    var parameterType = fMan.get_Parameter(pType);
+                    var parameterManufacturer = fMan.get_Parameter(pManufacturer);
                     var parameterModel = fMan.get_Parameter(pModel);
 
                     // Empty name or article number leaves the template's value untouched.
                     if (!String.IsNullOrEmpty(sName))
                     {
-                        fMan.Set(parameterType, sName);
+                        fMan.Set(parameterManufacturer, sName);
                     }
 
                     if (!String.IsNullOrEmpty(sId))
@@ -357,11 +357,11 @@ namespace TGADesktop.ModelCreator
                     if (model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.AIR_TERMINAL)
                     {
                         // Only air terminals get the room calculation point turned on.
-                        Parameter rotationAngleParameter = document.OwnerFamily.get_Parameter(BuiltInParameter.ROOM_CALCULATION_POINT);
+                        Parameter roomCalculationPointParameter = document.OwnerFamily.get_Parameter(BuiltInParameter.ROOM_CALCULATION_POINT);
 
-                        if (rotationAngleParameter != null)
+                        if (roomCalculationPointParameter != null)
                         {
-                            rotationAngleParameter.Set(1);
+                            roomCalculationPointParameter.Set(1);
 
                             // this point is initially out of bbox -> which is unallowed after locking the rotation angle parameter
                             SpatialElementCalculationPoint point = new FilteredElementCollector(document).OfClass(typeof(SpatialElementCalculationPoint)).Cast<SpatialElementCalculationPoint>().ToList().FirstOrDefault();
@@ -384,10 +384,10 @@ namespace TGADesktop.ModelCreator
 
                 int iErrorCounter = 0;
 
-                XYZ normalArray1 = null;
-                XYZ fixPointArray1 = null;
-                XYZ normalArray2 = null;
-                XYZ fixPointArray2 = null;
+                XYZ anschluss1NormalVector = null;
+                XYZ anschluss1Origin = null;
+                XYZ anschluss2NormalVector = null;
+                XYZ anschluss2Origin = null;
 
                 // Each connector is created in its own transaction. Those with switch point
                 // numbers 1 and 2 supply the origin and face normal for the valve check. If a
@@ -412,24 +412,23 @@ namespace TGADesktop.ModelCreator
                     );
                     if (connectorId == 1)
                     {
-                        fixPointArray1 = connectorOrigin;
-                        normalArray1 = normalVector;
+                        anschluss1Origin = connectorOrigin;
+                        anschluss1NormalVector = normalVector;
                     }
                     if (connectorId == 2)
                     {
-                        fixPointArray2 = connectorOrigin;
-                        normalArray2 = normalVector;
+                        anschluss2Origin = connectorOrigin;
+                        anschluss2NormalVector = normalVector;
                     }
                 }
 
                 // When connectors 1 and 2 face opposite ways, the family part type is set to 4 so
                 // the family acts as an inline valve.
-                bool valveRequiresAdjustment = Utils.areNormalsOpposite(fixPointArray1, normalArray1, fixPointArray2, normalArray2);
+                bool valveRequiresAdjustment = Utils.areNormalsOpposite(anschluss1Origin, anschluss1NormalVector, anschluss2Origin, anschluss2NormalVector);
                 if (valveRequiresAdjustment)
                 {
                     using (var transaction = TransactionManager.getTransaction(document, "Set Family PartType", true))
                     {
-                        var fMan = document.FamilyManager;
                         var pFamilyType = BuiltInParameter.FAMILY_CONTENT_PART_TYPE;
                         int iFamilyTypeValueSetToValve = 4; // Insert Primär
                         Parameter parameterFamilyType = document.OwnerFamily.get_Parameter(pFamilyType);
@@ -477,7 +476,7 @@ namespace TGADesktop.ModelCreator
                     // symbol came back, so a failed load leaves no change.
                     using (var transaction = TransactionManager.getTransaction(uiApp.ActiveUIDocument.Document, "Modell laden", true))
                     {
-                        uiDoc.LoadFamilySymbol(sPath, DEFAULT_TYPE_NAME, out fs);
+                        doc.LoadFamilySymbol(sPath, DEFAULT_TYPE_NAME, out fs);
 
                         if (fs != null)
                         {
@@ -524,7 +523,7 @@ namespace TGADesktop.ModelCreator
             elements.AddRange(collector.OfClass(typeof(View)).ToElements());
             foreach (View element in elements)
             {
-                if (element.IsTemplate == false
+                if (!element.IsTemplate
                     && element.ViewType == ViewType.FloorPlan
                     && (element.Name == "Ref. Level" || element.Name == "Referenzebene" || element.Name == "Ref.-Ebene")
                     )
@@ -596,11 +595,11 @@ namespace TGADesktop.ModelCreator
                 // create extrusion for creating a planar face for the connectors
 
                 Arc arcSketch = Arc.Create(plane, Utils.MMtoFT(1), 0, 2 * Math.PI);
-                CurveArray aParams = app.NewCurveArray();
-                aParams.Append(arcSketch);
+                CurveArray curveLoop = app.NewCurveArray();
+                curveLoop.Append(arcSketch);
 
                 CurveArrArray profile = app.NewCurveArrArray();
-                profile.Append(aParams);
+                profile.Append(curveLoop);
                 Extrusion testExtru = factory.NewExtrusion(true, profile, sketch, Utils.MMtoFT(1.0));
 
 
@@ -609,7 +608,7 @@ namespace TGADesktop.ModelCreator
                 if (model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT_FACE_BASED_FACESIDE_BACK)
                 {
                     if (testExtru != null) testExtru.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisX), -Math.PI * .5);
-                    if (testExtru != null) testExtru.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisZ), +Math.PI * .5);
+                    if (testExtru != null) testExtru.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisZ), Math.PI * .5);
                 }
 
                 // Now find the planar Face
@@ -649,8 +648,8 @@ namespace TGADesktop.ModelCreator
                 {
 
                     // Connect Plane to connector
-                    ConnectorElement a1 = AnschlussFactory.createAnschluss(curAnschluss, familyDocument, boundFace.Reference);
-                    if (a1 == null)
+                    ConnectorElement connectorElement = AnschlussFactory.createAnschluss(curAnschluss, familyDocument, boundFace.Reference);
+                    if (connectorElement == null)
                     {
                         // Fastening connectors are allowed to fail without counting as an error.
                         // This early return leaves the out values unchanged.
@@ -667,7 +666,7 @@ namespace TGADesktop.ModelCreator
                     // a wanted connector rotation and a face of some sort, onto which a connector should be placed.
                     // First, I have to transform the connector from its rotation to the desired one. This should only be visible for nested families. For top-level families this is obsolete
 
-                    Transform connectorTransform = a1.CoordinateSystem;
+                    Transform connectorTransform = connectorElement.CoordinateSystem;
 
                     // Target frame built from the connector's own axes, normalized, with Z as x
                     // cross y.
@@ -680,7 +679,7 @@ namespace TGADesktop.ModelCreator
                     axisTransform.BasisZ = axisTransform.BasisZ.Normalize();
 
 
-                    // only transform, if necessary (only rotation of connector shall be transformed - so first create a rotation of the connectorTransform and do the same for the connector transform a1.CoordinateSystem) - aggregate with the normal rotation!
+                    // only transform, if necessary (only rotation of connector shall be transformed - so first create a rotation of the connectorTransform and do the same for the connector transform connectorElement.CoordinateSystem) - aggregate with the normal rotation!
                     Transformations.Rotation destinationRotation = Transformations.getAbsoluteRotation(axisTransform);
                     Transformations.Rotation sourceRotation = Transformations.getAbsoluteRotation(connectorTransform);
                     Transformations.Rotation rotationNecessaryForConnector = new Transformations.Rotation();
@@ -694,37 +693,37 @@ namespace TGADesktop.ModelCreator
 
                     if (rotationNecessaryForConnector.rotationOverXAxis != 0)
                     {
-                        a1.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisX), rotationNecessaryForConnector.rotationOverXAxis);
+                        connectorElement.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisX), rotationNecessaryForConnector.rotationOverXAxis);
                     }
                     if (rotationNecessaryForConnector.rotationOverYAxis != 0)
                     {
-                        a1.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisY), rotationNecessaryForConnector.rotationOverYAxis);
+                        connectorElement.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisY), rotationNecessaryForConnector.rotationOverYAxis);
                     }
                     if (rotationNecessaryForConnector.rotationOverZAxis != 0)
                     {
-                        a1.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisZ), rotationNecessaryForConnector.rotationOverZAxis);
+                        connectorElement.Location.Rotate(Line.CreateBound(XYZ.Zero, XYZ.BasisZ), rotationNecessaryForConnector.rotationOverZAxis);
                     }
 
                     // For an air terminal with a single connector, the flow configuration is set
                     // to 1. The system classification and flow direction follow the supply or
                     // exhaust flag: 1 for "zuluft", 2 for "abluft". Any other value leaves both as
                     // they were.
-                    if (model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.AIR_TERMINAL && bOnlyConnector == true)
+                    if (model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.AIR_TERMINAL && bOnlyConnector)
                     {
-                        Parameter shape = a1.get_Parameter(BuiltInParameter.RBS_SYSTEM_CLASSIFICATION_PARAM);
-                        Parameter flowDirection = a1.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM);
-                        Parameter piping = a1.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_CONFIGURATION_PARAM);
-                        piping.Set(1);
+                        Parameter systemClassificationParameter = connectorElement.get_Parameter(BuiltInParameter.RBS_SYSTEM_CLASSIFICATION_PARAM);
+                        Parameter flowDirection = connectorElement.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM);
+                        Parameter flowConfigurationParameter = connectorElement.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_CONFIGURATION_PARAM);
+                        flowConfigurationParameter.Set(1);
 
                         if (model.sZuluftAbluft == "zuluft")
                         {
-                            shape?.Set(1);
-                            flowDirection?.Set(1);
+                            systemClassificationParameter?.Set(1);
+                            flowDirection?.Set((int)FlowDirectionType.In);
                         }
                         else if (model.sZuluftAbluft == "abluft")
                         {
-                            shape?.Set(2);
-                            flowDirection?.Set(2);
+                            systemClassificationParameter?.Set(2);
+                            flowDirection?.Set((int)FlowDirectionType.Out);
                         }
                     }
                     transaction.commit(false);
@@ -891,15 +890,15 @@ namespace TGADesktop.ModelCreator
         {
             if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.AIR_TERMINAL)
             {
-                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.AirTerminal);
+                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.AIR_TERMINAL);
             }
             else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.DUCT_ACCESSORY)
             {
-                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.DuctAccessory);
+                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.DUCT_ACCESSORY);
             }
             else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.DUCT_ACCESSORY_KLAPPE)
             {
-                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.DuctAccessoryKlappe);
+                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.DUCT_ACCESSORY_KLAPPE);
             }
             else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.FLEX_DUCT)
             {
@@ -907,19 +906,19 @@ namespace TGADesktop.ModelCreator
             }
             else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.PLUMBING_FIXTURE)
             {
-                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.PlumbingFixture);
+                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.PLUMBING_FIXTURE);
             }
             else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT)
             {
-                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.MechanicalEquipment);
+                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.MECHANICAL_EQUIPMENT);
             }
             else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT_FACE_BASED_FACESIDE_BACK)
             {
-                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.MechanicalEquipmentFaceBasedFacesideBack);
+                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.MECHANICAL_EQUIPMENT_FACE_BASED);
             }
             else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT_FACE_BASED_FACESIDE_BOTTOM)
             {
-                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.MechanicalEquipmentFaceBasedFacesideBack);
+                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.MECHANICAL_EQUIPMENT_FACE_BASED);
             }
 
             return "";

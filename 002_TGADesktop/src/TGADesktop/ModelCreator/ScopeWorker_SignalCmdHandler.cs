@@ -37,7 +37,7 @@ namespace TGADesktop.ModelCreator
             {
                 // The callback is installed before handleCmd runs, and it returns the node stored
                 // in the constructor.
-                telreTor.CmdHandler.s_tempWrapperCallback = new telreTor.CmdHandler.TempWrapperCallback(() => { return returnProNode; });
+                telreTor.CmdHandler.s_tempWrapperCallback = () => { return returnProNode; };
                 telreTor.CmdHandler.handleCmd(uiApp);
             }
         }

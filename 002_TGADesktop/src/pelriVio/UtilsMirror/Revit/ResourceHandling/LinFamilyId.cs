@@ -73,13 +73,13 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
                 // Padding both strings with blanks makes a listed name match whole words only. "
                 // abc " is found in " pump abc 25 " but not in " abcd ".
                 string sShortDescriptionBlank = " " + sShortDescription.ToLower() + " ";
-                string sManufacturoerBlank = " " + sManufacturer.ToLower() + " ";
+                string sManufacturerBlank = " " + sManufacturer.ToLower() + " ";
                 foreach (string sManufacturerName in manufacturers)
                 {
                     // Both strings must contain the same listed name. The medium id would then
                     // repeat that name, so it is not used.
                     if (sShortDescriptionBlank.IndexOf(sManufacturerName) >= 0
-                        && sManufacturoerBlank.IndexOf(sManufacturerName) >= 0)
+                        && sManufacturerBlank.IndexOf(sManufacturerName) >= 0)
                     {
                         bContainsManufacturer = true;
                         break;
