@@ -52,16 +52,16 @@ namespace pelriVio.UtilsMirror.General.Cryptography
             }
 
             string result = "";
-            byte[] asciiEncodedHashBytes = null;
+            byte[] hashBytes = null;
 
             using (MD5 md5Hash = MD5.Create())
             {
-                asciiEncodedHashBytes = md5Hash.ComputeHash(Encoding.UTF8.GetBytes(sInput));
+                hashBytes = md5Hash.ComputeHash(Encoding.UTF8.GetBytes(sInput));
             }
 
             // BitArray puts each byte's least significant bit first, so chunks are read in that
             // order.
-            BitArray bits = new BitArray(asciiEncodedHashBytes);
+            BitArray bits = new BitArray(hashBytes);
             // The hash has 128 bits and the check allows 6 per character, so lengths above 21
             // return an empty string.
             if (bits.Length < 6 * stringLength)
@@ -72,14 +72,14 @@ namespace pelriVio.UtilsMirror.General.Cryptography
             int stepLength = 5;
             for (int i = 0; i < stringLength; i++)
             {
-                int something = 0;
+                int charValue = 0;
                 // Each character takes 5 consecutive bits, first one most significant, giving 0 to
                 // 31; e.g. bits 1,0,0,1,1 give 19, 'j'.
                 for (int j = 0; j < stepLength; j++)
                 {
-                    something += (bits[i * stepLength + j] ? 1 : 0) * (int)Math.Pow(2, stepLength - 1 - j);
+                    charValue += (bits[i * stepLength + j] ? 1 : 0) * (int)Math.Pow(2, stepLength - 1 - j);
                 }
-                result += CharsetBase32[something];
+                result += CharsetBase32[charValue];
             }
 
             return result;

@@ -78,7 +78,7 @@ namespace TGADesktop.telreTor
             if (selectedReferences == null) return pAyResultsRoot;
             foreach (var refItem in selectedReferences)
             {
-                Element elem = pelriVio.UtilsMirror.Revit.ElementGetters.getElementAlsoFromLinkedDocs(uiApp.ActiveUIDocument.Document, refItem.ElementId);
+                Element elem = ElementGetters.getElementAlsoFromLinkedDocs(uiApp.ActiveUIDocument.Document, refItem.ElementId);
                 string storedProductData = ExtensibleStorageManager.getStringFromElement(uiApp.ActiveUIDocument.Document, elem.Id, "ProductData");
                 // Picked elements without stored "ProductData" add no product, but they are still
                 // counted in NbrOfSelectedItems.
@@ -312,7 +312,7 @@ namespace TGADesktop.telreTor
         public static ProNode GTechRadiatorCoordSys(UIApplication uiApp, ProNode par)
         {
             // The parameter node's name carries the element id.
-            Autodesk.Revit.DB.FamilyInstance elem = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs(uiApp.ActiveUIDocument.Document, par.m_strName) as Autodesk.Revit.DB.FamilyInstance;
+            FamilyInstance elem = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs(uiApp.ActiveUIDocument.Document, par.m_strName) as FamilyInstance;
 
             if (elem == null)
             {
@@ -320,7 +320,7 @@ namespace TGADesktop.telreTor
             }
 
             // Only family instances hosted by a wall pass. Anything else returns "Failure".
-            Autodesk.Revit.DB.Wall hostWall = elem.Host as Autodesk.Revit.DB.Wall;
+            Wall hostWall = elem.Host as Wall;
 
             if (hostWall == null)
             {
@@ -411,7 +411,7 @@ namespace TGADesktop.telreTor
             List<DocumentInfo> allDocs = DocumentHelpers.EnumerateAllDocuments(uiApp.ActiveUIDocument.Document, false).ToList();
 
             // define element getter delegate function from given string
-            Func<string, Element> elemIdFromStrId = delegate (string sid)
+            Func<string, Element> elemFromStrId = delegate (string sid)
             {
                 // Non-numeric text yields null here instead of throwing.
                 int iid;
@@ -492,7 +492,7 @@ namespace TGADesktop.telreTor
 
                     // A value that is a plain integer id of an existing element is mapped
                     // directly, whatever the attribute name.
-                    Element accSingle = elemIdFromStrId(itemsval);
+                    Element accSingle = elemFromStrId(itemsval);
                     string uqId = null;
                     if (accSingle != null)
                     {
@@ -514,7 +514,7 @@ namespace TGADesktop.telreTor
                         {
                             if (0 == i % 2)
                             {
-                                Element accAsPair = elemIdFromStrId(itemsArray[i]);
+                                Element accAsPair = elemFromStrId(itemsArray[i]);
                                 itemsArray[i] = accAsPair?.UniqueId;
                             }
                         }
@@ -528,14 +528,14 @@ namespace TGADesktop.telreTor
                     {
                         // The pattern with instances is tried first. A value carrying "|a-b-c" is
                         // never handled by the shorter pattern.
-                        System.Text.RegularExpressions.Match m = rexAccKeysWithInstances.Match(itemsval);
+                        Match m = rexAccKeysWithInstances.Match(itemsval);
                         if (m.Success)
                         {
-                            string strTWType = elemIdFromStrId(m.Groups[1].Value)?.UniqueId ?? "";
+                            string strTWType = elemFromStrId(m.Groups[1].Value)?.UniqueId ?? "";
                             string strTWProduct = m.Groups[2].Value ?? "";
-                            SpatialElement tilecell0 = elemIdFromStrId(m.Groups[3].Value) as SpatialElement;
+                            SpatialElement tilecell0 = elemFromStrId(m.Groups[3].Value) as SpatialElement;
                             string tilecell0Uid = tilecell0?.UniqueId;
-                            SpatialElement tilecell1 = elemIdFromStrId(m.Groups[4].Value) as SpatialElement;
+                            SpatialElement tilecell1 = elemFromStrId(m.Groups[4].Value) as SpatialElement;
                             string tilecell1Uid = tilecell1?.UniqueId;
                             string tileName = m.Groups[5].Value;
                             // An empty type with the product "#UNKNOWN" is still accepted. Any
@@ -551,7 +551,7 @@ namespace TGADesktop.telreTor
                         }
                         else if ((m = rexAccKeysWithoutInstances.Match(itemsval)).Success)
                         {
-                            string refMaterial = elemIdFromStrId(m.Groups[1].Value)?.UniqueId;
+                            string refMaterial = elemFromStrId(m.Groups[1].Value)?.UniqueId;
                             if (refMaterial != null)
                             {
                                 // For example, "12#Foo" becomes "{uid of 12}#Foo".
@@ -662,26 +662,26 @@ namespace TGADesktop.telreTor
             {
                 // The first attribute must hold at least two values: the prompt for the first pick
                 // and the prompt for the second.
-                var first = par.getFirstAttr().m_values.GetEnumerator();
-                first.MoveNext();
-                string text = first.Current.ToString();
+                var prompts = par.getFirstAttr().m_values.GetEnumerator();
+                prompts.MoveNext();
+                string prompt = prompts.Current.ToString();
 
                 Selection sel = uiApp.ActiveUIDocument.Selection;
 
                 Reference r = sel.PickObject(
                      ObjectType.PointOnElement,
-                     text);
+                     prompt);
 
                 // Get the picked point
                 XYZ point1 = r.GlobalPoint;
 
-                first.MoveNext();
-                text = first.Current.ToString();
+                prompts.MoveNext();
+                prompt = prompts.Current.ToString();
                 
                 double dRes = 0;
                 r = sel.PickObject(
                      ObjectType.PointOnElement,
-                     text);
+                     prompt);
 
                 // Get the picked point
                 XYZ XYZResult = r.GlobalPoint;
@@ -1006,8 +1006,7 @@ namespace TGADesktop.telreTor
                             map.setString(name);
                             if (projectinfo != null)
                             {
-                                string uniqueId = projectinfo.UniqueId;
-                                map.setString(uniqueId);
+                                map.setString(projectinfo.UniqueId);
                             }
                             else
                             {
@@ -1041,11 +1040,11 @@ namespace TGADesktop.telreTor
                                 // The parameter node is read only after the token has been found.
                                 // Unknown tokens leave their parameters unread and the reply
                                 // unwritten.
-                                ProNode retNode = map.getProNode();
-                                string json_parT = "";
-                                if (retNode != null)
+                                ProNode parNode = map.getProNode();
+                                string sParText = "";
+                                if (parNode != null)
                                 {
-                                    json_parT = retNode.ToString(true, 0);
+                                    sParText = parNode.ToString(true, 0);
                                 }
                                 ProNode retnode = null;
                                 // A registered follow-up takes the place of the named wrapper for
@@ -1056,8 +1055,8 @@ namespace TGADesktop.telreTor
                                 {
                                     LOGGER.log("######################### CallWrapper: " + strWrapperToken + " #####################################");
                                     LOGGER.log("------------------------- INPUT -----------------------------------------------------------");
-                                    LOGGER.log(json_parT);
-                                    retnode = wrapCallback.m_WrapperCallback(uiApp, retNode);
+                                    LOGGER.log(sParText);
+                                    retnode = wrapCallback.m_WrapperCallback(uiApp, parNode);
                                 }
                                 else
                                 {
@@ -1065,9 +1064,9 @@ namespace TGADesktop.telreTor
                                     // The field is cleared before the follow-up runs. That way a
                                     // follow-up that registers another follow-up re-arms the chain
                                     // instead of having its registration wiped.
-                                    TempWrapperCallback s_tempWrapperCallback_tmp = s_tempWrapperCallback;
+                                    TempWrapperCallback followupCallback = s_tempWrapperCallback;
                                     s_tempWrapperCallback = null;
-                                    retnode = s_tempWrapperCallback_tmp();
+                                    retnode = followupCallback();
                                 }
                                 // An "AsyncStarted" result leaves the reply unwritten and
                                 // AcadDoneEvent unset. The asynchronous work must write its result
@@ -1078,9 +1077,9 @@ namespace TGADesktop.telreTor
                                     iRecCnt--;
                                     return;
                                 }
-                                string json_res = retnode != null ? retnode.ToString(true, 0) : "null"; ;
+                                string sResText = retnode != null ? retnode.ToString(true, 0) : "null";
                                 LOGGER.log("------------------------- OUTPUT ----------------------------------------------------------");
-                                LOGGER.log(json_res);
+                                LOGGER.log(sResText);
                                 if (retnode != null)
                                 {
                                     map.setProNode(retnode);
@@ -1123,9 +1122,8 @@ namespace TGADesktop.telreTor
                                 }
                                 catch (Exception e)
                                 {
-                                    string excMsg = e.Message;
                                     MessageBox.Show(String.Format("Löschen von Instanz {0} fehlgeschlagen - Ausnahme: {1}",
-                                        elementuid, excMsg), "RevitConn", MessageBoxButton.OK, MessageBoxImage.Information);
+                                        elementuid, e.Message), "RevitConn", MessageBoxButton.OK, MessageBoxImage.Information);
                                 }
                             }
                             else
@@ -1140,8 +1138,7 @@ namespace TGADesktop.telreTor
                         {
                             // A version text that is not numeric throws, and the outer handler
                             // answers with 0.
-                            uint iVer = UInt32.Parse(App.sVersion);
-                            map.setUint(iVer);
+                            map.setUint(UInt32.Parse(App.sVersion));
                         }
                         break;
 

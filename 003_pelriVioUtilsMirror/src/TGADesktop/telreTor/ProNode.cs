@@ -62,14 +62,14 @@ namespace TGADesktop.telreTor
         public ProNodeAttr getFirstAttr()
         {
             m_getAttrIndex = 0;
-            return (ProNodeAttr) m_attrs[m_getAttrIndex++];
+            return m_attrs[m_getAttrIndex++];
         }
 
         public ProNodeAttr getNextAttr()
         {
             if(m_attrs.Count > m_getAttrIndex)
             {
-                return (ProNodeAttr)m_attrs[m_getAttrIndex++];
+                return m_attrs[m_getAttrIndex++];
             }
             return null;
         }
