@@ -19,7 +19,7 @@ namespace pelriVio.UtilsMirror.Revit.CommandWrappers {
             if (par.m_strName == "MetadataBatch") {
 
                 try {
-                    using (var transgroup = TransactionManager.getTransaction(uiApp.ActiveUIDocument.Document, "pelriVio Building Update", true)) {
+                    using (var trans = TransactionManager.getTransaction(uiApp.ActiveUIDocument.Document, "pelriVio Building Update", true)) {
                         foreach (TGADesktop.telreTor.ProNode node in par.children) {
                             // A child's Failure fails the batch; leaving without commit rolls back
                             // what the batch has written so far.
@@ -27,7 +27,7 @@ namespace pelriVio.UtilsMirror.Revit.CommandWrappers {
                                 return new TGADesktop.telreTor.ProNode("Failure");
                             }
                         }
-                        transgroup.commit(false);
+                        trans.commit(false);
                     }
                     return new TGADesktop.telreTor.ProNode("Success");
                 } catch {
@@ -42,8 +42,8 @@ namespace pelriVio.UtilsMirror.Revit.CommandWrappers {
                 // The first value of the elementId attribute is passed to
                 // ElementGetters.getElementWithAnyId to find the element; an unknown id gives
                 // Failure.
-                string elementUniqueId = attr_element_id.m_values[0] as string;
-                ElementId targetElemId = ElementGetters.getElementWithAnyId(uiApp.ActiveUIDocument.Document, elementUniqueId)?.Id;
+                string elementIdOrUniqueId = attr_element_id.m_values[0] as string;
+                ElementId targetElemId = ElementGetters.getElementWithAnyId(uiApp.ActiveUIDocument.Document, elementIdOrUniqueId)?.Id;
                 if (targetElemId == null) {
                     return new TGADesktop.telreTor.ProNode("Failure");
                 }

@@ -20,9 +20,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         /// </summary>
         private static Schema getResBufSchema(string in_sRegApp) {
             var sSchemaName = "linResbufArray_" + in_sRegApp;
-            int number = 1;
+            int nameCodeProduct = 1;
             for (int i = 0; i < in_sRegApp.Length; i++) {
-                number *= (int)in_sRegApp[i];
+                nameCodeProduct *= in_sRegApp[i];
             }
             if (!mpSchemaName2Schema.ContainsKey(sSchemaName)) {
                 const uint uuid = 0xC120D328;
@@ -32,10 +32,10 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
                 const byte uuid_data4_1 = 0x65;
                 const byte uuid_data4_2 = 0xc2;
                 const byte uuid_data4_3 = 0xbf;
-                byte uuid_data4_4 = unchecked((byte)(number >> 24));
-                byte uuid_data4_5 = unchecked((byte)(number >> 16));
-                byte uuid_data4_6 = unchecked((byte)(number >> 8));
-                byte uuid_data4_7 = unchecked((byte)number);
+                byte uuid_data4_4 = unchecked((byte)(nameCodeProduct >> 24));
+                byte uuid_data4_5 = unchecked((byte)(nameCodeProduct >> 16));
+                byte uuid_data4_6 = unchecked((byte)(nameCodeProduct >> 8));
+                byte uuid_data4_7 = unchecked((byte)nameCodeProduct);
                 var schemaBuilder = new SchemaBuilder(
                     new Guid(
                         uuid,
@@ -110,7 +110,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
             }
 
             using (var eedWriter = startEedWriting(doc, appName, elementToWriteTo)) {
-                int counter2 = 0;
+                int writeIndex = 0;
                 for (var attr = eedNode.getFirstAttr(); attr != null; attr = eedNode.getNextAttr()) {
                     try {
                         // A non-numeric attribute name throws, and the method returns false;
@@ -118,8 +118,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
                         Int16 code = Convert.ToInt16(attr.Name);
 
                         string appendStr = null;
-                        if (unchangedParameters.ContainsKey(counter2)) {
-                            appendStr = unchangedParameters[counter2];
+                        if (unchangedParameters.ContainsKey(writeIndex)) {
+                            appendStr = unchangedParameters[writeIndex];
                         } else {
                             appendStr = attr.m_values[0] as string;
                         }
@@ -129,7 +129,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
                     } catch (Exception) {
                         return false;
                     }
-                    counter2++;
+                    writeIndex++;
                 }
                 eedWriter.submit();
             }
@@ -247,8 +247,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
             public EedWritingTransaction write(short type, string sContents) {
                 // Ensures the first record is always the 1001 application-name entry, inserting it
                 // when the caller starts with another code.
-                if (rbArrType.Count == 0 && type != 1001) {
-                    rbArrType.Add(1001);
+                if (rbArrType.Count == 0 && type != (short)EDxfCode.kDxfRegAppName) {
+                    rbArrType.Add((short)EDxfCode.kDxfRegAppName);
                     rbArrString.Add(sRegApp);
                 }
                 rbArrType.Add(type);

@@ -217,7 +217,6 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 					{
 						foreach( ExternalDefinition extDef in dgroup.Definitions )
 						{
-							String sLoweredKey = GuidGenerator.getKeyTwoPart( dgroup.Name.ToLower(), extDef.Name.ToLower() );
 							String sKey = GuidGenerator.getKeyTwoPart( dgroup.Name, extDef.Name );
 
 							// The key is case-sensitive; for duplicates the first entry is kept
@@ -330,7 +329,6 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 				{
 					foreach( ExternalDefinition extDef in dgroup.Definitions )
 					{
-						String sLoweredKey = GuidGenerator.getKeyTwoPart( dgroup.Name.ToLower(), extDef.Name.ToLower() );
 						String sKey = GuidGenerator.getKeyTwoPart( dgroup.Name, extDef.Name );
 
 						// The name check and the guid check are independent, so one entry may be

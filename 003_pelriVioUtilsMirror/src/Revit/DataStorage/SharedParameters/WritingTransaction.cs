@@ -64,7 +64,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
                 oldParamDefFilePath = switchToLinearParamDefFile();
             }
             createDefFileIfNecessary();
-            using (var remignore = new ScopeCleaner(new ScopeCleaner.CleanupFunction(() =>
+            using (var cleaner = new ScopeCleaner(new ScopeCleaner.CleanupFunction(() =>
             {
                 if (bSwitchToLinearParamDefFile
                 && !String.IsNullOrEmpty(oldParamDefFilePath))
@@ -141,8 +141,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
                 }
                 else
                 {
-                    bool bWithoutPurge = (bWriteToProject || bWriteToDummy);
-                    return bWithoutPurge;
+                    return bWriteToProject || bWriteToDummy;
                 }
             }
         }
@@ -186,9 +185,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
                     }
                     break;
                 case StorageType.ElementId:
-                    int iValue2 = 0;
-                    if (int.TryParse(sValue, out iValue2)) {
-                        existingParam.Set(new ElementId(iValue2));
+                    int iIdValue = 0;
+                    if (int.TryParse(sValue, out iIdValue)) {
+                        existingParam.Set(new ElementId(iIdValue));
                     }
                     break;
                 case StorageType.String:
@@ -206,20 +205,16 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
             switch (sourceParam.StorageType)
             {
                 case StorageType.Double:
-                    double doubleValue = sourceParam.AsDouble();
-                    targetParam.Set(doubleValue);
+                    targetParam.Set(sourceParam.AsDouble());
                     break;
                 case StorageType.Integer:
-                    int iValue = sourceParam.AsInteger();
-                    targetParam.Set(iValue);
+                    targetParam.Set(sourceParam.AsInteger());
                     break;
                 case StorageType.ElementId:
-                    var idValue = sourceParam.AsElementId();
-                    targetParam.Set(idValue);
+                    targetParam.Set(sourceParam.AsElementId());
                     break;
                 case StorageType.String:
-                    var str = sourceParam.AsString();
-                    targetParam.Set(str);
+                    targetParam.Set(sourceParam.AsString());
                     break;
             }
         }
@@ -229,7 +224,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
             if (doc == null) {
                 return;
             }
-            Element instance = (Element)(this.familyInstance) ?? this.systemFamilyInstance;
+            Element instance = this.familyInstance ?? this.systemFamilyInstance;
             if (instance == null) {
                 return;
             }
@@ -250,7 +245,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
                                 }
                             }
                         }
-                        catch (Autodesk.Revit.Exceptions.ArgumentsInconsistentException e4) {}
+                        catch (Autodesk.Revit.Exceptions.ArgumentsInconsistentException) {}
                         catch (Exception) {}
                         paramsToBeWritten.RemoveAt(i);
                     }
@@ -433,14 +428,14 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
         }
 
         void fillParamTypeFromExistingInternalDefinition() {
-            var mapGuid2ExtDef = getInstance().writingCache.getMapGuid2InternalDefinitions(this.uiApp);
+            var mapGuid2IntDef = getInstance().writingCache.getMapGuid2InternalDefinitions(this.uiApp);
             foreach (ParamToBeWritten itemParam in paramsToBeWritten) {
                 if (itemParam.paramEntity != null) {
-                    InternalDefinition extdef = null;
-                    mapGuid2ExtDef.TryGetValue(itemParam.guid, out extdef);
+                    InternalDefinition intDef = null;
+                    mapGuid2IntDef.TryGetValue(itemParam.guid, out intDef);
                     ParameterType existingParamType = ParameterType.Invalid;
-                    if (extdef != null) {
-                        existingParamType = extdef.ParameterType;
+                    if (intDef != null) {
+                        existingParamType = intDef.ParameterType;
                     }
                     if (existingParamType != ParameterType.Invalid) {
                         itemParam.paramEntity.dataType = existingParamType;
@@ -686,12 +681,12 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
                 newParamToBeWritten.paramEntity.sGroupName = singleMapping.mappedGroup;
                 newParamToBeWritten.paramEntity.sParamName = singleMapping.mappedName;
 
-                var thispartER = GuidGenerator.getKeyTwoPart(singleMapping.mappedGroup, singleMapping.mappedName);
-                if (mapString2ExternalDefinitions.ContainsKey(thispartER))
+                var mappedKey = GuidGenerator.getKeyTwoPart(singleMapping.mappedGroup, singleMapping.mappedName);
+                if (mapString2ExternalDefinitions.ContainsKey(mappedKey))
                 {
-                    var someExtDef = mapString2ExternalDefinitions[thispartER];
-                    newParamToBeWritten.paramEntity.dataType = someExtDef.ParameterType;
-                    newParamToBeWritten.paramEntity.guid = someExtDef.GUID;
+                    var mappedExtDef = mapString2ExternalDefinitions[mappedKey];
+                    newParamToBeWritten.paramEntity.dataType = mappedExtDef.ParameterType;
+                    newParamToBeWritten.paramEntity.guid = mappedExtDef.GUID;
                     newParamToBeWritten.ParamWasMapped = true;
                     if (mapGuid2IntDef.ContainsKey(newParamToBeWritten.paramEntity.guid))
                     {
@@ -712,8 +707,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
             for (int i = paramsToBeWritten.Count - 1; i >= 0; i--) {
                 ParamToBeWritten itemParam = paramsToBeWritten[i];
                 if (itemParam.paramEntity != null && !itemParam.ParamWasMapped) {
-                    var fixedGuidTwoPartKey = GuidGenerator.getKeyThreePart(itemParam.groupName, itemParam.paramName, itemParam.dataType);
-                    if (!ParamNameMapper.getInstance().fixedGuids.ContainsKey(fixedGuidTwoPartKey)) {
+                    var fixedGuidThreePartKey = GuidGenerator.getKeyThreePart(itemParam.groupName, itemParam.paramName, itemParam.dataType);
+                    if (!ParamNameMapper.getInstance().fixedGuids.ContainsKey(fixedGuidThreePartKey)) {
                         if (!itemParam.paramEntity.fillGuid(itemParam.groupName, itemParam.paramName, itemParam.dataType)) {
                             str += itemParam.groupName + "/" + itemParam.paramName + "/" + itemParam.dataType.ToString() + "\r\n";
                             paramsToBeWritten.RemoveAt(i);
@@ -752,10 +747,10 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
             SharedParamsPurger.SharedParamsPurger ioPurger = SharedParamsPurger.SharedParamsPurger.getInstance();
             ioPurger.uiApp = getInstance().uiApp;
 
-            List<InternalDefinitionModel> myList = ioPurger.getAllInternalDefinitions();
+            List<InternalDefinitionModel> internalDefinitions = ioPurger.getAllInternalDefinitions();
             Dictionary<Guid, InternalDefinitionModel> mapExistingGuid = new Dictionary<Guid, InternalDefinitionModel>();
             Dictionary<string, InternalDefinitionModel> mapExistingName = new Dictionary<string, InternalDefinitionModel>();
-            foreach (InternalDefinitionModel intDef in myList) {
+            foreach (InternalDefinitionModel intDef in internalDefinitions) {
                 if (!mapExistingGuid.ContainsKey(intDef.GUID)) {
                     mapExistingGuid.Add(intDef.GUID, intDef);
                 }
@@ -830,7 +825,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
 
         void writeBuiltInParameters() {
             Document doc = this.uiApp.ActiveUIDocument.Document;
-            Element instance = (Element)(this.familyInstance) ?? (Element)(this.systemFamilyInstance);
+            Element instance = this.familyInstance ?? this.systemFamilyInstance;
             using (LinTransaction trans = TransactionManager.getTransaction(doc, "Objekt-Parameter ergänzen", true)) {
                 if (bDebugOutput) LinDebug.writeLine("writing params directly:");
                 for (int i = paramsToBeWritten.Count - 1; i >= 0; i--) {
@@ -845,7 +840,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
                             try {
                                 setValue(existingParam, itemParam.sValue, itemParam.eUnit);
                             }
-                            catch (Autodesk.Revit.Exceptions.ArgumentsInconsistentException e2) { } catch (Exception) {}
+                            catch (Autodesk.Revit.Exceptions.ArgumentsInconsistentException) { } catch (Exception) {}
                         }
                     }
 
@@ -877,12 +872,12 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
             }
         }
         string createSharedParamsFile(bool writeAllLinearInfos = false) {
-            var sbFileContent = new List<string>();
-            sbFileContent.Add("# This is a Revit shared parameter file.");
-            sbFileContent.Add("# Do not edit manually.");
-            sbFileContent.Add("*META\tVERSION\tMINVERSION");
-            sbFileContent.Add("META\t2\t1");
-            sbFileContent.Add("*GROUP\tID\tNAME");
+            var fileLines = new List<string>();
+            fileLines.Add("# This is a Revit shared parameter file.");
+            fileLines.Add("# Do not edit manually.");
+            fileLines.Add("*META\tVERSION\tMINVERSION");
+            fileLines.Add("META\t2\t1");
+            fileLines.Add("*GROUP\tID\tNAME");
 
 
             if (writeAllLinearInfos) {
@@ -891,12 +886,12 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
                 int counter = 0;
                 foreach (GroupEntity item in getInstance().groupsByName.Values) {
                     counter += 1;
-                    sbFileContent.Add(item.getAsSharedParameterFileLine(counter));
+                    fileLines.Add(item.getAsSharedParameterFileLine(counter));
                     item.id = counter;
                     getInstance().groupsById.Add(counter, item);
                 }
             }
-            sbFileContent.Add("*PARAM\tGUID\tNAME\tDATATYPE\tDATACATEGORY\tGROUP\tVISIBLE\tDESCRIPTION\tUSERMODIFIABLE");
+            fileLines.Add("*PARAM\tGUID\tNAME\tDATATYPE\tDATACATEGORY\tGROUP\tVISIBLE\tDESCRIPTION\tUSERMODIFIABLE");
             if (writeAllLinearInfos) {
                 foreach (ParamEntity itemParam in ParamNameMapper.getInstance().paramEntities.Values) {
                     if (itemParam.dataType == ParameterType.Invalid) continue;
@@ -907,11 +902,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters {
                         }
                         itemParam.guid = guidAgain;
                     }
-                    sbFileContent.Add(itemParam.getAsSharedParameterFileLine());
+                    fileLines.Add(itemParam.getAsSharedParameterFileLine());
                 }
             }
             var filename = getSharedParamsDefFilePath();
-            File.WriteAllLines(filename, sbFileContent, Encoding.Unicode);
+            File.WriteAllLines(filename, fileLines, Encoding.Unicode);
             return filename;
         }
     }

@@ -123,8 +123,6 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
         {
             get
             {
-                // emptyMapping is built but never added to the returned list.
-                MappingFile emptyMapping = new MappingFile("", 1, MappingFile.EMappingSource.eInvalid);
                 List<MappingFile> ret = new List<MappingFile>();
 
                 // Each read reloads all folders from disk and resets projectMapping; the result is

@@ -101,10 +101,10 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsPu
                         // those out.
                         lookUp.Add(def.GUID, def.elementId);
                     }
-                    foreach (Guid name in toBeDeletedByGuid)
+                    foreach (Guid guid in toBeDeletedByGuid)
                     {
                         ElementId id;
-                        if (lookUp.TryGetValue(name, out id) && !alreadyDeleted.Contains(id))
+                        if (lookUp.TryGetValue(guid, out id) && !alreadyDeleted.Contains(id))
                         {
                             doc.Delete(id);
                             alreadyDeleted.Add(id);

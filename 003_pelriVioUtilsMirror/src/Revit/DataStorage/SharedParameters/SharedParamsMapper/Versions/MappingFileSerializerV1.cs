@@ -47,33 +47,33 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
             string[] lines = sString.Split('\n');
             int mode = 0; //0=none, 1=metadata, 2=mappings
 
-            foreach (var line2 in lines)
+            foreach (var rawLine in lines)
             {
                 // Trimming tabs here also strips an empty leading group or trailing field, which
                 // can change the field count.
-                var line3 = line2.Trim('\t', ' ', '\r', '\n');
+                var line = rawLine.Trim('\t', ' ', '\r', '\n');
 
-                if (string.IsNullOrEmpty(line3))
+                if (string.IsNullOrEmpty(line))
                 {
                     continue;
                 }
-                else if (string.Equals(line3, "[Metadata]", StringComparison.OrdinalIgnoreCase))
+                else if (string.Equals(line, "[Metadata]", StringComparison.OrdinalIgnoreCase))
                 {
                     mode = 1;
                     continue;
                 }
-                else if (string.Equals(line3, "[Mappings]", StringComparison.OrdinalIgnoreCase))
+                else if (string.Equals(line, "[Mappings]", StringComparison.OrdinalIgnoreCase))
                 {
                     mode = 2;
                     continue;
                 }
                 else if (mode == 1)
                 {
-                    int where = line3.IndexOf("=");
-                    if (where >= 0)
+                    int iEqual = line.IndexOf("=");
+                    if (iEqual >= 0)
                     {
-                        string part1 = line3.Substring(0, where);
-                        string part2 = line3.Substring(where + 1);
+                        string part1 = line.Substring(0, iEqual);
+                        string part2 = line.Substring(iEqual + 1);
 
                         part1 = part1.Trim();
                         part2 = part2.Trim();
@@ -109,13 +109,13 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
                 }
                 else if (mode == 2)
                 {
-                    string[] parts = line3.Split('\t');
+                    string[] parts = line.Split('\t');
                     // Lines without exactly five tab-separated fields are skipped silently, as are
                     // lines before any section header.
                     if (parts.Count() == 5)
                     {
-                        bool b = parts[4].Trim() == "1";
-                        mapping.add(parts[0], parts[1], parts[2], parts[3], b);
+                        bool bCopy = parts[4].Trim() == "1";
+                        mapping.add(parts[0], parts[1], parts[2], parts[3], bCopy);
                     }
                 }
             }
