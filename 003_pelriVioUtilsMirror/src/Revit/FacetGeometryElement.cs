@@ -214,14 +214,14 @@ namespace pelriVio.UtilsMirror.Revit
             if (curve == null || !curve.IsBound)
                 return;
 
-            var itemCurves = curve.Tessellate();
-            var curves = new List<XYZ>();
-            foreach (XYZ point in itemCurves)
+            var points = curve.Tessellate();
+            var transformedPoints = new List<XYZ>();
+            foreach (XYZ point in points)
             {
-                curves.Add(transform.OfPoint(point));
+                transformedPoints.Add(transform.OfPoint(point));
             }
 
-            curves_.Add(curves);
+            curves_.Add(transformedPoints);
         }
 
         #region IMeshProvider Implementation

@@ -79,28 +79,27 @@ namespace pelriVio.UtilsMirror.Revit
 			if (sketchPlane == null)
 				return;
 
-			// prev keeps the first point, and viewPlaneNormal holds the previous point, not a
-			// normal; each point is joined from its predecessor, as the closing line runs.
-			XYZ prev = null;
-			XYZ viewPlaneNormal = XYZ.Zero;
+			// Each point is joined from its predecessor, as the closing line runs.
+			XYZ first = null;
+			XYZ previous = XYZ.Zero;
 			foreach (XYZ pt in loop)
 			{
-				if (prev == null)
-					prev = pt;
+				if (first == null)
+					first = pt;
 				else
 				{
-					var e = CreateModelLine(doc, sketchPlane, viewPlaneNormal, pt);
+					var e = CreateModelLine(doc, sketchPlane, previous, pt);
 					if (e != null)
 						rval.Add(e.Id);
 				}
-				viewPlaneNormal = pt;
+				previous = pt;
 			}
 
 			// Closes the loop from the last point back to the first; if the loop already repeats
 			// its first point at the end, this segment is zero length and skipped.
-			var p_0 = CreateModelLine(doc, sketchPlane, viewPlaneNormal, prev);
-			if (p_0 != null)
-				rval.Add(p_0.Id);
+			var closingLine = CreateModelLine(doc, sketchPlane, previous, first);
+			if (closingLine != null)
+				rval.Add(closingLine.Id);
 		}
 
 		// polygon must be coplanar, otherwise this function fails!

@@ -14,9 +14,8 @@ namespace pelriVio.UtilsMirror.Revit
         }
         public static ColorWithTransparency ToColorWithTransparency(this RGBA c)
         {
-            // ColorWithTransparency takes uint channels, so each component is cast. Alpha is
-            // carried only by this conversion.
-            return new ColorWithTransparency((uint)c.Red, (uint)c.Green, (uint)c.Blue, (uint)c.Alpha);
+            // Alpha is carried only by this conversion.
+            return new ColorWithTransparency(c.Red, c.Green, c.Blue, c.Alpha);
         }
     }
 }

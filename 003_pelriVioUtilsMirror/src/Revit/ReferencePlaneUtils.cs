@@ -27,9 +27,7 @@ namespace pelriVio.UtilsMirror.Revit
 			var view = ElementGetters.getElementAlsoFromLinkedDocs(document, refPlaneToBeCopied.OwnerViewId) as View;
 
 			// Uses FamilyCreate, so the target document must be a family document.
-			var newRefPlane = document.FamilyCreate.NewReferencePlane(pFrom, pTo, normal, view);
-
-			return newRefPlane;
+			return document.FamilyCreate.NewReferencePlane(pFrom, pTo, normal, view);
 		}
 
 		public static ReferencePlane copyReferencePlaneToNewLocation(Document document, ReferencePlane refPlaneToBeCopied, XYZ newLocation)

@@ -113,7 +113,7 @@ namespace pelriVio.UtilsMirror.Revit
 		/// Inverse of parseStringToMap; every entry is followed by "|||", e.g. {A:X, B:Y} gives
 		/// "A;X|||B;Y|||".
 		/// </summary>
-		private static string parseMapToString(Dictionary<string, string> mpFamilyNameToTecInsName)
+		private static string formatMapToString(Dictionary<string, string> mpFamilyNameToTecInsName)
 		{
 			string sRet = "";
 
@@ -165,7 +165,7 @@ namespace pelriVio.UtilsMirror.Revit
 				mpFamilyNameToTecInsName[familyName] = tecInsName;
 
 			// und das ganze als String zurück in den ExtensibleStorage schreiben:
-			string sNewValueToWriteToExtStorage = parseMapToString(mpFamilyNameToTecInsName);
+			string sNewValueToWriteToExtStorage = formatMapToString(mpFamilyNameToTecInsName);
 			setVar(doc, sVarName, sNewValueToWriteToExtStorage);
 		}
 	}

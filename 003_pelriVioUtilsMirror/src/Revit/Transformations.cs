@@ -19,11 +19,8 @@ namespace pelriVio.UtilsMirror.Revit
 
 			public override string ToString()
 			{
-				var sRet = "";
-				sRet += String.Format("Rotation (in radians): {0}, {1}, {2}\r\n",
+				return String.Format("Rotation (in radians): {0}, {1}, {2}\r\n",
 					rotationOverXAxis, rotationOverYAxis, rotationOverZAxis);
-
-				return sRet;
 			}
 
 			/**
@@ -216,8 +213,8 @@ namespace pelriVio.UtilsMirror.Revit
 			XYZ rotationAxis;
 			// For parallel or opposite vectors the cross product is zero, so an arbitrary
 			// perpendicular axis is used instead.
-			bool isVectorEqualAsExpected = DoubleUtils.isAlmostEqual(angle, 2 * Math.PI) || DoubleUtils.isAlmostEqual(angle, Math.PI) || DoubleUtils.isAlmostEqual(angle, 0);
-			if (isVectorEqualAsExpected)
+			bool isParallelOrOpposite = DoubleUtils.isAlmostEqual(angle, 2 * Math.PI) || DoubleUtils.isAlmostEqual(angle, Math.PI) || DoubleUtils.isAlmostEqual(angle, 0);
+			if (isParallelOrOpposite)
 				rotationAxis = LinMath.Geometry.getArbitraryPerpendicularVector(curDir);
 			else
 				rotationAxis = curDir.CrossProduct(newDir);

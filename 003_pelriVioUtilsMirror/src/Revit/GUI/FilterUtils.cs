@@ -35,8 +35,8 @@ namespace pelriVio.UtilsMirror.Revit.GUI {
         /// </summary>
         public static ElementId getFilterIdFromView(Document doc, View view, ParameterFilterElement filter) {
             foreach (ElementId id in view.GetFilters()) {
-                FilterElement recentFilterElement = doc.GetElement(id) as FilterElement;
-                if (recentFilterElement.Name == filter.Name) {
+                FilterElement filterElement = doc.GetElement(id) as FilterElement;
+                if (filterElement.Name == filter.Name) {
                     return id;
                 }
             }

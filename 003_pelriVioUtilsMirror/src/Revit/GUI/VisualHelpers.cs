@@ -149,12 +149,12 @@ namespace pelriVio.UtilsMirror.Revit.GUI {
         }
 
         public static void deleteWarningTags(Document doc) {
-            List<ElementId> connectionLineFamilyList = ElementGetters.getFamilyInstanceIdsByFamilyName(doc, "pelriVio Warning Tag");
-            if (connectionLineFamilyList.Count == 0) {
+            List<ElementId> warningTagIdList = ElementGetters.getFamilyInstanceIdsByFamilyName(doc, "pelriVio Warning Tag");
+            if (warningTagIdList.Count == 0) {
                 return;
             }
             using (LinTransaction trans = TransactionManager.getTransaction(doc, "Warning Tags löschen", true)) {
-                doc.Delete(connectionLineFamilyList);
+                doc.Delete(warningTagIdList);
                 trans.commit(false);
             }
         }

@@ -51,17 +51,17 @@ namespace pelriVio.UtilsMirror.Revit.Piping
                                            familyInstanceToBeReplaced.MEPModel.ConnectorManager.Connectors);
             // Stays true when the count is null, which also forces the fallback. When all
             // connectors are unused, nothing is attached, so there is no neighbour to align to.
-            var bAccessoryHasExactlyOnConnected = true;
+            var bAccessoryHasNoneConnected = true;
             if (iConnectorCount != null)
-                bAccessoryHasExactlyOnConnected = familyInstanceToBeReplaced.MEPModel.ConnectorManager.Connectors.Size ==
+                bAccessoryHasNoneConnected = familyInstanceToBeReplaced.MEPModel.ConnectorManager.Connectors.Size ==
                                                   familyInstanceToBeReplaced.MEPModel.ConnectorManager.UnusedConnectors
                                                       .Size;
 
             FamilyInstance newFamilyInstance = null;
-            if ((iConnectorCount == 1) && !bAccessoryHasExactlyOnConnected)
+            if ((iConnectorCount == 1) && !bAccessoryHasNoneConnected)
                 newFamilyInstance = replacePipeOrDuctAccessoryWithOneConnector(familyInstanceToBeReplaced,
                     familySymbolToReplace, uiDoc);
-            else if ((iConnectorCount == 2) & bIsConnectorOpposing && !bAccessoryHasExactlyOnConnected)
+            else if ((iConnectorCount == 2) && bIsConnectorOpposing && !bAccessoryHasNoneConnected)
                 newFamilyInstance = replacePipeOrDuctAccessoryWithTwoOpposingConnectors(familyInstanceToBeReplaced,
                     familySymbolToReplace, uiDoc);
             else
@@ -303,11 +303,11 @@ namespace pelriVio.UtilsMirror.Revit.Piping
             var levelId = familyInstanceToBeReplaced.LevelId;
             var structuralType = familyInstanceToBeReplaced.StructuralType;
 
-            var systemTypeIdFirstConnector =
-                getPipeSystemTypeOfConnectedPipe(lastConnectorFirst, out var eConnectionTypeFirstConnector)
+            var curveTypeIdFirstConnector =
+                getCurveTypeOfConnectedPipeOrDuct(lastConnectorFirst, out var eConnectionTypeFirstConnector)
                     ?.Id;
-            var systemTypeIdSecondConnector =
-                getPipeSystemTypeOfConnectedPipe(lastConnectorSecond, out var eConnectionTypeSecondConnector)
+            var curveTypeIdSecondConnector =
+                getCurveTypeOfConnectedPipeOrDuct(lastConnectorSecond, out var eConnectionTypeSecondConnector)
                     ?.Id;
 
             // Captured before the fallback below fills in an undefined side, so it keeps the
@@ -325,10 +325,10 @@ namespace pelriVio.UtilsMirror.Revit.Piping
                 eConnectionTypeSecondConnector = eConnectionTypeFirstConnector;
 
 
-            if (systemTypeIdFirstConnector == null)
-                systemTypeIdFirstConnector = systemTypeIdSecondConnector;
-            if (systemTypeIdSecondConnector == null)
-                systemTypeIdSecondConnector = systemTypeIdFirstConnector;
+            if (curveTypeIdFirstConnector == null)
+                curveTypeIdFirstConnector = curveTypeIdSecondConnector;
+            if (curveTypeIdSecondConnector == null)
+                curveTypeIdSecondConnector = curveTypeIdFirstConnector;
 
             // The new instance is placed midway between the old connectors; the later move
             // corrects for where the new family's own midpoint lies.
@@ -365,7 +365,7 @@ namespace pelriVio.UtilsMirror.Revit.Piping
 
             // Captured before the move, so the rotation pivot is the insertion point rather than
             // the shifted one.
-            var aPoint = newFamilyInstance.GetTotalTransform().Origin;
+            var insertionPoint = newFamilyInstance.GetTotalTransform().Origin;
             // Shifts by the family-space connector midpoint so that this midpoint lands on
             // centerPoint. This assumes the family origin maps to the insertion point.
             newFamilyInstance.Location.Move(-pointBetweenOpposingConnectors);
@@ -374,7 +374,7 @@ namespace pelriVio.UtilsMirror.Revit.Piping
             // and Out keep their sides.
             var transformRotateDirectionToDirection = Transformations.fromVectorToVector(flowDirectionVector2,
                 flowDirectionVector);
-            Transformations.rotate(newFamilyInstance, transformRotateDirectionToDirection, aPoint, uiDoc.Document);
+            Transformations.rotate(newFamilyInstance, transformRotateDirectionToDirection, insertionPoint, uiDoc.Document);
 
             if (!TransactionManager.getTransaction(uiDoc.Document, "", false).forceCommitAndRestart())
                 throw new Exception("Cannot submit");
@@ -401,47 +401,47 @@ namespace pelriVio.UtilsMirror.Revit.Piping
             // drawn to the old connector position instead.
             if ((connectorInnerFirst != null)
                 && (connectorInnerFirst.Origin.DistanceTo(newConnectorFirst.Origin) > shortestSegment)
-                && systemTypeIdFirstConnector != null && eConnectionTypeFirstConnector == EConnectionType.ePipe)
-                Pipe.Create(uiDoc.Document, systemTypeIdFirstConnector, levelId, connectorInnerFirst,
+                && curveTypeIdFirstConnector != null && eConnectionTypeFirstConnector == EConnectionType.ePipe)
+                Pipe.Create(uiDoc.Document, curveTypeIdFirstConnector, levelId, connectorInnerFirst,
                     newConnectorFirst);
             else if ((connectorInnerFirst != null)
                      && (connectorInnerFirst.Origin.DistanceTo(newConnectorFirst.Origin) > shortestSegment)
-                     && systemTypeIdFirstConnector != null && eConnectionTypeFirstConnector == EConnectionType.eDuct)
-                duct = Duct.Create(uiDoc.Document, systemTypeIdFirstConnector, levelId, connectorInnerFirst,
+                     && curveTypeIdFirstConnector != null && eConnectionTypeFirstConnector == EConnectionType.eDuct)
+                duct = Duct.Create(uiDoc.Document, curveTypeIdFirstConnector, levelId, connectorInnerFirst,
                     newConnectorFirst);
             else if ((newConnectorFirst.Origin.DistanceTo(originLastConnectorFirst) > shortestSegment)
-                     && systemTypeIdFirstConnector != null &&
+                     && curveTypeIdFirstConnector != null &&
                      eConnectionTypeFirstConnector == EConnectionType.ePipe)
-                Pipe.Create(uiDoc.Document, systemTypeIdFirstConnector, levelId, newConnectorFirst,
+                Pipe.Create(uiDoc.Document, curveTypeIdFirstConnector, levelId, newConnectorFirst,
                     originLastConnectorFirst);
 
             else if ((newConnectorFirst.Origin.DistanceTo(originLastConnectorFirst) > shortestSegment)
-                     && systemTypeIdFirstConnector != null &&
+                     && curveTypeIdFirstConnector != null &&
                      eConnectionTypeFirstConnector == EConnectionType.eDuct)
-                duct = Duct.Create(uiDoc.Document, systemTypeIdFirstConnector, levelId, newConnectorFirst,
+                duct = Duct.Create(uiDoc.Document, curveTypeIdFirstConnector, levelId, newConnectorFirst,
                     originLastConnectorFirst);
 
 
             if ((connectorInnerSecond != null)
                 && (connectorInnerSecond.Origin.DistanceTo(newConnectorSecond.Origin) > shortestSegment)
-                && systemTypeIdSecondConnector != null && eConnectionTypeSecondConnector == EConnectionType.ePipe)
-                Pipe.Create(uiDoc.Document, systemTypeIdSecondConnector, levelId, connectorInnerSecond,
+                && curveTypeIdSecondConnector != null && eConnectionTypeSecondConnector == EConnectionType.ePipe)
+                Pipe.Create(uiDoc.Document, curveTypeIdSecondConnector, levelId, connectorInnerSecond,
                     newConnectorSecond);
             else if ((connectorInnerSecond != null)
                      && (connectorInnerSecond.Origin.DistanceTo(newConnectorSecond.Origin) > shortestSegment)
-                     && systemTypeIdSecondConnector != null &&
+                     && curveTypeIdSecondConnector != null &&
                      eConnectionTypeSecondConnector == EConnectionType.eDuct)
-                duct2 = Duct.Create(uiDoc.Document, systemTypeIdSecondConnector, levelId, connectorInnerSecond,
+                duct2 = Duct.Create(uiDoc.Document, curveTypeIdSecondConnector, levelId, connectorInnerSecond,
                     newConnectorSecond);
             else if ((newConnectorSecond.Origin.DistanceTo(originLastConnectorSecond) > shortestSegment)
-                     && systemTypeIdSecondConnector != null &&
+                     && curveTypeIdSecondConnector != null &&
                      eConnectionTypeSecondConnector == EConnectionType.ePipe)
-                Pipe.Create(uiDoc.Document, systemTypeIdSecondConnector, levelId, newConnectorSecond,
+                Pipe.Create(uiDoc.Document, curveTypeIdSecondConnector, levelId, newConnectorSecond,
                     originLastConnectorSecond);
             else if ((newConnectorSecond.Origin.DistanceTo(originLastConnectorSecond) > shortestSegment)
-                     && systemTypeIdSecondConnector != null &&
+                     && curveTypeIdSecondConnector != null &&
                      eConnectionTypeSecondConnector == EConnectionType.eDuct)
-                duct2 = Duct.Create(uiDoc.Document, systemTypeIdSecondConnector, levelId, newConnectorSecond,
+                duct2 = Duct.Create(uiDoc.Document, curveTypeIdSecondConnector, levelId, newConnectorSecond,
                     originLastConnectorSecond);
 
 
@@ -459,7 +459,7 @@ namespace pelriVio.UtilsMirror.Revit.Piping
         /// and family instances, and reports whether a pipe or a duct comes first. Pipe wins if
         /// both are found.
         /// </summary>
-        private static MEPCurveType getPipeSystemTypeOfConnectedPipe(Connector connector,
+        private static MEPCurveType getCurveTypeOfConnectedPipeOrDuct(Connector connector,
             out EConnectionType eConnectionType)
         {
             var rvTraver = new RevitTraversion();
@@ -569,13 +569,13 @@ namespace pelriVio.UtilsMirror.Revit.Piping
                 // null, which makes the caller throw NoOpposingConnectorsException.
                 if (!familySymbol.Family.IsEditable) return;
 
-                List<ConnectorElement> zeConnectors;
+                List<ConnectorElement> singleLeftOvers;
                 var familyDocument = uiDoc.Document.EditFamily(familySymbol.Family);
                 var sOpposingConnectors =
                     ConnectorUtils.getOpposingConnectorElements(
                         new List<ConnectorElement>(
                             new FilteredElementCollector(familyDocument)
-                                .OfClass(typeof(ConnectorElement)).Cast<ConnectorElement>()), out zeConnectors);
+                                .OfClass(typeof(ConnectorElement)).Cast<ConnectorElement>()), out singleLeftOvers);
 
                 if ((sOpposingConnectors.Count < 1) || (sOpposingConnectors.ElementAt(0).Count < 2))
                 {

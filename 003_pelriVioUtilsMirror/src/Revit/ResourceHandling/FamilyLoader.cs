@@ -65,10 +65,6 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
                 }
                 trans.commit(false);
             }
-            if (family == null)
-            {
-                return null;
-            }
             return family;
         }
         /// <summary>
@@ -168,15 +164,15 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
                             break;
                         }
                     }
-                    int iVer1;
-                    if (!int.TryParse(sDirName, out iVer1))
+                    int iPrevVer;
+                    if (!int.TryParse(sDirName, out iPrevVer))
                         break;
-                    iVer1 -= 1;
-                    if (iVer1 < 2015)
+                    iPrevVer -= 1;
+                    if (iPrevVer < 2015)
                         break;
                     // Every occurrence of the version text in the path is replaced; for example,
                     // "...\2021\Fam\2021x" becomes "...\2020\Fam\2020x".
-                    sDir = sDir.Replace(sDirName, iVer1.ToString());
+                    sDir = sDir.Replace(sDirName, iPrevVer.ToString());
                 }
             }
 

@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using pelriVio.UtilsMirror.General.TXT2TR_readOnly;
 using Microsoft.Win32;
 using System;
 using System.IO;
@@ -110,8 +109,8 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
                 doc = uiApp.Application.NewFamilyDocument(dialog.FileName);
                 // Reading the category values makes a document that is not a family fail here,
                 // inside the try block, rather than later in the caller.
-                var fam = doc.OwnerFamily.Category;
-                var b = doc.OwnerFamily.FamilyCategory;
+                var category = doc.OwnerFamily.Category;
+                var familyCategory = doc.OwnerFamily.FamilyCategory;
             }
             catch (System.ArgumentException)
             {

@@ -27,7 +27,6 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling {
 
 		internal LinTransaction(Document document, string name) {
 
-			bool bDebug = TransactionManager.bDebugTransactionmanager;
 
 			if (document == null)
 				throw new ArgumentNullException("The document used to initialize the transaction object must not be null.");
@@ -57,7 +56,6 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling {
 		}
 
 		internal void start() {
-			bool bDebug = TransactionManager.bDebugTransactionmanager;
 
 			this.revitTransaction.Start();
 		}
@@ -77,7 +75,6 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling {
 		}
 
 		public void rollback() {
-			bool bDebug = TransactionManager.bDebugTransactionmanager;
 
 			// Nested rollback is ignored; only the outermost level rolls back.
 			if (transactionCount > 0) {
@@ -91,7 +88,6 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling {
  			 * Caution: Do not wrap transactions in c# using code blocks. The end of the transaction
  			 *   in these code blocks will dispose the transaction 
  			 */
-			bool bDebug = TransactionManager.bDebugTransactionmanager;
 
 			// Each Dispose lowers the nesting count; the Revit transaction and bookkeeping are
 			// released only when the count was zero.

@@ -30,7 +30,6 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling {
 			// The Revit transaction itself is committed, also when nested, as it is disposed next.
 			transaction.revitTransaction.Commit ();
 
-			bool bDebug = TransactionManager.bDebugTransactionmanager;
 
 			transaction.revitTransaction.Dispose ();
 			transaction.isInsideInterruption = true;
@@ -43,7 +42,6 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling {
 				transaction.revitTransaction = new Transaction (document, transactionName);
 				transaction.revitTransaction.Start ();
 
-				bool bDebug = TransactionManager.bDebugTransactionmanager;
 
 				transaction.isInsideInterruption = false;
 			}

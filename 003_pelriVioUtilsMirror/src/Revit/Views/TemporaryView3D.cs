@@ -26,8 +26,7 @@ namespace pelriVio.UtilsMirror.Revit.Views
                     .OfClass(typeof(ViewFamilyType))
                     .Cast<ViewFamilyType>()
                     .FirstOrDefault(x => ViewFamily.ThreeDimensional == x.ViewFamily);
-                ElementId id = familyType.Id;
-                view3D = View3D.CreateIsometric(document, id);
+                view3D = View3D.CreateIsometric(document, familyType.Id);
             }
             catch (Exception)
             {

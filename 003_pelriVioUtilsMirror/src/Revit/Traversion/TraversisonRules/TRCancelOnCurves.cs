@@ -30,16 +30,16 @@ namespace pelriVio.UtilsMirror.Revit.Traversion.TraversisonRules {
 				Connector curCon = ConnectorUtils.getConnectorFromId(curElement, inputConnectorId);
 				XYZ normalInitial = curCon.CoordinateSystem.BasisZ;
 
-				bool isConnectorVertical = false;
+				bool hasOpposingConnector = false;
 				foreach(Connector otherCon in ConnectorUtils.getConnectors(curElement, false)) {
 					// Reference inequality is used here, so the input connector must be the same
 					// object the set returns for the check to skip it.
 					if (otherCon != curCon && ConnectorUtils.areConnectorsOpposing (otherCon, curCon, true, false)) {
-						isConnectorVertical = true;
+						hasOpposingConnector = true;
 						break;
 					}
 				}
-				if (!isConnectorVertical) {
+				if (!hasOpposingConnector) {
 					return true;
 				} 
 

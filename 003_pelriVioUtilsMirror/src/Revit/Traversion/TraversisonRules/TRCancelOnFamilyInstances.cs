@@ -31,8 +31,6 @@ namespace pelriVio.UtilsMirror.Revit.Traversion.TraversisonRules {
 			return delegate(Dictionary<string, object> traversionUserData, Element curElement, int inputConnectorId, int previousOutputConnectorId) {
 				int startElementId = (int) traversionUserData ["TRCancelOnFamilyInstances.startElementId"];
 				int prevElementId = (int) traversionUserData ["TRCancelOnFamilyInstances.prevElementId"];
-				// The looked up element is not used by the criterion below.
-				Element prevElement = curElement.Document.GetElement (new ElementId (prevElementId));
 
 				// Cancel if the element is a FamilyInstance, unless the flag is set and the
 				// previous element was the start element.
