@@ -8,7 +8,7 @@ using Autodesk.Revit.DB.Plumbing;
 using pelriVio.UtilsMirror.Revit;
 using pelriVio.UtilsMirror.Revit.DataStorage;
 using pelriVio.UtilsMirror.Revit.Traversion;
-using pelriVio.UtilsMirror.Revit.Traversion.TraversisonRules;
+using pelriVio.UtilsMirror.Revit.Traversion.TraversionRules;
 using RevitHost;
 using Xunit;
 
@@ -142,7 +142,7 @@ namespace TGADesktop.Tests
 
 			// Outmost connectors (an internal rule, as PipingUtils uses it): the inner ones are the
 			// open end and the one before the elbow, the outer one is the elbow's.
-			Type outmost = typeof(RevitTraversion).Assembly.GetType("pelriVio.UtilsMirror.Revit.Traversion.TraversisonRules.TRGetOutmostPhysicalConnectors");
+			Type outmost = typeof(RevitTraversion).Assembly.GetType("pelriVio.UtilsMirror.Revit.Traversion.TraversionRules.TRGetOutmostPhysicalConnectors");
 			var inner = (RevitTraversion.ITraversionRule)Activator.CreateInstance(outmost, new object[] { false });
 			var outer = (RevitTraversion.ITraversionRule)Activator.CreateInstance(outmost, new object[] { true });
 			net.Walk(net.PipeA, new TRCancelOnCurves(), inner, outer);

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using Autodesk.Revit.DB;
 
-namespace pelriVio.UtilsMirror.Revit.Traversion.TraversisonRules {
+namespace pelriVio.UtilsMirror.Revit.Traversion.TraversionRules {
 	/// <summary>
 	/// Gathers boundary connectors: those where traversal was canceled, plus open dead ends when
 	/// inside connectors are wanted.

@@ -7,7 +7,7 @@ using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
 using pelriVio.UtilsMirror.Revit.Traversion;
-using pelriVio.UtilsMirror.Revit.Traversion.TraversisonRules;
+using pelriVio.UtilsMirror.Revit.Traversion.TraversionRules;
 using pelriVio.UtilsMirror.Revit.TransactionHandling;
 using Curve = Autodesk.Revit.DB.Curve;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using Autodesk.Revit.DB;
 
-namespace pelriVio.UtilsMirror.Revit.Traversion.TraversisonRules {
+namespace pelriVio.UtilsMirror.Revit.Traversion.TraversionRules {
 	/// <summary>
 	/// Cancels when the entered element has no connector opposing the input one, or when the input
 	/// connector direction differs from that of the previous element's input connector.

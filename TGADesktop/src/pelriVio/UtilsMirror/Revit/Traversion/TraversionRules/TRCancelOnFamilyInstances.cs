@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using Autodesk.Revit.DB;
 
-namespace pelriVio.UtilsMirror.Revit.Traversion.TraversisonRules {
+namespace pelriVio.UtilsMirror.Revit.Traversion.TraversionRules {
 	/// <summary>
 	/// Stops traversal on any FamilyInstance such as a fitting; optionally lets through those
 	/// attached directly to the start element.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using Autodesk.Revit.DB;
 
-namespace pelriVio.UtilsMirror.Revit.Traversion.TraversisonRules {
+namespace pelriVio.UtilsMirror.Revit.Traversion.TraversionRules {
 	/// <summary>
 	/// Restricts traversal to leave the start element through one connector only, given as an
 	/// object or as an id.

@@ -1,50 +1,37 @@
-using System;
 using System.Collections.Generic;
 
 using Autodesk.Revit.DB;
 
-namespace pelriVio.UtilsMirror.Revit.Traversion.TraversisonRules {
+namespace pelriVio.UtilsMirror.Revit.Traversion.TraversionRules {
 	/// <summary>
-	/// Keeps the first element whose runtime type equals the given type exactly; subclasses do not
-	/// match.
+	/// Collects the ids of all processed elements, including the start element; canceled elements
+	/// are not added.
 	/// </summary>
-	public class TRGetFirstElementOfType : RevitTraversion.ITraversionRule {
-		private bool bAbortIfFound;
+	public class TRGetElementIds : RevitTraversion.ITraversionRule {
+		/// <summary>
+		/// The list is never cleared, so reusing one rule instance across traversals accumulates
+		/// ids.
+		/// </summary>
+		List <ElementId> elementIds = new List<ElementId> ();
 
-		private Type type;
-
-		private object retrievedElement;
-
-		public TRGetFirstElementOfType (Type type, bool bAbortIfFound = false) {
-			this.bAbortIfFound = bAbortIfFound;
-			this.type = type;
-		}
-
-		public object getElement() {
-			return retrievedElement;
+		public List<ElementId> getResultList() {
+			return elementIds;
 		}
 
 		public RevitTraversion.InitializeUserDataFunction getFunctionInitializeUserData() {
 			return delegate(Dictionary<string, object> traversionUserData, Element startElement) {
-
 			};
 		}
 
 		public RevitTraversion.FillUserDataObjectFunction getFunctionOnEachElement() {
 			return delegate(Dictionary<string, object> traversionUserData, Element curElement, int inputConnectorId, int previousOutputConnectorId) {
-				if (retrievedElement == null) {
-					if (curElement.GetType () == type) {
-						retrievedElement = curElement;
-					}
-				}
+				elementIds.Add (curElement.Id);
 			};
 		}
 
 		public RevitTraversion.CancelCriteriaFunction getFunctionCancelCriteria() {
 			return delegate(Dictionary<string, object> traversionUserData, Element curElement, int inputConnectorId, int previousOutputConnectorId) {
-				// Once found with abort set, every later entered element is canceled, so traversal
-				// stops spreading.
-				return retrievedElement != null && bAbortIfFound == true;
+				return false;
 			};
 		}
 
