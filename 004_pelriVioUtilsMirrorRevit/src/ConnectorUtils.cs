@@ -191,12 +191,12 @@ namespace pelriVio.UtilsMirror.Revit
         {
             // AllRefs includes references back to the same element, so the owner comparison skips
             // them. The first physical match wins and null is returned if there is none.
-            foreach (Connector connichter in connector.AllRefs)
+            foreach (Connector refConnector in connector.AllRefs)
             {
-                if (connichter.Owner.Id.IntegerValue == connector.Owner.Id.IntegerValue) continue;
-                if (connichter.ConnectorType == ConnectorType.End || connichter.ConnectorType == ConnectorType.Curve || connichter.ConnectorType == ConnectorType.Physical)
+                if (refConnector.Owner.Id.IntegerValue == connector.Owner.Id.IntegerValue) continue;
+                if (refConnector.ConnectorType == ConnectorType.End || refConnector.ConnectorType == ConnectorType.Curve || refConnector.ConnectorType == ConnectorType.Physical)
                 {
-                    return connichter;
+                    return refConnector;
                 }
             }
             return null;

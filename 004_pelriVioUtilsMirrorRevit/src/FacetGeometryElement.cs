@@ -278,7 +278,7 @@ namespace pelriVio.UtilsMirror.Revit
             indexBuffer = new IndexBuffer(indexBufferSize);
             indexBuffer.Map(indexBufferSize);
 
-            int vertice = 0;
+            int faceIndex = 0;
 
             IndexStreamTriangle indexStream = indexBuffer.GetIndexStreamTriangle();
 
@@ -288,7 +288,7 @@ namespace pelriVio.UtilsMirror.Revit
 
                 // Local triangle indices are shifted by the face's offset, because all faces share
                 // one buffer.
-                long startVerticeIndex = startVertexIndex[vertice];
+                long faceStartVertexIndex = startVertexIndex[faceIndex];
 
                 for (int j = 0; j < mesh.NumTriangles; j++)
                 {
@@ -296,13 +296,13 @@ namespace pelriVio.UtilsMirror.Revit
 
                     // The index stream takes int indices, so the sums are narrowed from long.
                     indexStream.AddTriangle(new IndexTriangle(
-                        (int)(startVerticeIndex + triangle.get_Index(0)),
-                        (int)(startVerticeIndex + triangle.get_Index(1)),
-                        (int)(startVerticeIndex + triangle.get_Index(2))
+                        (int)(faceStartVertexIndex + triangle.get_Index(0)),
+                        (int)(faceStartVertexIndex + triangle.get_Index(1)),
+                        (int)(faceStartVertexIndex + triangle.get_Index(2))
                     ));
                 }
 
-                vertice++;
+                faceIndex++;
             }
             indexBuffer.Unmap();
         }

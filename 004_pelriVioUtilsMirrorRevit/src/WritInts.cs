@@ -115,8 +115,8 @@ namespace pelriVio.UtilsMirror.Revit
 		{
 			// Queued without a value and without the invalid-state checks used by the other
 			// writers.
-			var ss = new ParamToBeWritten(SharedParamDefs.ParamGroups.THIRD_PARTY, sParamName, "", Guid.Empty, ParameterType.Invalid, BuiltInParameterGroup.INVALID, "", pelriVio.UtilsMirror.General.Enums.EUnit.eUnitUndefined, ETypeOrInstance.eDefault, ECreationMode.eCreate);
-			data.allParamInfos.Add(ss);
+			var paramToAdd = new ParamToBeWritten(SharedParamDefs.ParamGroups.THIRD_PARTY, sParamName, "", Guid.Empty, ParameterType.Invalid, BuiltInParameterGroup.INVALID, "", pelriVio.UtilsMirror.General.Enums.EUnit.eUnitUndefined, ETypeOrInstance.eDefault, ECreationMode.eCreate);
+			data.allParamInfos.Add(paramToAdd);
 			return this;
 		}
 	}
@@ -269,7 +269,7 @@ namespace pelriVio.UtilsMirror.Revit
 						return this;
 					}
 					string idOrUniqueId = attr.values[0] as string;
-					var revitElement = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs(activeUIDocument, idOrUniqueId);
+					var revitElement = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs(activeDocument, idOrUniqueId);
 					var realElemId = revitElement?.Id;
 					if (realElemId == null) {
 						setInvalidTarget("proNode");
@@ -286,7 +286,7 @@ namespace pelriVio.UtilsMirror.Revit
 			}
 			// An id given by the caller is resolved in the active document; the element found for
 			// the ProNode's id is kept, also when it came from a linked document.
-			elementToStoreDataTo = elementToStoreDataTo ?? this.activeUIDocument.GetElement(elementIdToStoreDataTo);
+			elementToStoreDataTo = elementToStoreDataTo ?? this.activeDocument.GetElement(elementIdToStoreDataTo);
 			this.toElementViaProNode(sharedParamsProNode, elementToStoreDataTo);
 			return this;
 		}
@@ -314,20 +314,19 @@ namespace pelriVio.UtilsMirror.Revit
 
 		internal IEnumerable<ParamToBeWritten> iterateOverAllParams()
 		{
-			WritingTransaction_v2.EWritingMode ee = this.curWritingMode;
-			switch (ee) {
+			switch (this.curWritingMode) {
 				case WritingTransaction_v2.EWritingMode.eToElement: {
-					foreach (var elemIds2paramName2paramInfos in docs2elemIds2paramInfos.Values) {
-						foreach (var paramName2paramInfos in elemIds2paramName2paramInfos.Values)
-							foreach (var paramInfo in paramName2paramInfos) {
+					foreach (var elemIds2paramInfos in docs2elemIds2paramInfos.Values) {
+						foreach (var paramInfos in elemIds2paramInfos.Values)
+							foreach (var paramInfo in paramInfos) {
 								yield return paramInfo;
 							}
 					}
 					break;
 				}
 				case WritingTransaction_v2.EWritingMode.eInternalDefs: {
-					foreach (var paramName2paramInfos in familyDocs2paramInfos.Values)
-						foreach (var paramInfo in paramName2paramInfos) {
+					foreach (var paramInfos in familyDocs2paramInfos.Values)
+						foreach (var paramInfo in paramInfos) {
 							yield return paramInfo;
 						}
 					break;
@@ -354,32 +353,31 @@ namespace pelriVio.UtilsMirror.Revit
 		}
 
 		internal class ParamIterator {
-			WritingTransactionDataStructure wt;
+			WritingTransactionDataStructure data;
 			internal Dictionary<ElementId, List<ParamToBeWritten>> curElemIdDict = null;
 			internal List<ParamToBeWritten> curParamsList = null;
-			public ParamIterator(WritingTransactionDataStructure wt) {
-				this.wt = wt;
+			public ParamIterator(WritingTransactionDataStructure data) {
+				this.data = data;
 			}
 			internal System.Collections.Generic.IEnumerable<Document> iterate_1_OverDocs() {
 				this.curElemIdDict = null;
 				this.curParamsList = null;
-				WritingTransaction_v2.EWritingMode ee = this.wt.curWritingMode;
-				switch (ee) {
+				switch (this.data.curWritingMode) {
 					case WritingTransaction_v2.EWritingMode.eToElement: {
-						if (this.wt.docs2elemIds2paramInfos == null) {
+						if (this.data.docs2elemIds2paramInfos == null) {
 							break;
 						}
-						foreach (var docKeyValue in this.wt.docs2elemIds2paramInfos) {
+						foreach (var docKeyValue in this.data.docs2elemIds2paramInfos) {
 							this.curElemIdDict = docKeyValue.Value;
 							yield return docKeyValue.Key;
 						}
 						break;
 					}
 					case WritingTransaction_v2.EWritingMode.eInternalDefs: {
-						if (this.wt.familyDocs2paramInfos == null) {
+						if (this.data.familyDocs2paramInfos == null) {
 							break;
 						}
-						foreach (var docKeyValue in this.wt.familyDocs2paramInfos) {
+						foreach (var docKeyValue in this.data.familyDocs2paramInfos) {
 							this.curParamsList = docKeyValue.Value;
 							yield return docKeyValue.Key;
 						}
@@ -398,8 +396,7 @@ namespace pelriVio.UtilsMirror.Revit
 				}
 			}
 			internal System.Collections.Generic.IEnumerable<ElementId> iterate_2_OverElemIds() {
-				WritingTransaction_v2.EWritingMode ee = this.wt.curWritingMode;
-				switch (ee) {
+				switch (this.data.curWritingMode) {
 					case WritingTransaction_v2.EWritingMode.eToElement: {
 						if (this.curElemIdDict == null) {
 							break;
@@ -427,8 +424,7 @@ namespace pelriVio.UtilsMirror.Revit
 				}
 			}
 			internal System.Collections.Generic.IEnumerable<ParamToBeWritten> iterate_3_OverParams() {
-				WritingTransaction_v2.EWritingMode ee = this.wt.curWritingMode;
-				switch (ee) {
+				switch (this.data.curWritingMode) {
 					case WritingTransaction_v2.EWritingMode.eToElement: {
 						if (this.curParamsList == null) {
 							break;
@@ -448,7 +444,7 @@ namespace pelriVio.UtilsMirror.Revit
 						break;
 					}
 					case WritingTransaction_v2.EWritingMode.eExternalDefs: {
-						foreach (var param in this.wt.allParamInfos) {
+						foreach (var param in this.data.allParamInfos) {
 							yield return param;
 						}
 						break;

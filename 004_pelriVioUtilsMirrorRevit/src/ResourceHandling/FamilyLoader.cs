@@ -6,7 +6,7 @@ using pelriVio.UtilsMirror.General.PrimitiveUtils;
 using pelriVio.UtilsMirror.Revit.TransactionHandling;
 
 using RevitBase = Autodesk.Revit;
-using RevitGeometry = Autodesk.Revit.DB;
+using Autodesk.Revit.DB;
 using RevitAppl = Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.UI;
 using System.Reflection;
@@ -22,7 +22,7 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
         /// <param name="familyName">name of the family (without the rfa extension), name needs to match filename</param>
         /// <param name="doc">the target revit document to load the family into</param>
         /// <returns>the just loaded family or the family that was already loaded</returns>
-        public static RevitGeometry.Family loadRevitFamilyFromSupportFolder(String familyName, RevitGeometry.Document doc)
+        public static Family loadRevitFamilyFromSupportFolder(String familyName, Document doc)
         {
             return loadRevitFamilyFromSupportFolder(familyName, doc, null, Assembly.GetCallingAssembly());
         }
@@ -35,12 +35,12 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
         /// <param name="familyLoadOptions">optional load options passed to the family loading, may be null</param>
         /// <param name="callingAssembly">the assembly beside whose Support folder the family is searched, null for the one that called this method</param>
         /// <returns>the just loaded family or the family that was already loaded</returns>
-        public static RevitGeometry.Family loadRevitFamilyFromSupportFolder(String familyName, RevitGeometry.Document doc, RevitGeometry.IFamilyLoadOptions familyLoadOptions, Assembly callingAssembly = null)
+        public static Family loadRevitFamilyFromSupportFolder(String familyName, Document doc, IFamilyLoadOptions familyLoadOptions, Assembly callingAssembly = null)
         {
             #region Check if Family is already loaded
             // Family names are compared without regard to case; the first match is returned and no
             // loading happens.
-            List<RevitGeometry.Family> fams = (from RevitGeometry.Family unknownFamily in new RevitGeometry.FilteredElementCollector(doc).OfClass(typeof(RevitGeometry.Family))
+            List<Family> fams = (from Family unknownFamily in new FilteredElementCollector(doc).OfClass(typeof(Family))
                                                where unknownFamily.Name.equalsNoCase(familyName)
                                                select unknownFamily).ToList();
             if (fams.Count > 0)
@@ -75,7 +75,7 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
             // neu laden
 
 
-            RevitGeometry.Family family = null;
+            Family family = null;
             // Reuses any open transaction for the document, so this commit may only close one
             // level of a shared transaction.
             using (LinTransaction trans = TransactionManager.getTransaction(doc, String.Format("{0}: {1}", "Familie laden", familyName)))
@@ -105,11 +105,11 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
         /// <param name="typeName">name of the family type to return</param>
         /// <param name="doc">the target revit document to load the family into</param>
         /// <returns>the just loaded family or the family that was already loaded</returns>
-        public static RevitGeometry.FamilySymbol loadRevitFamilySymbolFromSupportFolder(String familyName, String typeName, RevitGeometry.Document doc)
+        public static FamilySymbol loadRevitFamilySymbolFromSupportFolder(String familyName, String typeName, Document doc)
         {
             #region Check if Family is already loaded
             // Unlike the family lookup, both the type and family names are compared with case.
-            List<RevitGeometry.FamilySymbol> existingFamilySymbols = (from RevitGeometry.FamilySymbol e in new RevitGeometry.FilteredElementCollector(doc).OfClass(typeof(RevitGeometry.FamilySymbol))
+            List<FamilySymbol> existingFamilySymbols = (from FamilySymbol e in new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol))
                                                                       where e.Name.Equals(typeName) && e.Family.Name.Equals(familyName)
                                                                       select e).ToList();
             if (existingFamilySymbols.Count > 0)
@@ -146,7 +146,7 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
                 trans.commit(false);
             }
 
-            existingFamilySymbols = (from RevitGeometry.FamilySymbol e in new RevitGeometry.FilteredElementCollector(doc).OfClass(typeof(RevitGeometry.FamilySymbol))
+            existingFamilySymbols = (from FamilySymbol e in new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol))
                                      where e.Name.Equals(typeName) && e.Family.Name.Equals(familyName)
                                      select e).ToList();
             if (existingFamilySymbols.Count == 0)

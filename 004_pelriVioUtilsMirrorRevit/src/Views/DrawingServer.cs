@@ -237,8 +237,7 @@ namespace pelriVio.UtilsMirror.Revit.Views
             try
             {
                 var bb = meshProvider_.BoundingBox;
-                var bbox = new Outline(bb.Min, bb.Max);
-                return bbox;
+                return new Outline(bb.Min, bb.Max);
             }
             catch (System.Exception)
             {

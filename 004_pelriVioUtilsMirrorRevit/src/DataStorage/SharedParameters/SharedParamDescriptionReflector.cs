@@ -17,26 +17,24 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 		{
 			if (!loaded)
 			{
-				Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
 				Assembly assembly = null;
 				Type type = null;
-				foreach (Assembly assembly2 in assemblies)
+				foreach (Assembly loadedAssembly in AppDomain.CurrentDomain.GetAssemblies())
 				{
 					// Matches by name prefix only, taking the first loaded assembly that fits.
-					if (assembly2.GetName().Name.StartsWith("pelriVioCommonCpp"))
+					if (loadedAssembly.GetName().Name.StartsWith("pelriVioCommonCpp"))
 					{
-						assembly = assembly2;
+						assembly = loadedAssembly;
 						break;
 					}
 				}
 				if (assembly != null)
 				{
-					Type[] exportedTypes = assembly.GetExportedTypes();
-					foreach (Type type2 in exportedTypes)
+					foreach (Type exportedType in assembly.GetExportedTypes())
 					{
-						if (type2.Name == "SharedParamDescriptionsWrapper")
+						if (exportedType.Name == "SharedParamDescriptionsWrapper")
 						{
-							type = type2;
+							type = exportedType;
 							break;
 						}
 					}
@@ -56,7 +54,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 			ensureLoaded();
 			if (method != null)
 			{
-				return (string)method.Invoke(null, new object[1] { sParamName });
+				return (string)method.Invoke(null, new object[] { sParamName });
 			}
 			// Returns an empty string, not null, when the method could not be resolved.
 			return "";

@@ -24,11 +24,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 			this.doc = doc;
 			// Every tag in the document is resolved up front, so each tag family is opened once
 			// here rather than on first lookup.
-			IEnumerable<IndependentTag> enumerable = from IndependentTag tag in new FilteredElementCollector(doc).OfClass(typeof(IndependentTag)).Cast<IndependentTag>()
+			IEnumerable<IndependentTag> tags = from tag in new FilteredElementCollector(doc).OfClass(typeof(IndependentTag)).Cast<IndependentTag>()
 													 select tag;
-			foreach (IndependentTag item in enumerable)
+			foreach (IndependentTag tag in tags)
 			{
-				if (!(doc.GetElement(item.GetTypeId()) is FamilySymbol familySymbol))
+				if (!(doc.GetElement(tag.GetTypeId()) is FamilySymbol familySymbol))
 				{
 					continue;
 				}
@@ -57,43 +57,41 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 
 		public HashSet<string> getParamNames(Family independentTagFamily)
 		{
-			HashSet<string> value = null;
+			HashSet<string> paramNames = null;
 			// The set is stored before the family is opened, so a failure while reading still
 			// leaves an empty, cached entry and the family is not reopened.
-			if (!tagIdToParamNames.TryGetValue(independentTagFamily.Id, out value) || value == null)
+			if (!tagIdToParamNames.TryGetValue(independentTagFamily.Id, out paramNames) || paramNames == null)
 			{
-				value = new HashSet<string>();
-				tagIdToParamNames[independentTagFamily.Id] = value;
+				paramNames = new HashSet<string>();
+				tagIdToParamNames[independentTagFamily.Id] = paramNames;
 				// EditFamily cannot run inside an open transaction, hence the interruptor around
 				// it.
 				using (new LinTransactionInterruptor(doc))
 				{
-					// This local doc is the opened family document and shadows the field.
-					Document doc = this.doc.EditFamily(independentTagFamily);
-					IEnumerable<TextElement> enumerable = from TextElement textElem in new FilteredElementCollector(doc).OfClass(typeof(TextElement))
+					Document familyDoc = this.doc.EditFamily(independentTagFamily);
+					IEnumerable<TextElement> textElements = from TextElement textElem in new FilteredElementCollector(familyDoc).OfClass(typeof(TextElement))
 														  select textElem;
-					foreach (TextElement item in enumerable)
+					foreach (TextElement textElement in textElements)
 					{
-						ICollection<Parameter> orderedParameters = item.GetOrderedParameters();
+						ICollection<Parameter> orderedParameters = textElement.GetOrderedParameters();
 						if (orderedParameters == null || orderedParameters.Count == 0)
 						{
 							continue;
 						}
-						foreach (Parameter item2 in orderedParameters)
+						foreach (Parameter parameter in orderedParameters)
 						{
-							if (item2 == null || !item2.HasValue)
+							if (parameter == null || !parameter.HasValue)
 							{
 								continue;
 							}
-							string text = item2.AsString();
-							getAttributeNamesFromParameter(text, ref value);
+							getAttributeNamesFromParameter(parameter.AsString(), ref paramNames);
 						}
 					}
 					// Closed without saving; the family is only read.
-					doc.Close(saveModified: false);
+					familyDoc.Close(saveModified: false);
 				}
 			}
-			return value;
+			return paramNames;
 		}
 
 		private void getAttributeNamesFromParameter(string text, ref HashSet<string> sharedParamNames)
@@ -136,15 +134,15 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 			// between doubled separators are skipped.
 			while (text.Contains(separator))
 			{
-				int num = text.LastIndexOf(separator);
-				if (num >= 0 && num < text.Length)
+				int separatorIndex = text.LastIndexOf(separator);
+				if (separatorIndex >= 0 && separatorIndex < text.Length)
 				{
-					string text2 = text.Substring(num + separator.Length).Trim();
-					if (!string.IsNullOrEmpty(text2))
+					string piece = text.Substring(separatorIndex + separator.Length).Trim();
+					if (!string.IsNullOrEmpty(piece))
 					{
-						sharedParamNames.Add(text2.Trim());
+						sharedParamNames.Add(piece.Trim());
 					}
-					text = text.Remove(num);
+					text = text.Remove(separatorIndex);
 				}
 			}
 			// The remaining head is added even if it trims to empty.

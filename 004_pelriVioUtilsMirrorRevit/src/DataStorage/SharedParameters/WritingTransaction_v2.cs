@@ -6,7 +6,6 @@ using System.Text;
 
 using System.Windows;
 
-using System.Reflection.Emit;
 
 using System.IO;
 
@@ -46,7 +45,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 
         protected WritingTransactionDataStructure data = null;
 
-        protected Document activeUIDocument = null;
+        protected Document activeDocument = null;
         protected bool bTagsAreRelevant = false;
 
         protected bool bInvalidTarget = false;
@@ -72,7 +71,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
         protected WritingTransaction_v2(UIApplication uiApp)
         {
             this.uiApp = uiApp;
-            activeUIDocument = uiApp.ActiveUIDocument.Document;
+            activeDocument = uiApp.ActiveUIDocument.Document;
         }
 
         #endregion constructor
@@ -139,7 +138,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
             {
                 if (data.docs2elemIds2paramInfos.Count > 1
                     || (data.docs2elemIds2paramInfos.Count == 1
-                        && !data.docs2elemIds2paramInfos.ContainsKey(activeUIDocument)
+                        && !data.docs2elemIds2paramInfos.ContainsKey(activeDocument)
                     )
                 )
                 {
@@ -563,7 +562,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 
         private void addSingleParamDefinitionToSystemFamilyIfNecessary(BuiltInCategory builtInCategory, ExternalDefinition externalDefinition, BuiltInParameterGroup builtInParameterGroup)
         {
-            Document document = activeUIDocument;
+            Document document = activeDocument;
             bool bAlreadyBound = false;
 
             Category category = document.Settings.Categories.get_Item(builtInCategory);
@@ -786,16 +785,16 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                 if (param.paramEntity == null)
                     continue;
 
-                ParamEntity paramEntity2 = ParamNameMapper.getInstance().getParamEntityByName(param.paramName);
-                if (paramEntity2 != null)
-                    param.paramEntity = paramEntity2;
+                ParamEntity mapParamEntity = ParamNameMapper.getInstance().getParamEntityByName(param.paramName);
+                if (mapParamEntity != null)
+                    param.paramEntity = mapParamEntity;
 
                 switch (param.typeOrInstanceParameter)
                 {
                     case ETypeOrInstance.eDefault:
-                        if (paramEntity2 != null)
+                        if (mapParamEntity != null)
                         {// instance or type param is set in dev interface
-                            param.typeOrInstanceParameter = paramEntity2.bIsTypeParam ? ETypeOrInstance.eType : ETypeOrInstance.eInstance;
+                            param.typeOrInstanceParameter = mapParamEntity.bIsTypeParam ? ETypeOrInstance.eType : ETypeOrInstance.eInstance;
                         }
                         else
                         { param.typeOrInstanceParameter = ETypeOrInstance.eInstance; }
@@ -988,7 +987,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                         string sOldGroupName = param.paramEntity.getGroup().sGroupName;
                         string sOldParamName = param.paramEntity.sParamName;
 
-                        SingleMapping m = SharedParamsMapper.SharedParamsMapper.getInstance(uiApp, activeUIDocument).getSingleMappingFromCurrentProject(sOldGroupName, sOldParamName);
+                        SingleMapping m = SharedParamsMapper.SharedParamsMapper.getInstance(uiApp, activeDocument).getSingleMappingFromCurrentProject(sOldGroupName, sOldParamName);
                         if (m == null || m.IsDefault)
                         {
                             continue;
@@ -1017,11 +1016,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                         curParamToBeWritten.paramEntity.sGroupName = m.mappedGroup;
                         curParamToBeWritten.paramEntity.sParamName = m.mappedName;
 
-                        string fourKey = GuidGenerator.getKeyTwoPart(m.mappedGroup, m.mappedName);
+                        string twoPartKey = GuidGenerator.getKeyTwoPart(m.mappedGroup, m.mappedName);
 
-                        if (dParams2ExternalDefs.ContainsKey(fourKey))
+                        if (dParams2ExternalDefs.ContainsKey(twoPartKey))
                         {
-                            ExternalDefinition extDef = dParams2ExternalDefs[fourKey];
+                            ExternalDefinition extDef = dParams2ExternalDefs[twoPartKey];
                             curParamToBeWritten.paramEntity.dataType = extDef.ParameterType;
                             curParamToBeWritten.paramEntity.guid = extDef.GUID;
                             curParamToBeWritten.ParamWasMapped = true;
